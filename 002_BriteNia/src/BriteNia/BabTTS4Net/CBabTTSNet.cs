@@ -1,0 +1,790 @@
+using System;
+using System.Security.Permissions;
+using System.Collections;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+
+
+namespace BriteNia.BabTTS4Net
+{
+	internal partial class CBabTTSNet : IBabTTSNet
+	{
+		public static void LoadLorrolioTTS()
+		{
+			Helpers.Load();
+		}
+
+		public static void ReleaseLorrolioTTS()
+		{
+			// Release runs only while the shared released flag is still false, so a second call
+			// does nothing.
+			if(!Helpers.m_bReleased)
+			{
+				Helpers.Release();
+				// Clearing this flag after release marks the engine as no longer explicitly loaded
+				// by the caller.
+				Helpers.m_bExplicingLoading = false;
+			}
+		}
+
+		/// <summary>
+		/// Shared lock object for the class; nothing in this part of the class takes it.
+		/// </summary>
+		private static object g_initializer = new object ();
+
+		/// <summary>
+		/// Each field below holds the combined delegate list for one public event; the add and
+		/// remove accessors replace it whole.
+		/// </summary>
+		private SpeakHandler yg;
+		private EndHandler yh;
+		private PauseHandler yi;
+		private ResumeHandler yj;
+		private TextEndHandler yk;
+		private PhoneHandler yl;
+		private UserMrkHandler ym;
+		private WordHandler yn;
+		private SentenceHandler yo;
+		private TextBeginHandler yp;
+		private DictImportEmptyWordHandler yq;
+		private DictImportEmptyNatureHandler yr;
+		private DictImportEmptyTranscriptionHandler ys;
+		private DictImportBadLineFormatHandler yt;
+		private DictImportInvalidNatureHandler yu;
+		private DictImportDuplicateWordHandler yv;
+		private DictImportOverWriteWordHandler yw;
+		private DictImportInvalidPhonemeHandler yx;
+		private DictImportInvalidNatureNameHandler yy;
+		private DictImportProgressHandler yz;
+		private DictImportOverWriteWordInfoHandler za;
+		/// <summary>
+		/// Static, so every instance reports the same voice array from VoiceList.
+		/// </summary>
+		internal static string [] m_voices;
+		
+		/// <summary>
+		/// Set by the DictDefList accessors, so read it right after the call it should describe.
+		/// </summary>
+		private BabTtsError m_lasterror;
+
+		/// <summary>
+		/// Pointer to the native engine wrapper owned by this instance; it must stay valid until
+		/// disposal.
+		/// </summary>
+		unsafe private TTSWrap * m_tts;
+
+		/// <summary>
+		/// Signature of the native speaking callback: user data, a reason code and a position
+		/// record.
+		/// </summary>
+		unsafe delegate void delCallback( void * userdata,  uint reason, BABTTSPOSINFO * pPos); 
+		/// <summary>
+		/// Keeps the callback delegate referenced by the object so the GC does not collect it while
+		/// native code can still call it.
+		/// </summary>
+		private delCallback m_cb_del;
+		
+		unsafe delegate void delImportCallback( IBabDictionary dict,  uint position, 
+			void * userData);
+		/// <summary>
+		/// Held for the same reason as the speaking callback: native code keeps only a function
+		/// pointer.
+		/// </summary>
+		private delImportCallback m_cb_del_import;
+
+		private bool m_bUseDictEx;
+
+		private void Destroy()
+		{
+			Dispose_();
+		}
+
+		/// <summary>
+		/// Returns the code page from the instance info; the unsigned value is cast to int.
+		/// </summary>
+		override public int GetCodePage()
+		{
+			BABTTSINFO info = new BABTTSINFO();
+			// The status returned by GetInstanceInfo is ignored, so on failure this returns
+			// whatever the new structure holds.
+			GetInstanceInfo(out info);
+			return (int)info.dwCodePage;
+		}
+
+		/// <summary>
+		/// Finalizer path: passes false so Dispose_ runs without the managed Destroy route.
+		/// </summary>
+		~CBabTTSNet()
+		{
+			Dispose(false);
+		}
+		
+		/// <summary>
+		/// Return last error.
+		/// </summary>
+		public override BabTtsError LastError
+		{
+			get { return m_lasterror; }
+		}
+
+		/// <summary>
+		/// Dictionaries to be used using 'set'.
+		/// You can pass several dictionaries, the priority
+		/// order. (from higher to lower, separated by ;).
+		/// </summary>
+		override public string DictDefList
+		{
+			get { 
+				string l = null;
+				// The getter writes the status to LastError, so reading this property changes
+				// LastError.
+				m_lasterror = DictGetDefList(ref l);
+				return l;
+			}
+			set { 
+	
+				// A list of several dictionaries is given in priority order, highest first,
+				// separated by ';'.
+				m_lasterror = DictSetDefList(value); }
+		}
+
+
+		/// <summary>
+		/// Instance Info
+		/// </summary>
+		override public BABTTSINFO InstanceInfo
+		{
+			get
+			{
+				BABTTSINFO info=new BABTTSINFO();
+				// The call's status is discarded; a failure yields a default-initialized
+				// structure.
+				GetInstanceInfo(out info);
+				return info;
+			}
+		}
+
+		/// <summary>
+		/// Get interface to dictionary collection.
+		/// </summary>
+		override public IBabDictionaries Dictionaries
+		{
+			// Returns a new wrapper on every read, so two reads never give the same object.
+			get { return new CBabDictionaries(this); }
+		}
+
+		/// <summary>
+		/// Get interface to phoneme collection.
+		/// </summary>
+		override public IBabPhonemes Phonemes
+		{
+			// Returns a new collection on every read; its item count starts at zero.
+			get { return new CBabPhonemes(this); }
+		}
+
+		/// <summary>
+		/// Get the list of voices (for setting it).
+		/// </summary>
+		override public string [] VoiceList
+		{
+			get
+			{
+				// Returns the shared static array itself, so a caller that changes an element
+				// changes it for all instances.
+				return m_voices;
+			}
+		}
+
+		/// <summary>
+		/// Interface to add/remove dictionaries (allways valid).
+		/// </summary>
+		override public IDictionaryProp Dictionary
+		{
+			// The instance itself implements IDictionaryProp, so this never returns null.
+			get { return this; }
+		}
+
+		/// <summary>
+		/// Interface to get access to filter list status
+		/// </summary>
+		override public IFilterValueProp FilterValue
+		{
+			get { return this; }
+		}
+
+		/// <summary>
+		/// Interface to get access to pauses.
+		/// </summary>
+		override public IPausesProp Pauses
+		{
+			get { return this; }
+		}
+
+		/// <summary>
+		/// Use dictionary ex functions.
+		/// </summary>
+		override public bool UseDictExFunctions
+		{
+			get
+			{
+				return m_bUseDictEx;
+			}
+			set
+			{
+				m_bUseDictEx=value;
+			}
+		}
+
+		/// <summary>
+		/// Get an enumerator, in order to iterate over the FilterX values.
+		/// </summary>
+		override public IEnumerator GetEnumerator()
+		{
+			// Returns a new enumerator each call, so each enumeration starts from the beginning.
+			return new MyFilterEnumerator(this);
+		}
+
+
+		// events
+		override public event SpeakHandler OnSpeak
+		{
+			// Synchronized locks on the instance, so concurrent add and remove calls cannot lose a
+			// handler.
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				// GC.KeepAlive keeps this object reachable until the delegate field has been
+				// written.
+				yg = (SpeakHandler) Delegate.Combine(yg, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yg = (SpeakHandler) Delegate.Remove(yg, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnSpeak() 
+		{
+			// Copy to a local so a concurrent remove cannot turn the field null between the test
+			// and the call.
+			SpeakHandler handler = yg;
+			if ( handler != null ) {
+				// With several handlers attached, only the last handler's return value is
+				// returned.
+				int result = handler();
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				// With no handlers attached, 0 is returned as the default result.
+				return 0;
+			}
+		}
+
+		override public event EndHandler OnEnd
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			add{
+				yh = (EndHandler) Delegate.Combine(yh, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yh = (EndHandler) Delegate.Remove(yh, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnEnd() 
+		{
+			EndHandler handler = yh;
+			if ( handler != null ) {
+				int result = handler();
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event PauseHandler OnPause
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yi = (PauseHandler) Delegate.Combine(yi, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yi = (PauseHandler) Delegate.Remove(yi, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnPause() 
+		{
+			PauseHandler handler = yi;
+			if ( handler != null ) {
+				int result = handler();
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event ResumeHandler OnResume
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yj = (ResumeHandler) Delegate.Combine(yj, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yj = (ResumeHandler) Delegate.Remove(yj, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnResume() 
+		{
+			ResumeHandler handler = yj;
+			if ( handler != null ) {
+				int result = handler();
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event TextEndHandler OnTextEnd
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yk = (TextEndHandler) Delegate.Combine(yk, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yk = (TextEndHandler) Delegate.Remove(yk, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnTextEnd() 
+		{
+			TextEndHandler handler = yk;
+			if ( handler != null ) {
+				int result = handler();
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+		
+		override public event PhoneHandler OnPhone
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yl = (PhoneHandler) Delegate.Combine(yl, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yl = (PhoneHandler) Delegate.Remove(yl, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnPhone(BABTTSPHONEINFO value0) 
+		{
+			// Same pattern as raise_OnSpeak, with the phoneme info passed through to the handlers.
+			PhoneHandler handler = yl;
+			if ( handler != null ) {
+				int result = handler(value0);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event UserMrkHandler OnUserMrk
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				ym = (UserMrkHandler) Delegate.Combine(ym, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				ym = (UserMrkHandler) Delegate.Remove(ym, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnUserMrk(UInt64 value0) 
+		{
+			UserMrkHandler handler = ym;
+			if ( handler != null ) {
+				int result = handler(value0);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event WordHandler OnWord
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yn = (WordHandler) Delegate.Combine(yn, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yn = (WordHandler) Delegate.Remove(yn, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnWord(BABTTSUNITINFO value0) 
+		{
+			WordHandler handler = yn;
+			if ( handler != null ) {
+				int result = handler(value0);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event SentenceHandler OnSentence
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yo = (SentenceHandler) Delegate.Combine(yo, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yo = (SentenceHandler) Delegate.Remove(yo, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnSentence(BABTTSUNITINFO value0) 
+		{
+			SentenceHandler handler = yo;
+			if ( handler != null ) {
+				int result = handler(value0);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event TextBeginHandler OnTextBegin
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yp = (TextBeginHandler) Delegate.Combine(yp, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yp = (TextBeginHandler) Delegate.Remove(yp, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual int raise_OnTextBegin(BABTTSUNITINFO value0) 
+		{
+			TextBeginHandler handler = yp;
+			if ( handler != null ) {
+				int result = handler(value0);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+
+		override public event DictImportEmptyWordHandler OnDictImportEmptyWord
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yq = (DictImportEmptyWordHandler) Delegate.Combine(yq, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yq = (DictImportEmptyWordHandler) Delegate.Remove(yq, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyWord(IBabDictionary value0, uint value1, string value2) 
+		{
+			// Import events return the action chosen by the handler; with no handler the action is
+			// the enum value 0.
+			DictImportEmptyWordHandler handler = yq;
+			if ( handler != null ) {
+				// With several handlers, only the last handler's action is used.
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportEmptyNatureHandler OnDictImportEmptyNature
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yr = (DictImportEmptyNatureHandler) Delegate.Combine(yr, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yr = (DictImportEmptyNatureHandler) Delegate.Remove(yr, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyNature(IBabDictionary value0, uint value1, string value2) 
+		{
+			DictImportEmptyNatureHandler handler = yr;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportEmptyTranscriptionHandler OnDictImportEmptyTranscription
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				ys = (DictImportEmptyTranscriptionHandler) Delegate.Combine(ys, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				ys = (DictImportEmptyTranscriptionHandler) Delegate.Remove(ys, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyTranscription(IBabDictionary value0, uint value1, string value2) 
+		{
+			DictImportEmptyTranscriptionHandler handler = ys;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportBadLineFormatHandler OnDictImportBadLineFormat
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yt = (DictImportBadLineFormatHandler) Delegate.Combine(yt, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yt = (DictImportBadLineFormatHandler) Delegate.Remove(yt, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportBadLineFormat(IBabDictionary value0, uint value1, string value2) 
+		{
+			DictImportBadLineFormatHandler handler = yt;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportInvalidNatureHandler OnDictImportInvalidNature
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yu = (DictImportInvalidNatureHandler) Delegate.Combine(yu, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yu = (DictImportInvalidNatureHandler) Delegate.Remove(yu, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidNature(IBabDictionary value0, uint value1, uint value2) 
+		{
+			DictImportInvalidNatureHandler handler = yu;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportDuplicateWordHandler OnDictImportDuplicateWord
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yv = (DictImportDuplicateWordHandler) Delegate.Combine(yv, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yv = (DictImportDuplicateWordHandler) Delegate.Remove(yv, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportDuplicateWord(IBabDictionary value0, uint value1, uint value2) 
+		{
+			DictImportDuplicateWordHandler handler = yv;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportOverWriteWordHandler OnDictImportOverWriteWord
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yw = (DictImportOverWriteWordHandler) Delegate.Combine(yw, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yw = (DictImportOverWriteWordHandler) Delegate.Remove(yw, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportOverWriteWord(IBabDictionary value0, uint value1, uint value2) 
+		{
+			DictImportOverWriteWordHandler handler = yw;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportInvalidPhonemeHandler OnDictImportInvalidPhoneme
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yx = (DictImportInvalidPhonemeHandler) Delegate.Combine(yx, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yx = (DictImportInvalidPhonemeHandler) Delegate.Remove(yx, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidPhoneme(IBabDictionary value0, uint value1, string value2) 
+		{
+			DictImportInvalidPhonemeHandler handler = yx;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportInvalidNatureNameHandler OnDictImportInvalidNatureName
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yy = (DictImportInvalidNatureNameHandler) Delegate.Combine(yy, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yy = (DictImportInvalidNatureNameHandler) Delegate.Remove(yy, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidNatureName(IBabDictionary value0, uint value1, string value2) 
+		{
+			DictImportInvalidNatureNameHandler handler = yy;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportProgressHandler OnDictImportProgress
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				yz = (DictImportProgressHandler) Delegate.Combine(yz, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				yz = (DictImportProgressHandler) Delegate.Remove(yz, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportProgress(IBabDictionary value0, uint value1, uint value2) 
+		{
+			DictImportProgressHandler handler = yz;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		override public event DictImportOverWriteWordInfoHandler OnDictImportOverWriteWordInfo
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)] 
+			add{
+				za = (DictImportOverWriteWordInfoHandler) Delegate.Combine(za, value);GC.KeepAlive(this);}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove{
+				za = (DictImportOverWriteWordInfoHandler) Delegate.Remove(za, value);GC.KeepAlive(this);}
+		}
+		[SpecialName]
+		protected virtual BabTtsDictProcActions raise_OnDictImportOverWriteWordInfo(IBabDictionary value0, string value1, OverwriteInfo value2) 
+		{
+			// Unlike the other import events, this one passes the word as a string plus overwrite
+			// info instead of a position.
+			DictImportOverWriteWordInfoHandler handler = za;
+			if ( handler != null ) {
+				BabTtsDictProcActions result = handler(value0, value1, value2);
+				GC.KeepAlive(this);
+				return result;
+			} else {
+				GC.KeepAlive(this);
+				return 0;
+			}
+		}
+
+		private static unsafe string UTF8ToString (sbyte * utf8)
+		{
+			// 65001 is the Windows code page number for UTF-8.
+			return CPToString (utf8, 65001);
+		}
+
+		/// <summary>
+		/// Call the right Dispose function when
+        /// it is called manually or by the Garbage Collector.
+		/// </summary>
+		/// <param name="disposing">True if called manually and not by the GC</param>
+		[HandleProcessCorruptedStateExceptions]
+		virtual protected void Dispose (bool disposing)
+		{
+			// Both branches end up in Dispose_; true goes through Destroy, false is the finalizer
+			// path.
+			if(disposing)
+			{
+				Destroy();
+			}
+			else
+			{
+				Dispose_();
+			}
+		}
+
+		/// <summary>
+		/// For speech object disposing.
+		/// </summary>
+		public void Dispose()
+		{
+			// Dispose of the managed and unmanaged resources
+			Dispose(true);
+			
+			// Tell the GC that the Finalize process no longer needs
+			// to be run for this object.
+			GC.SuppressFinalize(this);
+			// Keeps this object alive until SuppressFinalize has run, so the finalizer cannot
+			// start during the call.
+			GC.KeepAlive(this);
+		}
+	}
+}
