@@ -115,7 +115,7 @@ internal sealed class TendukeAuthController : ITendukeSession
 }
 
  
-public sealed class TendukeModule : IProdigiModule
+public sealed partial class TendukeModule : IProdigiModule
 {
     
 }

@@ -1,5 +1,6 @@
 using System;
 using Zaltaria.Prodigi.Launcher.Models.LMS;
+using Zaltaria.Prodigi.Launcher.Windows;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Auth;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums;
 using Tenduke.Client.Config;

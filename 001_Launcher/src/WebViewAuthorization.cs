@@ -4,6 +4,7 @@ using System.Web;
 using System.Windows.Forms;
 using Zaltaria.Prodigi.Launcher.Models.LMS;
 using Zaltaria.Prodigi.Launcher.Models.LMS.Enum;
+using Zaltaria.Prodigi.Launcher.Windows;
 using Zaltaria.Prodigi.Launcher.Windows.Wrappers.Auth.WebView2;
 using Zaltaria.Prodigi.ProdigiCommon.Extensions;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Custom;
@@ -115,7 +116,7 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
         WebViewConfiguration configuration = new () {
             ClearCookies           = true,
             DisableDefaultContextMenu = true,
-            DefaultBackgroundColor = System.Drawing.Color.FromArgb(120, 120, 120),
+            DefaultBackgroundColor = System.Drawing.ColorTranslator.ToHtml(System.Drawing.Color.FromArgb(120, 120, 120)),
             NetworkQuality         = networkQuality
         };
 

@@ -1,0 +1,21 @@
+using Prism.Ioc;
+using Zaltaria.Prodigi.Common.Windows.Wrappers.Systems;
+using Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems;
+
+namespace Zaltaria.Prodigi.ProdigiCommon.DI.Module
+{
+    /// <summary>
+    /// Registers the Windows-side wrappers of Prodigi.Common.Windows.
+    /// </summary>
+    public sealed class ProdigiCommonWindowsModule : IProdigiModule
+    {
+        public static void RegisterEssentialTypes(IContainerRegistry containerRegistry, bool isRunningInHeadlessMode)
+        {
+            containerRegistry.RegisterSingleton<IOperatingSystemControllers, OperatingSystemControllers>();
+        }
+
+        public static void RegisterTypes(IContainerRegistry containerRegistry, bool isRunningInHeadlessMode)
+        {
+        }
+    }
+}

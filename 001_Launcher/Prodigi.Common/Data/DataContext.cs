@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using Microsoft.EntityFrameworkCore;
+using Zaltaria.Prodigi.Common.Models.Persistances;
+
+namespace Zaltaria.Prodigi.ProdigiCommon.Data
+{
+    /// <summary>The program's SQLite database in its data folder.</summary>
+    public class DataContext : DbContext
+    {
+        /// <summary>The database file; every context opens this file.</summary>
+        public static string DatabasePath { get; set; } =
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prodigi", "prodigi.db");
+
+        public DbSet<Setting> Settings { get; set; }
+        public DbSet<CrashLog> CrashLogs { get; set; }
+        public DbSet<InstalledDLL> InstalledDLLs { get; set; }
+        public DbSet<InstalledTtsVoice> InstalledTtsVoices { get; set; }
+
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(DatabasePath));
+            optionsBuilder.UseSqlite($"Data Source={DatabasePath}");
+        }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<Setting>().HasKey(s => s.Key);
+        }
+    }
+}

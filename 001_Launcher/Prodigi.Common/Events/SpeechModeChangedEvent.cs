@@ -1,0 +1,7 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Events
+{
+    /// <summary>The speech mode setting changed.</summary>
+    public sealed class SpeechModeChangedEvent : CrossApplicationEvent
+    {
+    }
+}
