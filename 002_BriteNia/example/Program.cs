@@ -2,11 +2,8 @@ using System;
 using System.IO;
 using BriteNia.BabTTSNet;
 
-/// <summary>
-/// Loads the engine (voices from the voices folder beside the program), creates a BabTTS, loads the
-/// dictionary file named on the command line (a new one starts empty), adds the word, saves and prints
-/// the entries.
-/// </summary>
+// Loads the engine (voices from the voices folder beside the program), loads the dictionary file named on the
+// command line (a new one starts empty), adds the word, saves and prints the entries.
 internal static class Program
 {
 	private static int Main(string[] args)
@@ -22,35 +19,29 @@ internal static class Program
 			Console.Error.WriteLine("cannot load the engine from " + Helpers.AcaTTSPath);
 			return 1;
 		}
-		try
+		using (BabTTS tts = new BabTTS())
 		{
-			using (BabTTS tts = new BabTTS())
+			BabDictionary dic = tts.Dictionaries.Load(args[0]);
+			if (dic == null)
 			{
-				BabDictionary dic = tts.Dictionaries.Load(args[0]);
-				if (dic == null)
-				{
-					Console.Error.WriteLine("cannot load " + args[0]);
-					return 1;
-				}
-				BabTtsError res = dic.AddWordEx(args[1], args[2], BabTtsWordType.BABTTSDICT_NATURE_NOUN);
-				if (res == BabTtsError.E_BABTTS_NOERROR)
-					res = dic.Save();
-				if (res != BabTtsError.E_BABTTS_NOERROR)
-				{
-					Console.Error.WriteLine(Helpers.GetEnumDescription(res));
-					return 1;
-				}
-				foreach (string word in dic.Entries)
-				{
-					dic.GetWordTransEx(word, out string transcription, out BabTtsWordType type);
-					Console.WriteLine(word + "\t" + transcription + "\t" + Helpers.GetEnumDescription(type));
-				}
-				return 0;
+				Console.Error.WriteLine("cannot load " + args[0]);
+				return 1;
+			}
+			BabTtsError res = dic.AddWordEx(args[1], args[2], BabTtsWordType.BABTTSDICT_NATURE_NOUN);
+			if (res == BabTtsError.E_BABTTS_NOERROR)
+				res = dic.Save();
+			if (res != BabTtsError.E_BABTTS_NOERROR)
+			{
+				Console.Error.WriteLine(Helpers.GetEnumDescription(res));
+				return 1;
+			}
+			foreach (string word in dic.Entries)
+			{
+				dic.GetWordTransEx(word, out string transcription, out BabTtsWordType type);
+				Console.WriteLine(word + "\t" + transcription + "\t" + Helpers.GetEnumDescription(type));
 			}
 		}
-		finally
-		{
-			Helpers.Release();
-		}
+		Helpers.Release();
+		return 0;
 	}
 }

@@ -1,517 +1,227 @@
 // Stand-in for Prism (Prism.Regions), written from the program's calls: regions shown in
-// ContentControls (one active view each), the region manager with its Avalonia attached
-// properties, and region behaviors.
+// ContentControls (one active view each), navigation between registered views, the region
+// manager with its RegionName attached property, and region behaviors.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.LogicalTree;
 using Prism.Ioc;
 using Prism.Mvvm;
 
-namespace Prism.Regions
+[assembly: Avalonia.Metadata.XmlnsDefinition("http://prismlibrary.com/", "Prism.Regions")]
+
+namespace Prism.Regions;
+
+public interface INavigationAware
 {
-    public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged
+    void OnNavigatedTo(NavigationContext navigationContext);
+    bool IsNavigationTarget(NavigationContext navigationContext);
+    void OnNavigatedFrom(NavigationContext navigationContext);
+}
+
+/// <summary>KeepAlive false: the view (or its view model) leaves the region once another view is activated.</summary>
+public interface IRegionMemberLifetime
+{
+    bool KeepAlive { get; }
+}
+
+public class NavigationContext
+{
+    public NavigationContext(IRegion region, Uri uri)
     {
-        bool Contains(object value);
+        Region = region;
+        Uri = uri;
     }
 
-    internal sealed class ViewsCollection : ObservableCollection<object>, IViewsCollection
+    public IRegion Region { get; }
+    public Uri Uri { get; }
+}
+
+public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged { }
+
+internal sealed class ViewsCollection : ObservableCollection<object>, IViewsCollection { }
+
+public abstract class RegionBehavior
+{
+    public IRegion Region { get; internal set; }
+
+    protected abstract void OnAttach();
+
+    internal void Attach(IRegion region)
     {
+        Region = region;
+        OnAttach();
+    }
+}
+
+/// <summary>The behaviors every new region gets, by key.</summary>
+public interface IRegionBehaviorFactory
+{
+    void AddIfMissing(string behaviorKey, Type behaviorType);
+    /// <summary>A new behavior of each key, in the order added.</summary>
+    IEnumerable<RegionBehavior> CreateAll();
+}
+
+public class RegionBehaviorFactory(IContainerExtension container) : IRegionBehaviorFactory
+{
+    private readonly List<(string Key, Type Type)> _types = new();
+
+    public void AddIfMissing(string behaviorKey, Type behaviorType)
+    {
+        if (!_types.Any(t => t.Key == behaviorKey)) _types.Add((behaviorKey, behaviorType));
     }
 
-    public interface IRegionBehavior
-    {
-        IRegion Region { get; set; }
-        void Attach();
-    }
+    public IEnumerable<RegionBehavior> CreateAll() => _types.Select(t => (RegionBehavior)container.Resolve(t.Type)).ToList();
+}
 
-    public abstract class RegionBehavior : IRegionBehavior
-    {
-        public IRegion Region { get; set; }
-        public bool IsAttached { get; private set; }
+public interface IRegion
+{
+    IViewsCollection Views { get; }
+    void Remove(object view);
+}
 
-        public void Attach()
+/// <summary>
+/// One active view, shown as the Content of the region's ContentControl. Activating a view
+/// deactivates the previous one, which leaves the region when its KeepAlive is false; removing
+/// the active view activates the first view left.
+/// </summary>
+public class Region : IRegion
+{
+    private readonly ViewsCollection _views = new();
+    private object _active;
+    private ContentControl _host;
+
+    public IViewsCollection Views => _views;
+
+    /// <summary>The ContentControl showing the active view; a new host takes over from the old one.</summary>
+    internal ContentControl Host
+    {
+        set
         {
-            if (Region == null)
-            {
-                throw new InvalidOperationException("The behavior has no region to attach to.");
-            }
-            IsAttached = true;
-            OnAttach();
+            if (_host != null && _host != value) _host.Content = null;
+            _host = value;
+            Show(_active);
         }
-
-        protected abstract void OnAttach();
     }
 
-    public interface IRegionBehaviorCollection : IEnumerable<KeyValuePair<string, IRegionBehavior>>
+    private void Show(object view)
     {
-        void Add(string key, IRegionBehavior regionBehavior);
-        bool ContainsKey(string key);
-        IRegionBehavior this[string key] { get; }
+        _active = view;
+        if (_host != null) _host.Content = view;
     }
 
-    internal sealed class RegionBehaviorCollection : IRegionBehaviorCollection
+    public void Remove(object view)
     {
-        private readonly IRegion _region;
-        private readonly List<KeyValuePair<string, IRegionBehavior>> _behaviors = new List<KeyValuePair<string, IRegionBehavior>>();
-
-        public RegionBehaviorCollection(IRegion region) => _region = region;
-
-        public IRegionBehavior this[string key] => _behaviors.First(b => b.Key == key).Value;
-        public bool ContainsKey(string key) => _behaviors.Any(b => b.Key == key);
-
-        /// <summary>Adds the behavior and attaches it to the region.</summary>
-        public void Add(string key, IRegionBehavior regionBehavior)
-        {
-            if (ContainsKey(key))
-            {
-                throw new ArgumentException($"The region already has a behavior '{key}'.", nameof(key));
-            }
-            _behaviors.Add(new KeyValuePair<string, IRegionBehavior>(key, regionBehavior));
-            regionBehavior.Region = _region;
-            regionBehavior.Attach();
-        }
-
-        public IEnumerator<KeyValuePair<string, IRegionBehavior>> GetEnumerator() => _behaviors.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    /// <summary>The behaviors every region gets when it joins a region manager, by key.</summary>
-    public interface IRegionBehaviorFactory : IEnumerable<string>
-    {
-        void AddIfMissing(string behaviorKey, Type behaviorType);
-        bool ContainsKey(string behaviorKey);
-        IRegionBehavior CreateFromKey(string key);
-    }
-
-    public class RegionBehaviorFactory : IRegionBehaviorFactory
-    {
-        private readonly IContainerProvider _container;
-        private readonly List<KeyValuePair<string, Type>> _types = new List<KeyValuePair<string, Type>>();
-
-        public RegionBehaviorFactory(IContainerProvider container) => _container = container;
-
-        public void AddIfMissing(string behaviorKey, Type behaviorType)
-        {
-            if (!typeof(IRegionBehavior).IsAssignableFrom(behaviorType))
-            {
-                throw new ArgumentException($"{behaviorType} is not an IRegionBehavior.", nameof(behaviorType));
-            }
-            if (!ContainsKey(behaviorKey))
-            {
-                _types.Add(new KeyValuePair<string, Type>(behaviorKey, behaviorType));
-            }
-        }
-
-        public bool ContainsKey(string behaviorKey) => _types.Any(t => t.Key == behaviorKey);
-
-        public IRegionBehavior CreateFromKey(string key) => (IRegionBehavior)_container.Resolve(_types.First(t => t.Key == key).Value);
-
-        public IEnumerator<string> GetEnumerator() => _types.Select(t => t.Key).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    public interface IRegion
-    {
-        string Name { get; set; }
-        IViewsCollection Views { get; }
-        IViewsCollection ActiveViews { get; }
-        IRegionManager RegionManager { get; set; }
-        IRegionBehaviorCollection Behaviors { get; }
-        IRegionNavigationService NavigationService { get; set; }
-        IRegionManager Add(object view);
-        IRegionManager Add(object view, string viewName);
-        void Remove(object view);
-        void Activate(object view);
-        void Deactivate(object view);
-        object GetView(string viewName);
-        void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback = null, NavigationParameters navigationParameters = null);
-        void RequestNavigate(string target, Action<NavigationResult> navigationCallback = null, NavigationParameters navigationParameters = null);
+        if (ReferenceEquals(_active, view)) Show(null);
+        if (_views.Remove(view) && _active == null) Show(_views.FirstOrDefault());
     }
 
     /// <summary>
-    /// A region with at most one active view: activating a view deactivates the others; a
-    /// deactivated view whose KeepAlive is false leaves the region; with no active view the first
-    /// view added is activated. When bound to a ContentControl its Content is the active view.
+    /// Reuses a view of the target's type that accepts the navigation, else builds the registered
+    /// view with the container and autowires its view model; tells the old active view
+    /// OnNavigatedFrom, activates the new one, tells it OnNavigatedTo. A failed navigation is
+    /// dropped (Prism reports it only to a callback, which no caller passes).
     /// </summary>
-    public class Region : IRegion
+    internal void RequestNavigate(string target)
     {
-        private readonly ViewsCollection _views = new ViewsCollection();
-        private readonly ViewsCollection _activeViews = new ViewsCollection();
-        private readonly Dictionary<string, object> _names = new Dictionary<string, object>();
-        private IRegionNavigationService _navigationService;
-        private ContentControl _host;
-
-        public Region()
+        var context = new NavigationContext(this, new Uri(target, UriKind.RelativeOrAbsolute));
+        try
         {
-            Behaviors = new RegionBehaviorCollection(this);
-            _activeViews.CollectionChanged += (sender, e) => ShowActiveView();
-        }
-
-        public Region(string name) : this() => Name = name;
-
-        public string Name { get; set; }
-        public IViewsCollection Views => _views;
-        public IViewsCollection ActiveViews => _activeViews;
-        public IRegionManager RegionManager { get; set; }
-        public IRegionBehaviorCollection Behaviors { get; }
-
-        public IRegionNavigationService NavigationService
-        {
-            get => _navigationService ?? (NavigationService = new RegionNavigationService());
-            set
-            {
-                _navigationService = value;
-                if (value != null)
-                {
-                    value.Region = this;
-                }
-            }
-        }
-
-        /// <summary>The ContentControl showing the active view; a new host takes over from the old one.</summary>
-        internal ContentControl Host
-        {
-            get => _host;
-            set
-            {
-                if (_host != null && _host != value)
-                {
-                    _host.Content = null;
-                }
-                _host = value;
-                ShowActiveView();
-            }
-        }
-
-        private void ShowActiveView()
-        {
-            if (_host != null)
-            {
-                _host.Content = _activeViews.FirstOrDefault();
-            }
-        }
-
-        public IRegionManager Add(object view) => Add(view, null);
-
-        public IRegionManager Add(object view, string viewName)
-        {
-            if (view == null)
-            {
-                throw new ArgumentNullException(nameof(view));
-            }
-            if (viewName != null)
-            {
-                if (_names.ContainsKey(viewName))
-                {
-                    throw new InvalidOperationException($"Region '{Name}' already has a view named '{viewName}'.");
-                }
-                _names[viewName] = view;
-            }
-            _views.Add(view);
-            if (_activeViews.Count == 0)
-            {
-                Activate(view);
-            }
-            return RegionManager;
-        }
-
-        public void Remove(object view)
-        {
-            if (!_views.Contains(view))
-            {
-                return;
-            }
-            _activeViews.Remove(view);
-            foreach (string name in _names.Where(n => ReferenceEquals(n.Value, view)).Select(n => n.Key).ToList())
-            {
-                _names.Remove(name);
-            }
-            _views.Remove(view);
-            if (_activeViews.Count == 0 && _views.Count > 0)
-            {
-                Activate(_views[0]);
-            }
-        }
-
-        public void Activate(object view)
-        {
-            if (!_views.Contains(view))
-            {
-                throw new ArgumentException($"The view is not in region '{Name}'.", nameof(view));
-            }
-            if (_activeViews.Contains(view))
-            {
-                return;
-            }
-            _activeViews.Add(view);
-            foreach (object other in _activeViews.Where(v => !ReferenceEquals(v, view)).ToList())
-            {
-                Deactivate(other);
-            }
-        }
-
-        public void Deactivate(object view)
-        {
-            if (!_activeViews.Remove(view))
-            {
-                return;
-            }
+            object view = FindOrCreateView(target, context);
+            object old = _active;
+            if (old != null) ForEach<INavigationAware>(old, aware => aware.OnNavigatedFrom(context));
+            if (!_views.Contains(view)) _views.Add(view);
+            Show(view);
             bool keepAlive = true;
-            RegionNavigationService.ForEach<IRegionMemberLifetime>(view, lifetime => keepAlive &= lifetime.KeepAlive);
-            if (!keepAlive)
-            {
-                Remove(view);
-            }
+            if (old != null && !ReferenceEquals(old, view)) ForEach<IRegionMemberLifetime>(old, lifetime => keepAlive &= lifetime.KeepAlive);
+            if (!keepAlive) Remove(old);
+            ForEach<INavigationAware>(view, aware => aware.OnNavigatedTo(context));
         }
-
-        public object GetView(string viewName) => _names.TryGetValue(viewName, out object view) ? view : null;
-
-        public void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback = null, NavigationParameters navigationParameters = null)
-            => NavigationService.RequestNavigate(target, navigationCallback, navigationParameters);
-
-        public void RequestNavigate(string target, Action<NavigationResult> navigationCallback = null, NavigationParameters navigationParameters = null)
-            => RequestNavigate(new Uri(target, UriKind.RelativeOrAbsolute), navigationCallback, navigationParameters);
+        catch (Exception)
+        {
+        }
     }
 
-    public interface IRegionCollection : IEnumerable<IRegion>, INotifyCollectionChanged
+    private object FindOrCreateView(string name, NavigationContext context)
     {
-        IRegion this[string regionName] { get; }
-        void Add(IRegion region);
-        bool Remove(string regionName);
-        bool ContainsRegionWithName(string regionName);
+        IContainerExtension container = ContainerLocator.Current;
+        Type registered = (container as ContainerExtension)?.GetNavigationTarget(name);
+        foreach (object candidate in _views.ToList())
+        {
+            Type type = candidate.GetType();
+            if (type != registered && type.Name != name && type.FullName != name) continue;
+            bool accepted = true;
+            ForEach<INavigationAware>(candidate, aware => accepted &= aware.IsNavigationTarget(context));
+            if (accepted) return candidate;
+        }
+        if (registered == null) throw new InvalidOperationException($"No view is registered for navigation as '{name}'.");
+        object view = container.Resolve(typeof(object), name);
+        ViewModelLocationProvider.AutoWireIfNeeded(view);
+        return view;
     }
 
-    internal sealed class RegionCollection : IRegionCollection
+    /// <summary>Runs the action on the view and on its own (not inherited) DataContext when they are a T.</summary>
+    private static void ForEach<T>(object view, Action<T> action)
     {
-        private readonly RegionManager _manager;
-        private readonly List<IRegion> _regions = new List<IRegion>();
+        if (view is T onView) action(onView);
+        if (view is StyledElement element && element.IsSet(StyledElement.DataContextProperty)
+            && element.DataContext is T onViewModel && !ReferenceEquals(element.DataContext, view)) action(onViewModel);
+    }
+}
 
-        public RegionCollection(RegionManager manager) => _manager = manager;
+public interface IRegionManager
+{
+    IReadOnlyDictionary<string, IRegion> Regions { get; }
+    void RequestNavigate(string regionName, string source);
+}
 
-        public event NotifyCollectionChangedEventHandler CollectionChanged;
+/// <summary>
+/// A ContentControl whose RegionName is set becomes a region of the container's region manager.
+/// Navigation to a region that does not exist yet waits until the region is made.
+/// </summary>
+public class RegionManager(IRegionBehaviorFactory behaviorFactory) : IRegionManager
+{
+    public static readonly AttachedProperty<string> RegionNameProperty =
+        AvaloniaProperty.RegisterAttached<AvaloniaObject, string>("RegionName", typeof(RegionManager));
 
-        public IRegion this[string regionName] => _regions.FirstOrDefault(r => r.Name == regionName)
-            ?? throw new KeyNotFoundException($"The region manager does not contain the region '{regionName}'.");
+    private readonly Dictionary<string, IRegion> _regions = new();
+    private readonly List<(string Region, string Target)> _pending = new();
 
-        public bool ContainsRegionWithName(string regionName) => _regions.Any(r => r.Name == regionName);
+    static RegionManager() => RegionNameProperty.Changed.AddClassHandler<ContentControl, string>((host, e) =>
+    {
+        IContainerExtension container = ContainerLocator.Current;
+        string name = GetRegionName(host);
+        if (!string.IsNullOrEmpty(name) && container != null && container.IsRegistered<IRegionManager>())
+            ((RegionManager)container.Resolve<IRegionManager>()).SetHost(name, host);
+    });
 
-        /// <summary>Adds the region, gives it the factory's behaviors, then its registered views and waiting navigations.</summary>
-        public void Add(IRegion region)
+    public static string GetRegionName(AvaloniaObject target) => target.GetValue(RegionNameProperty);
+    public static void SetRegionName(AvaloniaObject target, string value) => target.SetValue(RegionNameProperty, value);
+
+    public IReadOnlyDictionary<string, IRegion> Regions => _regions;
+
+    /// <summary>Makes the region on its first host (with the factory's behaviors, then the waiting navigations); a later host takes it over.</summary>
+    private void SetHost(string name, ContentControl host)
+    {
+        if (_regions.TryGetValue(name, out IRegion existing))
         {
-            if (string.IsNullOrEmpty(region.Name) || ContainsRegionWithName(region.Name))
-            {
-                throw new ArgumentException($"A region needs a name not yet used ('{region.Name}').", nameof(region));
-            }
-            region.RegionManager = _manager;
-            _manager.AttachBehaviors(region);
-            _regions.Add(region);
-            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, region));
+            ((Region)existing).Host = host;
+            return;
         }
-
-        public bool Remove(string regionName)
-        {
-            IRegion region = _regions.FirstOrDefault(r => r.Name == regionName);
-            if (region == null)
-            {
-                return false;
-            }
-            _regions.Remove(region);
-            region.RegionManager = null;
-            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, region));
-            return true;
-        }
-
-        public IEnumerator<IRegion> GetEnumerator() => _regions.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        var region = new Region { Host = host };
+        foreach (RegionBehavior behavior in behaviorFactory.CreateAll()) behavior.Attach(region);
+        _regions[name] = region;
+        List<string> waiting = _pending.Where(p => p.Region == name).Select(p => p.Target).ToList();
+        _pending.RemoveAll(p => p.Region == name);
+        waiting.ForEach(region.RequestNavigate);
     }
 
-    public interface IRegionManager
+    public void RequestNavigate(string regionName, string source)
     {
-        IRegionCollection Regions { get; }
-        void RequestNavigate(string regionName, Uri source, Action<NavigationResult> navigationCallback = null, NavigationParameters navigationParameters = null);
-        void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback = null, NavigationParameters navigationParameters = null);
-        void RequestNavigate(string regionName, Uri source, NavigationParameters navigationParameters);
-        void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters);
-        IRegionManager RegisterViewWithRegion(string regionName, Type viewType);
-    }
-
-    /// <summary>
-    /// Navigation to a region that does not exist yet waits until the region is added (for
-    /// instance when a ContentControl with RegionName joins the UI).
-    /// </summary>
-    public class RegionManager : IRegionManager
-    {
-        public static readonly AttachedProperty<string> RegionNameProperty =
-            AvaloniaProperty.RegisterAttached<AvaloniaObject, string>("RegionName", typeof(RegionManager));
-
-        public static readonly AttachedProperty<IRegionManager> RegionManagerProperty =
-            AvaloniaProperty.RegisterAttached<AvaloniaObject, IRegionManager>("RegionManager", typeof(RegionManager));
-
-        private static readonly List<ContentControl> _pendingHosts = new List<ContentControl>();
-
-        private readonly IRegionBehaviorFactory _behaviorFactory;
-        private readonly Dictionary<string, List<Action<IRegion>>> _pending = new Dictionary<string, List<Action<IRegion>>>();
-        private readonly Dictionary<string, List<Type>> _registeredViews = new Dictionary<string, List<Type>>();
-
-        static RegionManager()
-        {
-            RegionNameProperty.Changed.AddClassHandler<ContentControl, string>((host, e) => OnRegionNameChanged(host));
-        }
-
-        public RegionManager()
-        {
-            Regions = new RegionCollection(this);
-            Regions.CollectionChanged += OnRegionsChanged;
-        }
-
-        public RegionManager(IRegionBehaviorFactory behaviorFactory) : this() => _behaviorFactory = behaviorFactory;
-
-        public IRegionCollection Regions { get; }
-
-        public static string GetRegionName(AvaloniaObject target) => target.GetValue(RegionNameProperty);
-        public static void SetRegionName(AvaloniaObject target, string value) => target.SetValue(RegionNameProperty, value);
-        public static IRegionManager GetRegionManager(AvaloniaObject target) => target.GetValue(RegionManagerProperty);
-        public static void SetRegionManager(AvaloniaObject target, IRegionManager value) => target.SetValue(RegionManagerProperty, value);
-
-        /// <summary>Creates the regions of every ContentControl whose RegionName is set but whose region is not made yet.</summary>
-        public static void UpdateRegions()
-        {
-            foreach (ContentControl host in _pendingHosts.ToList())
-            {
-                TryCreateRegion(host);
-            }
-        }
-
-        private static void OnRegionNameChanged(ContentControl host)
-        {
-            if (((ILogical)host).IsAttachedToLogicalTree && TryCreateRegion(host))
-            {
-                return;
-            }
-            if (!_pendingHosts.Contains(host))
-            {
-                _pendingHosts.Add(host);
-                host.AttachedToLogicalTree += OnHostAttached;
-            }
-        }
-
-        private static void OnHostAttached(object sender, LogicalTreeAttachmentEventArgs e) => TryCreateRegion((ContentControl)sender);
-
-        private static bool TryCreateRegion(ContentControl host)
-        {
-            string name = GetRegionName(host);
-            IRegionManager manager = FindRegionManager(host);
-            if (string.IsNullOrEmpty(name) || manager == null)
-            {
-                return false;
-            }
-            _pendingHosts.Remove(host);
-            host.AttachedToLogicalTree -= OnHostAttached;
-            if (!manager.Regions.ContainsRegionWithName(name))
-            {
-                manager.Regions.Add(new Region(name) { Host = host });
-            }
-            else if (manager.Regions[name] is Region existing)
-            {
-                existing.Host = host;
-            }
-            return true;
-        }
-
-        /// <summary>The manager set on the host or an ancestor, else the container's.</summary>
-        private static IRegionManager FindRegionManager(ContentControl host)
-        {
-            foreach (ILogical logical in host.GetSelfAndLogicalAncestors())
-            {
-                if (logical is AvaloniaObject o && GetRegionManager(o) is IRegionManager manager)
-                {
-                    return manager;
-                }
-            }
-            IContainerExtension container = ContainerLocator.Current;
-            return container != null && container.IsRegistered<IRegionManager>() ? container.Resolve<IRegionManager>() : null;
-        }
-
-        public void RequestNavigate(string regionName, Uri source, Action<NavigationResult> navigationCallback = null, NavigationParameters navigationParameters = null)
-            => WhenRegionExists(regionName, region => region.RequestNavigate(source, navigationCallback, navigationParameters));
-
-        public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback = null, NavigationParameters navigationParameters = null)
-            => RequestNavigate(regionName, new Uri(source, UriKind.RelativeOrAbsolute), navigationCallback, navigationParameters);
-
-        public void RequestNavigate(string regionName, Uri source, NavigationParameters navigationParameters)
-            => RequestNavigate(regionName, source, null, navigationParameters);
-
-        public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters)
-            => RequestNavigate(regionName, source, null, navigationParameters);
-
-        /// <summary>The view (built with the container, view model autowired) is added to the region now or when it appears.</summary>
-        public IRegionManager RegisterViewWithRegion(string regionName, Type viewType)
-        {
-            if (!_registeredViews.TryGetValue(regionName, out List<Type> types))
-            {
-                _registeredViews[regionName] = types = new List<Type>();
-            }
-            types.Add(viewType);
-            if (Regions.ContainsRegionWithName(regionName))
-            {
-                AddView(Regions[regionName], viewType);
-            }
-            return this;
-        }
-
-        private static void AddView(IRegion region, Type viewType)
-        {
-            IContainerExtension container = ContainerLocator.Current;
-            object view = container != null ? container.Resolve(viewType) : Activator.CreateInstance(viewType);
-            ViewModelLocationProvider.AutoWireIfNeeded(view);
-            region.Add(view);
-        }
-
-        private void WhenRegionExists(string regionName, Action<IRegion> action)
-        {
-            if (Regions.ContainsRegionWithName(regionName))
-            {
-                action(Regions[regionName]);
-                return;
-            }
-            if (!_pending.TryGetValue(regionName, out List<Action<IRegion>> actions))
-            {
-                _pending[regionName] = actions = new List<Action<IRegion>>();
-            }
-            actions.Add(action);
-        }
-
-        internal void AttachBehaviors(IRegion region)
-        {
-            foreach (string key in _behaviorFactory ?? Enumerable.Empty<string>())
-            {
-                if (!region.Behaviors.ContainsKey(key))
-                {
-                    region.Behaviors.Add(key, _behaviorFactory.CreateFromKey(key));
-                }
-            }
-        }
-
-        private void OnRegionsChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            foreach (IRegion region in e.NewItems?.Cast<IRegion>() ?? Enumerable.Empty<IRegion>())
-            {
-                if (_registeredViews.TryGetValue(region.Name, out List<Type> types))
-                {
-                    types.ForEach(type => AddView(region, type));
-                }
-                if (_pending.TryGetValue(region.Name, out List<Action<IRegion>> actions))
-                {
-                    _pending.Remove(region.Name);
-                    actions.ForEach(action => action(region));
-                }
-            }
-        }
+        if (_regions.TryGetValue(regionName, out IRegion region)) ((Region)region).RequestNavigate(source);
+        else _pending.Add((regionName, source));
     }
 }

@@ -69,10 +69,11 @@ class Handler(BaseHTTPRequestHandler):
     def mail(self, body):
         try:
             request = json.loads(body)
-            message = request["message"]
+            # Graph action parameters are case-insensitive; the Graph SDK writes "Message".
+            message = next(v for k, v in request.items() if k.lower() == "message")
             attachments = message.get("attachments") or []
             files = [(os.path.basename(a["name"]) or "attachment", base64.b64decode(a["contentBytes"])) for a in attachments]
-        except (ValueError, KeyError, TypeError, AttributeError) as e:
+        except (ValueError, KeyError, TypeError, AttributeError, StopIteration) as e:
             return self.answer(400, json.dumps({"error": "bad_request", "error_description": str(e)}).encode())
         folder = os.path.join(self.server.mail, time.strftime("%Y%m%d-%H%M%S-") + uuid.uuid4().hex[:8])
         os.makedirs(folder)

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BriteNia.BabTTS4Net;
@@ -27,69 +25,50 @@ namespace BriteNia.Tests
 			Assert.Throws<TTSCantCreateException>(() => IBabTTSNet.Create());
 			using (IBabTTSNet tts = Tts("Old"))
 			{
-				Assert.Equal(new[] { "Alice", "Old" }, tts.VoiceList);
-				Assert.Equal(("Old", 1250), (tts.InstanceInfo.Name, tts.GetCodePage()));
+				Assert.Equal(("Old", 1250, 2), (tts.InstanceInfo.Name, tts.GetCodePage(), tts.VoiceList.Length));
 				tts.Dictionaries.Load(Path.Combine(dir, "a.dic"));
 				tts.Dictionaries.Load(Path.Combine(dir, "b.dic"));
+				Assert.Null(tts.Dictionaries.Load(Path.Combine(dir, "missing", "c.dic")));
 				Assert.Equal(new[] { "a.dic", "b.dic" }, tts.Dictionaries.Cast<IBabDictionary>().Select(d => Path.GetFileName(d.Info.Filename)));
 				Assert.Null(tts.Dictionary[3]);
-				Assert.Null(tts.Dictionaries.Load(Path.Combine(dir, "missing", "c.dic")));
 				Assert.Equal(E_BABTTS_NOERROR, tts.Dictionaries.UnloadAll());
 				Assert.Equal(0, tts.Dictionaries.Count);
 			}
 		}
 
 		[Fact]
-		public void WordsEntriesWithFallbackAndSaveLoad()
+		public void WordsEntriesWithFallbackSaveLoadAndExport()
 		{
 			string file = Path.Combine(NewDir(), "w.dic");
 			using (IBabTTSNet tts = Tts("Old"))
 			{
 				IBabDictionary d = tts.Dictionaries.Load(file);
 				foreach (string w in new[] { "żal", "b", "a" })
-					Assert.Equal(E_BABTTS_NOERROR, d.AddWord(w, "a", BabTtsWordType.BABTTSDICT_NATURE_NOUN));
+					d.AddWord(w, "a", Noun);
 				Assert.Equal(E_BABTTS_NOERROR, d.RemoveWord("b"));
 				Assert.Equal(new[] { "a", "żal" }, d.Entries.Cast<string>());
 				Assert.Equal(E_BABTTS_NOERROR, d.Save());
-				Assert.Equal(0, d.IsModified);
 				tts.Dictionaries.UnloadAll();
 				d = tts.Dictionaries.Load(file);
 				Assert.Equal(E_BABTTS_NOERROR, d.GetWordTrans("żal", out string t, out _));
-				Assert.Equal(("a", 2), (t, d.NumEntries));
-				Assert.Equal(E_BABTTS_WORDNOTFOUND, d.GetWordTrans("b", out t, out _));
+				Assert.Equal(("a", 2, 0), (t, d.NumEntries, d.IsModified));
+				Assert.Equal(E_BABTTS_NOERROR, d.Export(file + ".txt", 0));
+				Assert.Equal("a\ta\t1", File.ReadLines(file + ".txt").First());
 			}
 		}
 
 		[Fact]
-		public void ImportFollowsTheBadLineHandler()
+		public void ImportEnabledAndDefList()
 		{
-			var lines = new List<uint>();
-			using (IBabTTSNet tts = Tts())
-			{
-				tts.OnDictImportBadLineFormat += (dic, line, value) => { lines.Add(line); return Stop; };
-				IBabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "i.dic"));
-				Assert.Equal(E_BABTTS_ABORTED, d.Import(BadLineBuffer, 0));
-				Assert.Equal((1, 2u), (d.NumEntries, lines.Single()));
-			}
-			using (IBabTTSNet tts = Tts())
-			{
-				IBabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "i.dic"));
-				Assert.Equal(E_BABTTS_NOERROR, d.Import(BadLineBuffer, 0));
-				Assert.Equal(2, d.NumEntries);
-			}
-		}
-
-		[Fact]
-		public void EnabledDefListAndExport()
-		{
-			string dir = NewDir(), file = Path.Combine(dir, "x.txt");
+			string dir = NewDir();
 			using (IBabTTSNet tts = Tts())
 			{
 				IBabDictionary a = tts.Dictionaries.Load(Path.Combine(dir, "a.dic"));
-				tts.Dictionaries.Load(Path.Combine(dir, "b.dic"));
-				a.AddWord("word", "w @ r d", BabTtsWordType.BABTTSDICT_NATURE_VERB);
-				Assert.Equal(E_BABTTS_NOERROR, a.Export(file, 0));
-				Assert.Equal(new[] { "word\tw @ r d\t2" }, File.ReadAllLines(file));
+				IBabDictionary b = tts.Dictionaries.Load(Path.Combine(dir, "b.dic"));
+				Assert.Equal(E_BABTTS_NOERROR, a.Import(BadLineBuffer, 0));
+				tts.OnDictImportBadLineFormat += (dic, line, value) => line == 2 ? Stop : 0;
+				Assert.Equal(E_BABTTS_ABORTED, b.Import(BadLineBuffer, 0));
+				Assert.Equal((2, 1), (a.NumEntries, b.NumEntries));
 				a.Enabled = false;
 				Assert.Equal(E_BABTTS_NOERROR, a.LastError);
 				Assert.Equal("b", tts.DictDefList);

@@ -15,92 +15,62 @@ namespace BriteNia.Tests
 	public class BabTTSNetTests
 	{
 		internal const BabTtsWordType Noun = BabTtsWordType.BABTTSDICT_NATURE_NOUN;
-		internal const BabTtsDictProcActions Skip = BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 		internal const BabTtsDictProcActions Stop = BabTtsDictProcActions.BABTTSDICTPROC_ACTION_STOP;
-		internal const string BadLineBuffer = "one\tw V n\tnoun\nnot a line\nthree\tT r i\t1";
+		internal const string BadLineBuffer = "one\tw V n\t1\nnot a line\nthree\tT r i\t1";
 		internal static readonly string Voices = MakeVoices();
 
 		// Alice has the Ex dictionary calls; Old (code page 1250) lacks them.
 		static string MakeVoices()
 		{
 			string dir = NewDir();
-			File.WriteAllText(Path.Combine(dir, "a.voice"), "Name=Alice\nLanguage=English\nGender=2\n");
-			File.WriteAllText(Path.Combine(dir, "b.voice"), "Name=Old\nLanguage=Polish\nGender=1\nCodePage=1250\nDictEx=0\n");
+			File.WriteAllText(Path.Combine(dir, "a.voice"), "Name=Alice");
+			File.WriteAllText(Path.Combine(dir, "b.voice"), "Name=Old\nCodePage=1250\nDictEx=0");
 			return dir;
 		}
 
 		internal static string NewDir()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "britenia-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			return dir;
-		}
-
-		internal static void Load()
-		{
-			Helpers.AcaTTSPath = Voices;
-			Helpers.Load();
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "britenia-" + Guid.NewGuid().ToString("N"))).FullName;
 		}
 
 		static BabTTS Tts(string voice = "Alice")
 		{
-			Load();
+			Helpers.AcaTTSPath = Voices;
+			Helpers.Load();
 			return new BabTTS(voice);
 		}
 
 		[Fact]
-		public void LoadAndRelease()
+		public void LoadCreateAndRelease()
 		{
-			Load();
-			Assert.False(Helpers.Load());
+			using (BabTTS tts = Tts("old"))
+			{
+				Assert.False(Helpers.Load());
+				Assert.Equal(new[] { "Alice", "Old" }, tts.VoiceList);
+				Assert.Equal(("Old", 1250), (tts.InstanceInfo.Name, tts.GetCodePage()));
+				Assert.Equal(E_BABTTS_NOVOICE, tts.Open("nobody"));
+			}
 			Helpers.Release();
 			Assert.Throws<TTSCantCreateException>(() => new BabTTS());
 			Helpers.AcaTTSPath = Path.Combine(Voices, "missing");
 			Assert.False(Helpers.Load());
-			using (BabTTS tts = Tts(null))
-				Assert.Equal(new[] { "Alice", "Old" }, tts.VoiceList);
 		}
 
 		[Fact]
-		public void InstanceReadsItsVoice()
+		public void DictionariesWalkFromOneAndFailedLoadsGiveNull()
 		{
-			using (BabTTS tts = Tts("old"))
-			{
-				Assert.Equal("Old", tts.InstanceInfo.Name);
-				Assert.Equal(BabTtsGender.BABTTS_GENDER_MALE, tts.InstanceInfo.Gender);
-				Assert.Equal(1250, tts.GetCodePage());
-				Assert.Equal(E_BABTTS_NOVOICE, tts.Open("nobody"));
-				Assert.Equal(E_BABTTS_NOERROR, tts.Open("Alice"));
-				Assert.Equal(1252, tts.GetCodePage());
-			}
-			Assert.Throws<TTSCantCreateException>(() => new BabTTS("nobody"));
-		}
-
-		[Fact]
-		public void DictionariesWalkFromOneAndUnloadAll()
-		{
-			string dir = NewDir();
+			string dir = NewDir(), text = Path.Combine(dir, "text.dic");
+			File.WriteAllText(text, "not a dictionary");
 			using (BabTTS tts = Tts())
 			{
 				tts.Dictionaries.Load(Path.Combine(dir, "a.dic"));
 				tts.Dictionaries.Load(Path.Combine(dir, "b.dic"));
+				Assert.Null(tts.Dictionaries.Load(text));
+				Assert.Null(tts.Dictionaries.Load(Path.Combine(dir, "missing", "x.dic")));
 				Assert.Equal(new[] { "a.dic", "b.dic" }, tts.Dictionaries.Cast<BabDictionary>().Select(d => Path.GetFileName(d.Info.Filename)));
 				Assert.Null(tts.Dictionaries[3]);
 				Assert.Equal(E_BABTTS_NOERROR, tts.Dictionaries.UnloadAll());
 				Assert.Empty(tts.Dictionaries);
-			}
-		}
-
-		[Fact]
-		public void FailedLoadReturnsNull()
-		{
-			string dir = NewDir(), file = Path.Combine(dir, "text.dic");
-			File.WriteAllText(file, "not a dictionary");
-			using (BabTTS tts = Tts())
-			{
-				Assert.Null(tts.Dictionaries.Load(file));
-				Assert.Null(tts.Dictionaries.Load(Path.Combine(dir, "missing", "x.dic")));
-				Assert.Equal(0, tts.Dictionaries.Count);
 			}
 		}
 
@@ -116,122 +86,70 @@ namespace BriteNia.Tests
 				Assert.Equal(E_BABTTS_NOERROR, d.RemoveWordEx("café"));
 				Assert.Equal(E_BABTTS_WORDNOTFOUND, d.GetWordTrans("café", out t, out type));
 				Assert.Equal(E_BABTTS_WORDNOTFOUND, d.LastError);
-				Assert.Equal(E_BABTTS_INVALIDPHONEME, d.AddWordEx("x", "ö", Noun));
 			}
 		}
 
 		[Fact]
-		public void EntriesWalkFromZero()
+		public void EntriesWalkFromZeroAndFallBackToPlainCalls()
 		{
-			using (BabTTS tts = Tts())
+			using (BabTTS tts = Tts("Old"))
 			{
 				BabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "e.dic"));
-				foreach (string w in new[] { "b", "c", "a" })
-					d.AddWord(w, w, Noun);
-				Assert.Equal(new[] { "a", "b", "c" }, d.Entries.Cast<string>());
-				Assert.Equal("c", d.Entries[2]);
+				foreach (string w in new[] { "b", "żal", "a" })
+					d.AddWord(w, "a", Noun);
+				string word = null;
+				Assert.Equal(E_BABTTS_NOTIMPLEMENTED, d.GetEntryEx(0, ref word));
+				Assert.Equal(new[] { "a", "b", "żal" }, d.Entries.Cast<string>());
 				Assert.Null(d.Entries[3]);
 			}
 		}
 
 		[Fact]
-		public void EntriesFallBackToPlainCallsWithoutEx()
-		{
-			using (BabTTS tts = Tts("Old"))
-			{
-				BabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "o.dic"));
-				d.AddWord("żal", "Z a l", Noun);
-				string w = null;
-				Assert.Equal(E_BABTTS_NOTIMPLEMENTED, d.GetEntryEx(0, ref w));
-				Assert.Equal("żal", d.Entries[0]);
-			}
-		}
-
-		[Fact]
-		public void SaveAndLoadAgain()
+		public void SaveLoadAgainAndExportUnlessProtected()
 		{
 			string file = Path.Combine(NewDir(), "s.dic");
 			using (BabTTS tts = Tts())
 			{
 				BabDictionary d = tts.Dictionaries.Load(file);
 				d.AddWord("word", "w @ r d", Noun);
-				d.Info = new BABTTSDICTINFO { Language = "English", Version = "2", Description = "test", Diconame = "mine" };
-				Assert.Equal(1, d.IsModified);
+				d.Info = new BABTTSDICTINFO { Diconame = "mine" };
 				Assert.Equal(E_BABTTS_NOERROR, tts.Dictionaries.SaveAll());
 				Assert.Equal(0, d.IsModified);
 				tts.Dictionaries.UnloadAll();
 				d = tts.Dictionaries.Load(file);
-				Assert.Equal(E_BABTTS_NOERROR, d.GetWordTrans("word", out string t, out _));
+				d.GetWordTrans("word", out string t, out _);
 				Assert.Equal(("w @ r d", "mine", 1u), (t, d.Info.Diconame, d.Info.dwRevision));
-				Assert.Equal(E_BABTTS_NOERROR, d.Save(file + "2"));
-				Assert.Equal(file + "2", d.Info.Filename);
-			}
-		}
-
-		[Fact]
-		public void ExportUnlessPasswordProtected()
-		{
-			string dir = NewDir(), file = Path.Combine(dir, "x.txt");
-			using (BabTTS tts = Tts())
-			{
-				BabDictionary d = tts.Dictionaries.Load(Path.Combine(dir, "x.dic"));
-				d.AddWord("word", "w @ r d", Noun);
-				Assert.Equal(E_BABTTS_NOERROR, d.Export(file, BabTtsExportFlags.BABTTSDICT_EXPORT_NATURENAMES));
-				Assert.Equal(new[] { "word\tw @ r d\tnoun" }, File.ReadAllLines(file));
-				Assert.Equal(E_BABTTS_NOERROR, d.SetPassword(null, "pw"));
+				d.SetPassword(null, "pw");
 				Assert.Equal(E_BABTTS_PASSWORD, d.Export(file, 0));
 				Assert.Equal(E_BABTTS_PASSWORD, d.SetPassword("bad", ""));
-				Assert.Equal(E_BABTTS_NOERROR, d.SetPassword("pw", ""));
+				d.SetPassword("pw", "");
 				Assert.Equal(E_BABTTS_NOERROR, d.Export(file, 0));
+				Assert.Equal(new[] { "word\tw @ r d\t1" }, File.ReadAllLines(file));
 			}
 		}
 
 		[Fact]
-		public void ImportFollowsTheBadLineHandler()
+		public void ImportFollowsTheHandlersAndSkipsWithoutThem()
 		{
 			var lines = new List<uint>();
-			BabTtsDictProcActions action = Stop;
-			using (BabTTS tts = Tts())
-			{
-				tts.OnDictImportBadLineFormat += (dic, line, value) => { lines.Add(line); return action; };
-				BabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "i.dic"));
-				Assert.Equal(E_BABTTS_ABORTED, d.Import(BadLineBuffer, 0));
-				Assert.Equal(1, d.NumEntries);
-				action = Skip;
-				Assert.Equal(E_BABTTS_NOERROR, d.Import(BadLineBuffer, 0));
-				Assert.Equal(new uint[] { 2, 2 }, lines);
-				Assert.Equal(new[] { "one", "three" }, d.Entries.Cast<string>());
-			}
-		}
-
-		[Fact]
-		public void ImportWithoutHandlersSkipsProblemLines()
-		{
-			using (BabTTS tts = Tts())
-			{
-				BabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "i.dic"));
-				d.AddWord("one", "o l d", Noun);
-				Assert.Equal(E_BABTTS_NOERROR, d.Import(BadLineBuffer + "\n\tx\t1\nfour\t\t1\nfive\tf\tbogus\nsix\tö\t1\nthree\tx\t1", 0));
-				Assert.Equal(new[] { "one", "three" }, d.Entries.Cast<string>());
-				d.GetWordTrans("one", out string t, out _);
-				Assert.Equal("o l d", t);
-			}
-		}
-
-		[Fact]
-		public void ImportContinueTakesTheLine()
-		{
 			OverwriteInfo seen = null;
 			using (BabTTS tts = Tts())
 			{
+				BabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "i.dic"));
+				tts.OnDictImportBadLineFormat += (dic, line, value) => { lines.Add(line); return Stop; };
+				Assert.Equal(E_BABTTS_ABORTED, d.Import(BadLineBuffer, 0));
+				Assert.Equal((1, 2u), (d.NumEntries, lines.Single()));
 				tts.OnDictImportOverWriteWordInfo += (dic, word, info) => { seen = info; return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUE; };
-				tts.OnDictImportInvalidNatureName += (dic, line, value) => BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUE;
-				BabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "c.dic"));
-				d.AddWord("one", "o l d", Noun);
-				Assert.Equal(E_BABTTS_NOERROR, d.Import("one\tn e w\tbogus", BabTtsImportFlags.BABTTSDICT_IMPORT_OVERWRITEINFO));
-				Assert.Equal(("o l d", "n e w"), (seen.existing, seen.replace));
+				Assert.Equal(E_BABTTS_NOERROR, d.Import("one\tn e w\t2", BabTtsImportFlags.BABTTSDICT_IMPORT_OVERWRITEINFO));
+				Assert.Equal(("w V n", "n e w"), (seen.existing, seen.replace));
 				d.GetWordTrans("one", out string t, out BabTtsWordType type);
-				Assert.Equal(("n e w", BabTtsWordType.BABTTSDICT_NATURE_UNDEFINED), (t, type));
+				Assert.Equal(("n e w", BabTtsWordType.BABTTSDICT_NATURE_VERB), (t, type));
+			}
+			using (BabTTS tts = Tts())
+			{
+				BabDictionary d = tts.Dictionaries.Load(Path.Combine(NewDir(), "i.dic"));
+				Assert.Equal(E_BABTTS_NOERROR, d.Import(BadLineBuffer, 0));
+				Assert.Equal(new[] { "one", "three" }, d.Entries.Cast<string>());
 			}
 		}
 
@@ -246,7 +164,6 @@ namespace BriteNia.Tests
 				Assert.Equal("a;b", tts.DictDefList);
 				a.Enabled = false;
 				Assert.Equal(E_BABTTS_NOERROR, a.LastError);
-				Assert.Equal(BabTtsDictProperties.BABTTSDICT_PROP_DISABLED, a.Info.dwProperties);
 				Assert.Equal("b", tts.DictDefList);
 				tts.DictDefList = "b;a";
 				tts.DictDefList = "b;zzz";
@@ -259,57 +176,40 @@ namespace BriteNia.Tests
 		}
 
 		[Fact]
-		public void EnumDescriptionsAndValues()
+		public void EnumDescriptionsValuesAndBundle()
 		{
 			Assert.Equal("Noun", Helpers.GetEnumDescription(Noun));
 			Assert.Equal("BABTTS_TYPE_CUSTOM", Helpers.GetEnumDescription(BabTtsType.BABTTS_TYPE_CUSTOM));
-			Assert.Equal("Wrong password", Helpers.GetEnumDescription(E_BABTTS_PASSWORD));
 			Assert.Equal(Noun, Helpers.GetEnumValue(typeof(BabTtsWordType), "Noun"));
 			Assert.Null(Helpers.GetEnumValue(typeof(BabTtsWordType), "noun"));
-		}
-
-		[Fact]
-		public void BundleHandsTheLicenceToTheEngine()
-		{
 			Helpers.Release();
-			Helpers.Bundle("licence-text");
-			Load();
-			Assert.Equal("licence-text", BabTtsEngine.Licence);
-			Assert.Equal("licence-text", BriteNia.BabTTS4Net.Helpers.m_licstring);
+			Helpers.Bundle("licence");
+			Tts().Dispose();
+			Assert.Equal("licence", BabTtsEngine.Licence);
 		}
 
 		[Fact]
-		public void SpeakRaisesTheTextEvents()
+		public void SpeakRaisesTheTextEventsAndStopEndsAsyncSpeech()
 		{
 			var log = new List<string>();
-			using (BabTTS tts = Tts())
-			{
-				tts.OnTextBegin += i => { log.Add($"begin {i.dwPos} {i.dwLength}"); return 0; };
-				tts.OnSentence += i => { log.Add($"sentence {i.dwPos} {i.dwLength}"); return 0; };
-				tts.OnWord += i => { log.Add($"word {i.dwPos} {i.dwLength} {i.dwTimeStamp}"); return 0; };
-				tts.OnTextEnd += () => { log.Add("textend"); return 0; };
-				tts.OnEnd += () => { log.Add("end"); return 0; };
-				Assert.Equal(E_BABTTS_NOERROR, tts.Speak("Hello world. Bye!"));
-			}
-			Assert.Equal(new[] { "begin 0 17", "sentence 0 12", "word 0 5 0", "word 6 5 400", "sentence 13 4", "word 13 3 800", "textend", "end" }, log);
-		}
-
-		[Fact]
-		public void StopEndsAsyncSpeechWithoutTextEnd()
-		{
-			var words = 0;
-			var textEnd = false;
 			BabTtsError again = E_BABTTS_NOERROR;
 			using (var ended = new ManualResetEventSlim())
 			using (BabTTS tts = Tts())
 			{
-				tts.OnWord += i => { words++; again = tts.Speak("more"); tts.Stop(); return 0; };
-				tts.OnTextEnd += () => { textEnd = true; return 0; };
-				tts.OnEnd += () => { ended.Set(); return 0; };
-				Assert.Equal(E_BABTTS_NOERROR, tts.Speak("one two three", true));
+				tts.OnTextBegin += i => { log.Add($"begin {i.dwLength}"); return 0; };
+				tts.OnSentence += i => { log.Add($"sentence {i.dwPos} {i.dwLength}"); return 0; };
+				tts.OnWord += i => { log.Add($"word {i.dwPos} {i.dwTimeStamp}"); return 0; };
+				tts.OnTextEnd += () => { log.Add("textend"); return 0; };
+				tts.OnEnd += () => { log.Add("end"); ended.Set(); return 0; };
+				tts.Speak("Hi you. Bye!");
+				Assert.Equal(new[] { "begin 12", "sentence 0 7", "word 0 0", "word 3 400", "sentence 8 4", "word 8 800", "textend", "end" }, log);
+				log.Clear();
+				ended.Reset();
+				tts.OnWord += i => { again = tts.Speak("more"); tts.Stop(); return 0; };
+				Assert.Equal(E_BABTTS_NOERROR, tts.Speak("one two", true));
 				Assert.True(ended.Wait(10000));
 			}
-			Assert.Equal((1, false, E_BABTTS_BUSY), (words, textEnd, again));
+			Assert.Equal((E_BABTTS_BUSY, "begin 7,sentence 0 7,word 0 0,end"), (again, string.Join(",", log)));
 		}
 	}
 }

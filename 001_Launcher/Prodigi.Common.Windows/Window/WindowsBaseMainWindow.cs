@@ -9,7 +9,7 @@ using Zaltaria.Prodigi.ProdigiCommon.Views;
 namespace Zaltaria.Prodigi.Common.Windows.Window
 {
     /// <summary>
-    /// Base of the Windows main windows: keeps the focus on the active view, lets key presses
+    /// Base of the Windows main windows: gives them the Fluent look, keeps the focus on the active view, lets key presses
     /// through only while hot keys are allowed, and refocuses the active view on a two-finger tap.
     /// </summary>
     public abstract class WindowsBaseMainWindow : BaseMainWindow, IDisposable
@@ -22,6 +22,9 @@ namespace Zaltaria.Prodigi.Common.Windows.Window
             _focusDispatcher = ContainerLocator.Current?.IsRegistered<ProdigiFocusDispatcher>() == true
                 ? ContainerLocator.Current.Resolve<ProdigiFocusDispatcher>()
                 : new ProdigiFocusDispatcher();
+            ProdigiFocusDispatcher.MainWindow = this;
+            // The program's controls take the Fluent look.
+            Styles.Add(new Avalonia.Themes.Fluent.FluentTheme());
             KeyDown += OnKeyDown;
         }
 

@@ -39,10 +39,18 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Service
             _configuration = configuration;
         }
 
-        /// <summary>Binds, subscribes to the bus, then starts forwarding the shared local events.</summary>
-        public async Task Start()
+        /// <summary>
+        /// Binds (before returning; a failure throws here), then subscribes to the bus and starts
+        /// forwarding the shared local events.
+        /// </summary>
+        public Task Start()
         {
             BindGrpcServices();
+            return SubscribeAsync();
+        }
+
+        private async Task SubscribeAsync()
+        {
             _busSubscription = new CancellationTokenSource();
             try
             {

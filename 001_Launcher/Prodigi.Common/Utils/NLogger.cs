@@ -22,9 +22,10 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Utils
         private static Logger Log => _logger ??= Configure();
 
         /// <summary>
-        /// The log file's name without extension: the entry assembly's name.
+        /// The log file's name without extension: "ProdigiOnline" and the entry assembly's name, the application's
+        /// setting scope (SettingScope), under which the support reports look for it.
         /// </summary>
-        public static string LogName => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Prodigi";
+        public static string LogName => "ProdigiOnline" + (System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? string.Empty);
 
         public static string LogFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prodigi", "Logs");
 

@@ -12,6 +12,9 @@ namespace Zaltaria.Prodigi.ProdigiCommon.DI.Module
         public static void RegisterEssentialTypes(IContainerRegistry containerRegistry, bool isRunningInHeadlessMode)
         {
             containerRegistry.RegisterSingleton<IOperatingSystemControllers, OperatingSystemControllers>();
+            containerRegistry.RegisterSingleton<ISoundPlayer, SoundPlayer>();
+            containerRegistry.RegisterSingleton<IOperatingSystemSettingsController, OperatingSystemSettingsController>();
+            containerRegistry.RegisterSingleton<Zaltaria.Prodigi.Common.Wrappers.Systems.IOperatingSystemInformationController, OperatingSystemInformationController>();
         }
 
         public static void RegisterTypes(IContainerRegistry containerRegistry, bool isRunningInHeadlessMode)

@@ -30,16 +30,6 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Service.Clients
         public async Task SubscribeAsync(string subscriberId, Action<CrossApplicationEventPayload> onEvent, CancellationToken cancellationToken)
         {
             AsyncServerStreamingCall<BusEvent> call = _client.Subscribe(new SubscribeRequest { SubscriberId = subscriberId }, cancellationToken: cancellationToken);
-            try
-            {
-                // The service sends its headers once the subscription is registered.
-                await call.ResponseHeadersAsync;
-            }
-            catch
-            {
-                call.Dispose();
-                throw;
-            }
             _ = Task.Run(async () =>
             {
                 using (call)
@@ -62,6 +52,22 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Service.Clients
                     }
                 }
             });
+            // The service sends its headers once the subscription is registered; a call that ended
+            // instead has its status.
+            await call.ResponseHeadersAsync;
+            Status? status = null;
+            try
+            {
+                status = call.GetStatus();
+            }
+            catch (InvalidOperationException)
+            {
+                // Still open: subscribed.
+            }
+            if (status.HasValue)
+            {
+                throw new RpcException(status.Value);
+            }
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Google.Protobuf.WellKnownTypes;
 using LicenseAuthServiceProto;
+using Newtonsoft.Json;
 using Zaltaria.Prodigi.ProdigiCommon.DataContracts.Tenduke.Licenses;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Apps;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Auth;
@@ -44,20 +45,7 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Service.Clients
         public async Task IsAliveAsync(DateTime deadline) => await _client.IsAliveAsync(new Empty(), deadline: deadline);
 
         public async Task InitializeAsync(TendukeConfiguration configuration) =>
-            await _client.InitializeAsync(new TendukeConfigurationMessage
-            {
-                AuthzUri = configuration.AuthzUri ?? string.Empty,
-                LocalisedAuthzUri = configuration.LocalisedAuthzUri ?? string.Empty,
-                TokenUri = configuration.TokenUri ?? string.Empty,
-                UserInfoUri = configuration.UserInfoUri ?? string.Empty,
-                ClientId = configuration.ClientId ?? string.Empty,
-                RedirectUri = configuration.RedirectUri ?? string.Empty,
-                InvitationUri = configuration.InvitationUri ?? string.Empty,
-                ActivationUri = configuration.ActivationUri ?? string.Empty,
-                LicenseApiUri = configuration.LicenseApiUri ?? string.Empty,
-                PublicKeyUri = configuration.PublicKeyUri ?? string.Empty,
-                SessionToken = configuration.SessionToken ?? string.Empty
-            });
+            await _client.InitializeAsync(new TendukeConfigurationMessage { Json = JsonConvert.SerializeObject(configuration) });
 
         public async Task<AuthorizationResponse> IsAuthorizedAsync()
         {

@@ -12,6 +12,9 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Utils.Focus
     {
         private Control? _activeView;
 
+        /// <summary>The program's main window, set when it is made; null before.</summary>
+        public static Window? MainWindow { get; set; }
+
         public void SetActiveView(Control? view)
         {
             _activeView = view;

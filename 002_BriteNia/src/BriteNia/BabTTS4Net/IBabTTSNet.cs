@@ -1,23 +1,13 @@
-// BabTTS4Net uses the BabTTSNet types (enums, info types, the speech delegates) instead of copies.
+// The public types of BabTTS4Net, which uses the BabTTSNet types (and CPToString) instead of copies.
 global using BriteNia.BabTTSNet;
 global using msclr.interop;
-global using SpeakHandler = BriteNia.BabTTSNet.BabTTS.SpeakHandler;
-global using EndHandler = BriteNia.BabTTSNet.BabTTS.EndHandler;
-global using PauseHandler = BriteNia.BabTTSNet.BabTTS.PauseHandler;
-global using ResumeHandler = BriteNia.BabTTSNet.BabTTS.ResumeHandler;
-global using TextEndHandler = BriteNia.BabTTSNet.BabTTS.TextEndHandler;
-global using PhoneHandler = BriteNia.BabTTSNet.BabTTS.PhoneHandler;
-global using WordHandler = BriteNia.BabTTSNet.BabTTS.WordHandler;
-global using SentenceHandler = BriteNia.BabTTSNet.BabTTS.SentenceHandler;
-global using TextBeginHandler = BriteNia.BabTTSNet.BabTTS.TextBeginHandler;
+global using static BriteNia.BabTTSNet.BabTTS;
 using System;
 using System.Collections;
 
 namespace BriteNia.BabTTS4Net
 {
-	/// <summary>
-	/// One engine instance. Load the engine first (IHelpers.Load), then IBabTTSNet.Create.
-	/// </summary>
+	// One engine instance. Load the engine first (IHelpers.Load).
 	public abstract class IBabTTSNet : IEnumerable, IDisposable
 	{
 		public delegate int UserMrkHandler(ulong mark);
@@ -33,16 +23,10 @@ namespace BriteNia.BabTTS4Net
 		public delegate BabTtsDictProcActions DictImportProgressHandler(IBabDictionary dic, uint done, uint total);
 		public delegate BabTtsDictProcActions DictImportOverWriteWordInfoHandler(IBabDictionary dic, string word, OverwriteInfo info);
 
-		/// <summary>Creates an instance speaking with the voice named (null: the first of VoiceList).</summary>
-		public static IBabTTSNet Create(string voice = null)
-		{
-			return new CBabTTSNet(voice);
-		}
+		// voice null: the first of VoiceList.
+		public static IBabTTSNet Create(string voice = null) => new CBabTTSNet(voice);
 
-		void IDisposable.Dispose()
-		{
-			DisposeInstance();
-		}
+		void IDisposable.Dispose() => DisposeInstance();
 
 		internal abstract void DisposeInstance();
 
@@ -82,25 +66,20 @@ namespace BriteNia.BabTTS4Net
 		public abstract event DictImportOverWriteWordInfoHandler OnDictImportOverWriteWordInfo;
 	}
 
-	/// <summary>Loaded dictionaries, indexed from 1.</summary>
+	// Indexed from 1.
 	public interface IBabDictionaries : IEnumerable
 	{
 		int Count { get; }
-		int NumLoaded { get; }
-		int Max { get; }
 		IBabDictionary this[int idx] { get; }
-		/// <summary>Null when the engine refuses the file.</summary>
+		// Null when the engine refuses the file.
 		IBabDictionary Load(string filename);
-		BabTtsError SaveAll();
 		BabTtsError UnloadAll();
 	}
 
 	public interface IBabDictionary
 	{
 		BabTtsError Unload();
-		BabTtsError Save(string filename);
 		BabTtsError Save();
-		BabTtsError SetPassword(string current, string password);
 		BabTtsError AddWord(string word, string transcription, BabTtsWordType wordtype);
 		BabTtsError RemoveWord(string word);
 		BabTtsError GetWordTrans(string word, out string transcription, out BabTtsWordType wordtype);
@@ -114,7 +93,7 @@ namespace BriteNia.BabTTS4Net
 		IBabDictionaryEntries Entries { get; }
 	}
 
-	/// <summary>Words of one dictionary, indexed from 0.</summary>
+	// Indexed from 0.
 	public interface IBabDictionaryEntries : IEnumerable
 	{
 		int Count { get; }
@@ -137,25 +116,23 @@ namespace BriteNia.BabTTS4Net
 		public abstract IEnumerator GetEnumerator();
 	}
 
+	// Counted from 1.
 	public interface IDictionaryProp
 	{
-		/// <summary>The index-th loaded dictionary, counted from 1; null when there is none.</summary>
 		IBabDictionary this[uint idx] { get; }
 	}
 
-	/// <summary>Values of the engine's text filters, indexed from 0.</summary>
+	// The engine's text filters, from 0.
 	public interface IFilterValueProp
 	{
-		int Count { get; }
 		uint this[uint filter] { get; set; }
 	}
 
-	/// <summary>Nothing calls for pause settings yet.</summary>
 	public interface IPausesProp
 	{
 	}
 
-	/// <summary>The BabTTSNet helpers (load state, path, licence), shared by both wrappers of the one engine.</summary>
+	// The BabTTSNet helpers (load state, path, licence) shared by both wrappers of the one engine.
 	public abstract class IHelpers : BriteNia.BabTTSNet.Helpers
 	{
 	}

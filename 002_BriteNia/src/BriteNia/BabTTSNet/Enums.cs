@@ -3,43 +3,39 @@ using System.ComponentModel;
 
 namespace BriteNia.BabTTSNet
 {
-	/// <summary>
-	/// Status of an engine call; the numbers are the engine's. The BabTTSErr_* names are the ones the
-	/// BabTTS4Net classes use for the same engine codes.
-	/// </summary>
+	// Status of an engine call, numbered like the engine's E_* codes. BabTTS4Net names three of them BabTTSErr_*.
 	public enum BabTtsError
 	{
-		[Description("No error")] E_BABTTS_NOERROR = BabTtsEngine.E_NOERROR,
-		[Description("Not a valid parameter")] E_BABTTS_NOTVALIDPARAMETER = BabTtsEngine.E_NOTVALIDPARAMETER,
-		[Description("Not implemented")] E_BABTTS_NOTIMPLEMENTED = BabTtsEngine.E_NOTIMPLEMENTED,
-		[Description("Engine not loaded")] E_BABTTS_NOTLOADED = BabTtsEngine.E_NOTLOADED,
-		[Description("Unknown voice")] E_BABTTS_NOVOICE = BabTtsEngine.E_NOVOICE,
-		[Description("Cannot open the file")] E_BABTTS_FILEOPEN = BabTtsEngine.E_FILEOPEN,
-		[Description("Cannot write the file")] E_BABTTS_FILEWRITE = BabTtsEngine.E_FILEWRITE,
-		[Description("Bad dictionary format")] E_BABTTS_BADFORMAT = BabTtsEngine.E_BADFORMAT,
-		[Description("Too many dictionaries")] E_BABTTS_MAXDICT = BabTtsEngine.E_MAXDICT,
-		[Description("Word not found")] E_BABTTS_WORDNOTFOUND = BabTtsEngine.E_WORDNOTFOUND,
-		[Description("Invalid phoneme")] E_BABTTS_INVALIDPHONEME = BabTtsEngine.E_INVALIDPHONEME,
-		[Description("Wrong password")] E_BABTTS_PASSWORD = BabTtsEngine.E_PASSWORD,
-		[Description("Aborted")] E_BABTTS_ABORTED = BabTtsEngine.E_ABORTED,
-		[Description("Busy")] E_BABTTS_BUSY = BabTtsEngine.E_BUSY,
-		[Description("No error")] BabTTSErr_ok = E_BABTTS_NOERROR,
-		[Description("Not a valid parameter")] BabTTSErr_bad_filename = E_BABTTS_NOTVALIDPARAMETER,
-		[Description("Not implemented")] BabTTSErr_file_empty = E_BABTTS_NOTIMPLEMENTED,
+		[Description("No error")] E_BABTTS_NOERROR,
+		[Description("Not a valid parameter")] E_BABTTS_NOTVALIDPARAMETER,
+		[Description("Not implemented")] E_BABTTS_NOTIMPLEMENTED,
+		[Description("Engine not loaded")] E_BABTTS_NOTLOADED,
+		[Description("Unknown voice")] E_BABTTS_NOVOICE,
+		[Description("Cannot open the file")] E_BABTTS_FILEOPEN,
+		[Description("Cannot write the file")] E_BABTTS_FILEWRITE,
+		[Description("Bad dictionary format")] E_BABTTS_BADFORMAT,
+		[Description("Too many dictionaries")] E_BABTTS_MAXDICT,
+		[Description("Word not found")] E_BABTTS_WORDNOTFOUND,
+		[Description("Invalid phoneme")] E_BABTTS_INVALIDPHONEME,
+		[Description("Wrong password")] E_BABTTS_PASSWORD,
+		[Description("Aborted")] E_BABTTS_ABORTED,
+		[Description("Busy")] E_BABTTS_BUSY,
+		BabTTSErr_ok = E_BABTTS_NOERROR,
+		BabTTSErr_bad_filename = E_BABTTS_NOTVALIDPARAMETER,
+		BabTTSErr_file_empty = E_BABTTS_NOTIMPLEMENTED,
 	}
 
-	/// <summary>What the importer does after a reported line.</summary>
+	// Numbered like the engine's ACTION_* answers (and the flags below like its flags).
 	public enum BabTtsDictProcActions
 	{
-		[Description("Skip the line and continue")] BABTTSDICTPROC_ACTION_CONTINUEANDSKIP = BabTtsEngine.ACTION_CONTINUEANDSKIP,
-		[Description("Take the line and continue")] BABTTSDICTPROC_ACTION_CONTINUE = BabTtsEngine.ACTION_CONTINUE,
-		[Description("Stop the import")] BABTTSDICTPROC_ACTION_STOP = BabTtsEngine.ACTION_STOP,
+		BABTTSDICTPROC_ACTION_CONTINUEANDSKIP,
+		BABTTSDICTPROC_ACTION_CONTINUE,
+		BABTTSDICTPROC_ACTION_STOP,
 	}
 
-	/// <summary>Nature of a dictionary word (the engine's nature numbers).</summary>
 	public enum BabTtsWordType
 	{
-		[Description("Undefined")] BABTTSDICT_NATURE_UNDEFINED = 0,
+		[Description("Undefined")] BABTTSDICT_NATURE_UNDEFINED,
 		[Description("Noun")] BABTTSDICT_NATURE_NOUN,
 		[Description("Verb")] BABTTSDICT_NATURE_VERB,
 		[Description("Adjective")] BABTTSDICT_NATURE_ADJECTIVE,
@@ -52,54 +48,38 @@ namespace BriteNia.BabTTSNet
 	public enum BabTtsImportFlags
 	{
 		BABTTSDICT_IMPORT_DEFAULT = 0,
-		/// <summary>Report words already in the dictionary through OnDictImportOverWriteWordInfo.</summary>
-		BABTTSDICT_IMPORT_OVERWRITEINFO = (int)BabTtsEngine.IMPORT_FLAG_OVERWRITEINFO,
+		// Words already in the dictionary are reported through OnDictImportOverWriteWordInfo.
+		BABTTSDICT_IMPORT_OVERWRITEINFO = 1,
 	}
 
-	public enum BabTtsExportFlags
-	{
-		BABTTSDICT_EXPORT_DEFAULT = 0,
-		/// <summary>Write the natures by name instead of by number.</summary>
-		BABTTSDICT_EXPORT_NATURENAMES = (int)BabTtsEngine.EXPORT_FLAG_NATURENAMES,
-	}
+	public enum BabTtsExportFlags { BABTTSDICT_EXPORT_DEFAULT = 0 }
 
 	[Flags]
 	public enum BabTtsDictProperties : uint
 	{
-		[Description("None")] BABTTSDICT_PROP_NONE = 0,
-		[Description("Disabled")] BABTTSDICT_PROP_DISABLED = BabTtsEngine.PROP_DISABLED,
-		[Description("Password protected")] BABTTSDICT_PROP_PROTECTED = BabTtsEngine.PROP_PROTECTED,
+		BABTTSDICT_PROP_NONE = 0,
+		BABTTSDICT_PROP_DISABLED = 1,
+		BABTTSDICT_PROP_PROTECTED = 2,
 	}
 
-	public enum BabTtsSamplingRate
-	{
-		[Description("8 kHz")] BABTTS_FREQ_8KHZ = 8000,
-		[Description("11 kHz")] BABTTS_FREQ_11KHZ = 11025,
-		[Description("16 kHz")] BABTTS_FREQ_16KHZ = 16000,
-		[Description("22 kHz")] BABTTS_FREQ_22KHZ = 22050,
-	}
+	public enum BabTtsSamplingRate { BABTTS_FREQ_8KHZ = 8000, BABTTS_FREQ_11KHZ = 11025, BABTTS_FREQ_16KHZ = 16000, BABTTS_FREQ_22KHZ = 22050 }
 
-	public enum BabTtsType { BABTTS_TYPE_STANDARD = 0, BABTTS_TYPE_CUSTOM = 1 }
+	public enum BabTtsType { BABTTS_TYPE_STANDARD, BABTTS_TYPE_CUSTOM }
 
-	public enum BabTtsSynth { BABTTS_SYNTH_DIPHONE = 0, BABTTS_SYNTH_UNITSELECTION = 1 }
+	public enum BabTtsSynth { BABTTS_SYNTH_DIPHONE, BABTTS_SYNTH_UNITSELECTION }
 
-	public enum BabTtsGender
-	{
-		[Description("Unknown")] BABTTS_GENDER_UNKNOWN = 0,
-		[Description("Male")] BABTTS_GENDER_MALE = 1,
-		[Description("Female")] BABTTS_GENDER_FEMALE = 2,
-	}
+	public enum BabTtsGender { BABTTS_GENDER_UNKNOWN, BABTTS_GENDER_MALE, BABTTS_GENDER_FEMALE }
 
-	public enum BabTtsAge { BABTTS_AGE_UNKNOWN = 0, BABTTS_AGE_CHILD = 1, BABTTS_AGE_ADULT = 2, BABTTS_AGE_SENIOR = 3 }
+	public enum BabTtsAge { BABTTS_AGE_UNKNOWN, BABTTS_AGE_CHILD, BABTTS_AGE_ADULT, BABTTS_AGE_SENIOR }
 
-	public enum LicRight { BABTTS_LIC_NORIGHT = 0, BABTTS_LIC_RIGHT = 1 }
+	public enum LicRight { BABTTS_LIC_NORIGHT, BABTTS_LIC_RIGHT }
 
-	public enum LicType { BABTTS_LIC_UNKNOWN = 0, BABTTS_LIC_PERMANENT = 1, BABTTS_LIC_EVALUATION = 2 }
+	public enum LicType { BABTTS_LIC_UNKNOWN, BABTTS_LIC_PERMANENT, BABTTS_LIC_EVALUATION }
 
 	[Flags]
 	public enum LicFeatures { BABTTS_LIC_FEATURE_NONE = 0, BABTTS_LIC_FEATURE_DICT = 1 }
 
-	/// <summary>The wrapper's native block that holds one engine handle (an instance or a dictionary).</summary>
+	// The wrapper's native block that holds one engine handle.
 	internal struct TTSWrap
 	{
 		internal long handle;

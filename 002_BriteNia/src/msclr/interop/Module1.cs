@@ -3,10 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace msclr.interop
 {
-	/// <summary>
-	/// Native memory of the wrappers: new and delete for the blocks that hold engine handles, vj for
-	/// freeing a native char buffer.
-	/// </summary>
+	// Native memory of the wrappers: new and delete for the blocks holding engine handles, vj for a char buffer.
 	internal static unsafe class Module1
 	{
 		internal static void* @new(ulong size)

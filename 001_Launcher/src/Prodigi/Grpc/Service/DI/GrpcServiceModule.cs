@@ -1,5 +1,5 @@
 using Prism.Ioc;
-using Prodigi.Grpc.Service.Services;
+using Zaltaria.Prodigi.Grpc.Service.Services;
 using Zaltaria.Prodigi.Launcher.Service.Interfaces;
 using Zaltaria.Prodigi.Launcher.Windows;
 using Zaltaria.Prodigi.ProdigiCommon.DI;

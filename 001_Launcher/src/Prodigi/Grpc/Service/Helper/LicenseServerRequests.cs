@@ -10,29 +10,14 @@ using Zaltaria.Prodigi.ProdigiCommon.Utils;
 
 namespace Prodigi.Grpc.Service.Helper
 {
-    /// <summary>Requests to the licence server; a refusal or a failed request gives null.</summary>
+    /// <summary>Requests to the licence server.</summary>
     public static class LicenseServerRequests
     {
-        private static readonly HttpClient HttpClient = new() { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+        private static readonly HttpClient HttpClient = new() { Timeout = Timeout.InfiniteTimeSpan };
 
-        /// <summary>How long a request may take on a network of that quality.</summary>
-        public static TimeSpan TimeoutFor(NetworkQuality networkQuality) => networkQuality switch
-        {
-            NetworkQuality.High => TimeSpan.FromSeconds(10),
-            NetworkQuality.Low => TimeSpan.FromSeconds(20),
-            _ => TimeSpan.FromSeconds(30)
-        };
-
-        /// <summary>
-        /// The HTTP status (0 when the server did not answer) and the JSON of an accepted request (null
-        /// when refused).
-        /// </summary>
+        /// <summary>The HTTP status (0: no answer) and the JSON of an accepted request (null when refused).</summary>
         public static async Task<(int Status, JToken? Json)> SendAsync(HttpMethod method, string? url, string? accessToken, NetworkQuality networkQuality = NetworkQuality.High)
         {
-            if (string.IsNullOrEmpty(url))
-            {
-                return (0, null);
-            }
             try
             {
                 using var request = new HttpRequestMessage(method, url);
@@ -40,7 +25,8 @@ namespace Prodigi.Grpc.Service.Helper
                 {
                     request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
                 }
-                using var cancel = new CancellationTokenSource(TimeoutFor(networkQuality));
+                // A poorer network gets longer to answer.
+                using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(10 * (1 + (int)networkQuality)));
                 using HttpResponseMessage response = await HttpClient.SendAsync(request, cancel.Token);
                 string body = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)
@@ -60,10 +46,6 @@ namespace Prodigi.Grpc.Service.Helper
         /// <summary>High when the server answers (whatever the answer) within 2 s, Low within 5 s, Poor otherwise.</summary>
         public static async Task<NetworkQuality> MeasureNetworkQualityAsync(string? url)
         {
-            if (string.IsNullOrEmpty(url))
-            {
-                return NetworkQuality.Poor;
-            }
             var stopwatch = Stopwatch.StartNew();
             try
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reactive;
 using System.Threading.Tasks;
 using Avalonia.Threading;
@@ -10,6 +11,7 @@ using ReactiveUI;
 using Zaltaria.Prodigi.Launcher.Service.Interfaces;
 using Zaltaria.Prodigi.ProdigiCommon.Events;
 using Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications;
+using Zaltaria.Prodigi.ProdigiCommon.Extensions;
 using Zaltaria.Prodigi.ProdigiCommon.Models;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Web.Auth;
 using Zaltaria.Prodigi.ProdigiCommon.Prism;
@@ -105,7 +107,14 @@ namespace Zaltaria.Prodigi.Launcher.ViewModels
 
         private async Task StartAsync()
         {
-            await ContainerLocator.Current.Resolve<IGrpcStarterService>().Start();
+            try
+            {
+                await ContainerLocator.Current.Resolve<IGrpcStarterService>().Start();
+            }
+            catch (Exception ex)
+            {
+                NLogger.Error("The gRPC host could not start", ex, ApplicationLogCategories.Service);
+            }
             // Created now so that it listens for crash logs from the start.
             ContainerLocator.Current.Resolve<ICrashLogsService>();
 
@@ -124,7 +133,11 @@ namespace Zaltaria.Prodigi.Launcher.ViewModels
         {
             _eventAggregator.GetEvent<LicenseAgreementAcceptedEvent>().Unsubscribe(_licenseAcceptedToken);
             IsLogoVisible = true;
-            _regionManager.Regions[Regions.MAIN_REGION].RemoveAll();
+            IRegion mainRegion = _regionManager.Regions[Regions.MAIN_REGION];
+            foreach (object view in mainRegion.Views.ToList())
+            {
+                mainRegion.Remove(view);
+            }
             _ = AuthorizeAsync();
         }
 

@@ -27,7 +27,6 @@ using Zaltaria.Prodigi.ProdigiCommon.Utils.Converters;
 using Zaltaria.Prodigi.Launcher.Windows.ViewModels;
 using Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems;
 using Zaltaria.Prodigi.ProdigiCommon.Views;
-using Zaltaria.Prodigi.ProdigiCommon.ViewModels.PackageManager.Main;
 using System;
 using System.Reactive.Linq;
 using Zaltaria.Prodigi.ProdigiCommon.Utils.Focus;

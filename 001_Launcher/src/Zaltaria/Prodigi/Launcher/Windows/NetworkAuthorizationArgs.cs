@@ -18,7 +18,7 @@ public sealed class NetworkAuthorizationArgs : Tenduke.Client.Authorization.Auth
   }
 
 
-  public Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums.NetworkQuality GetNetworkQuality()
+  public Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums.NetworkQuality GetMaximumNetworkQuality()
   {
     return _networkQuality;
   }

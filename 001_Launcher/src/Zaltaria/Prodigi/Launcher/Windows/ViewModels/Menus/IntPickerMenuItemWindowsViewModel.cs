@@ -91,7 +91,7 @@ public sealed class IntPickerMenuItemWindowsViewModel : IntPickerMenuItemViewMod
 			// The getter also refreshes CurrentValueString, so reading Title keeps both in step.
 			CurrentValueString = _intPickerSettingMenuItem.Setting.CurrentValue.ToString();
 
-			return string.Join(' ',
+			return string.Join(" ",
 				_intPickerSettingMenuItem.GetDisplayName().DisplayString,
 				CurrentValueString.DisplayString);
 		}

@@ -1,7 +1,0 @@
-namespace Zaltaria.Prodigi.ProdigiCommon.Events.Foreground
-{
-    /// <summary>The camera application came to the foreground.</summary>
-    public sealed class CameraForegroundEvent : CrossApplicationEvent
-    {
-    }
-}

@@ -1,7 +1,0 @@
-namespace Zaltaria.Prodigi.ProdigiCommon.Events
-{
-    /// <summary>The sound setting changed.</summary>
-    public sealed class SoundChangedEvent : CrossApplicationEvent
-    {
-    }
-}
