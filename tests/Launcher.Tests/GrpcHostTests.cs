@@ -47,13 +47,8 @@ public sealed class GrpcHostFixture : IDisposable
     public GrpcHostFixture()
     {
         DataContext.DatabasePath = Path.Combine(Path.GetTempPath(), $"prodigi-tests-{Guid.NewGuid():N}.db");
-        int port = FreePort();
-        string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "stubs", "server", "server.py")))
-        {
-            root = Path.GetDirectoryName(root);
-        }
-        _server = Process.Start(new ProcessStartInfo("python3", $"stubs/server/server.py --port {port}") { WorkingDirectory = root, UseShellExecute = false });
+        int port = StandInServer.FreePort();
+        _server = StandInServer.Start(port);
         // The launcher's settings, with the stand-in server on the port of this run.
         IConfiguration shipped = new ConfigurationBuilder().SetBasePath(AppDomain.CurrentDomain.BaseDirectory).AddJsonFile("appsettings.json").Build();
         Configuration = new ConfigurationBuilder().AddInMemoryCollection(shipped.AsEnumerable()
@@ -61,7 +56,6 @@ public sealed class GrpcHostFixture : IDisposable
             .Select(kv => new KeyValuePair<string, string>(kv.Key, kv.Value.Replace("127.0.0.1:8765", $"127.0.0.1:{port}")))).Build();
         try
         {
-            WaitForPort(port);
             Host = StartHost();
         }
         catch
@@ -104,30 +98,6 @@ public sealed class GrpcHostFixture : IDisposable
             var name = (string)invocation.Arguments[0];
             _asked.Add(name);
             invocation.ReturnValue = Task.FromResult(_running(name));
-        }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    private static void WaitForPort(int port)
-    {
-        for (int i = 0; i < 100; i++)
-        {
-            try
-            {
-                using (new TcpClient("127.0.0.1", port)) return;
-            }
-            catch (SocketException)
-            {
-                Thread.Sleep(100);
-            }
         }
     }
 

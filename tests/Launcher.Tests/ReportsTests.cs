@@ -205,17 +205,11 @@ public sealed class ReportsTests : IDisposable
         // Both archives share the name before the first '.', so its application log is taken once.
         File.WriteAllText(Path.Combine(_logs, "Reader - 2024-03-03-14.log"), "reader log");
         string mail = Path.Combine(_root, "mail");
-        int port = FreePort();
-        string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "stubs", "server", "server.py")))
-        {
-            root = Path.GetDirectoryName(root);
-        }
-        using Process server = Process.Start(new ProcessStartInfo("python3", $"stubs/server/server.py --port {port} --mail \"{mail}\"") { WorkingDirectory = root, UseShellExecute = false });
+        int port = StandInServer.FreePort();
+        using Process server = StandInServer.Start(port, $"--mail \"{mail}\"");
         try
         {
             ContainerExtension container = Container($"http://127.0.0.1:{port}/mail");
-            WaitForPort(port);
 
             Assert.True(await container.Resolve<ICrashLogsService>().SendCrashLogsEmailAsync());
 
@@ -244,32 +238,8 @@ public sealed class ReportsTests : IDisposable
     {
         File.WriteAllText(Path.Combine(_desktop, "Reader - 2024-03-03-14.05.09.zip"), "crash");
 
-        Assert.False(await Container($"http://127.0.0.1:{FreePort()}/mail").Resolve<ICrashLogsService>().SendCrashLogsEmailAsync());
+        Assert.False(await Container($"http://127.0.0.1:{StandInServer.FreePort()}/mail").Resolve<ICrashLogsService>().SendCrashLogsEmailAsync());
 
         Assert.Empty(Directory.GetFiles(_desktop));
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    private static void WaitForPort(int port)
-    {
-        for (int i = 0; i < 100; i++)
-        {
-            try
-            {
-                using (new TcpClient("127.0.0.1", port)) return;
-            }
-            catch (SocketException)
-            {
-                Thread.Sleep(100);
-            }
-        }
     }
 }

@@ -36,13 +36,8 @@ public sealed class TrialServiceTests : IDisposable
 
     public TrialServiceTests()
     {
-        _port = FreePort();
-        string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "stubs", "server", "server.py")))
-        {
-            root = Path.GetDirectoryName(root);
-        }
-        _server = Process.Start(new ProcessStartInfo("python3", $"stubs/server/server.py --port {_port} --files \"{_files}\"") { WorkingDirectory = root, UseShellExecute = false });
+        _port = StandInServer.FreePort();
+        _server = StandInServer.Start(_port, $"--files \"{_files}\"");
         ProdigiConstants.EssentialResourcesLocation = $"http://127.0.0.1:{_port}/resources/";
 
         string version = new PackageManagerService().GetLauncherPackage()!.Version.ToString();
@@ -55,7 +50,6 @@ public sealed class TrialServiceTests : IDisposable
         }
         _savedFile = File.Exists(_filePath) ? File.ReadAllText(_filePath) : null;
         DeleteFile();
-        WaitForPort(_port);
     }
 
     private TrialService Trial(string? timeServer = null) =>
@@ -174,34 +168,10 @@ public sealed class TrialServiceTests : IDisposable
     [Fact]
     public async Task WithoutTheTimeServerNoTrialStarts()
     {
-        await Assert.ThrowsAnyAsync<Exception>(() => Trial($"http://127.0.0.1:{FreePort()}/time").IsAuthorizedAsync());
+        await Assert.ThrowsAnyAsync<Exception>(() => Trial($"http://127.0.0.1:{StandInServer.FreePort()}/time").IsAuthorizedAsync());
 
         Assert.Null(RegistryCopy());
         Assert.False(File.Exists(_filePath));
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
-    private static void WaitForPort(int port)
-    {
-        for (int i = 0; i < 100; i++)
-        {
-            try
-            {
-                using (new TcpClient("127.0.0.1", port)) return;
-            }
-            catch (SocketException)
-            {
-                Thread.Sleep(100);
-            }
-        }
     }
 
     public void Dispose()
