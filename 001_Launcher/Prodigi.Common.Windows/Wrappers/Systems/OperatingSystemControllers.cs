@@ -54,15 +54,4 @@ namespace Zaltaria.Prodigi.Common.Windows.Wrappers.Systems
             }
         }
     }
-
-    /// <summary>
-    /// Stand-in of the Windows touch keyboard (a device this machine does not have): it keeps
-    /// whether the keyboard is shown.
-    /// </summary>
-    public sealed class SystemKeyboards : ISystemKeyboards
-    {
-        public bool IsTouchKeyboardOpen { get; private set; }
-
-        public void CloseTouchKeyboard() => IsTouchKeyboardOpen = false;
-    }
 }
