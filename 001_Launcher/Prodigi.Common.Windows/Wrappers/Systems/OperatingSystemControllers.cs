@@ -30,7 +30,11 @@ namespace Zaltaria.Prodigi.Common.Windows.Wrappers.Systems
             if (isRunning)
             {
                 NLogger.Warn($"{program} is already running; this instance closes.");
-                (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Shutdown();
+                // Ends before the main loop starts, so this instance shows nothing and binds nothing.
+                if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime)
+                {
+                    Environment.Exit(0);
+                }
             }
             return isRunning;
         }
