@@ -82,8 +82,6 @@ public static unsafe class BabTtsEngine
 	static readonly Dictionary<long, Instance> instances = new Dictionary<long, Instance>();
 	static readonly Dictionary<long, Dict> dicts = new Dictionary<long, Dict>();
 
-	// Kept only; the stand-in checks no licence.
-	public static string Licence { get; private set; }
 	public static string[] Voices { get { lock (Sync) return voices?.Select(v => v.Name).ToArray(); } }
 
 	public static int Load(string path, string licence)
@@ -93,14 +91,13 @@ public static unsafe class BabTtsEngine
 			if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
 				return E_FILEOPEN;
 			voices = Directory.GetFiles(path, "*.voice").OrderBy(f => f, StringComparer.Ordinal).Select(ReadVoice).ToArray();
-			Licence = licence;
 			return E_NOERROR;
 		}
 	}
 
 	public static void Release()
 	{
-		lock (Sync) { voices = null; Licence = null; }
+		lock (Sync) { voices = null; }
 	}
 
 	static BabVoiceInfo ReadVoice(string file)

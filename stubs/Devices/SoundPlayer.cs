@@ -1,5 +1,5 @@
-// Stand-in of the sound device (this machine has no audio output): it logs and records each
-// sound it would play, and, like the device, does not restart a sound that is still playing.
+// Stand-in of the sound device (this machine has no audio output): it logs each sound it
+// would play, and, like the device, does not restart a sound that is still playing.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -15,8 +15,6 @@ namespace Zaltaria.Prodigi.Common.Windows.Wrappers.Systems
 
         private readonly Dictionary<string, DateTime> _playingUntil = new();
 
-        public List<string> PlayedSounds { get; } = new();
-
         public Task PlayDebounceAsync(string sound)
         {
             lock (_playingUntil)
@@ -28,7 +26,6 @@ namespace Zaltaria.Prodigi.Common.Windows.Wrappers.Systems
                 }
 
                 _playingUntil[sound] = now + SoundDuration;
-                PlayedSounds.Add(sound);
             }
 
             NLogger.Debug($"Sound played: {sound}");

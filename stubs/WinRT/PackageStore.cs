@@ -1,5 +1,4 @@
 // Stand-in for the WinRT Windows package store APIs: no package is installed here and this process has no package identity.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Windows.ApplicationModel;
@@ -9,9 +8,6 @@ namespace Windows.ApplicationModel
     public sealed class Package
     {
         private Package() { }
-
-        /// <summary>The calling process's package; an unpackaged process has none and gets InvalidOperationException.</summary>
-        public static Package Current => throw new InvalidOperationException("The process has no package identity.");
     }
 }
 

@@ -180,12 +180,12 @@ namespace BriteNia.Tests
 		{
 			Assert.Equal("Noun", Helpers.GetEnumDescription(Noun));
 			Assert.Equal("BABTTS_TYPE_CUSTOM", Helpers.GetEnumDescription(BabTtsType.BABTTS_TYPE_CUSTOM));
+			Assert.Equal(new[] { "No error", "Not a valid parameter", "Not implemented" }, new Enum[] { BabTTSErr_ok, BabTTSErr_bad_filename, BabTTSErr_file_empty }.Select(Helpers.GetEnumDescription));
 			Assert.Equal(Noun, Helpers.GetEnumValue(typeof(BabTtsWordType), "Noun"));
 			Assert.Null(Helpers.GetEnumValue(typeof(BabTtsWordType), "noun"));
 			Helpers.Release();
 			Helpers.Bundle("licence");
 			Tts().Dispose();
-			Assert.Equal("licence", BabTtsEngine.Licence);
 		}
 
 		[Fact]

@@ -20,9 +20,9 @@ namespace BriteNia.BabTTSNet
 		[Description("Wrong password")] E_BABTTS_PASSWORD,
 		[Description("Aborted")] E_BABTTS_ABORTED,
 		[Description("Busy")] E_BABTTS_BUSY,
-		BabTTSErr_ok = E_BABTTS_NOERROR,
-		BabTTSErr_bad_filename = E_BABTTS_NOTVALIDPARAMETER,
-		BabTTSErr_file_empty = E_BABTTS_NOTIMPLEMENTED,
+		[Description("No error")] BabTTSErr_ok = E_BABTTS_NOERROR,
+		[Description("Not a valid parameter")] BabTTSErr_bad_filename = E_BABTTS_NOTVALIDPARAMETER,
+		[Description("Not implemented")] BabTTSErr_file_empty = E_BABTTS_NOTIMPLEMENTED,
 	}
 
 	// Numbered like the engine's ACTION_* answers (and the flags below like its flags).
