@@ -10,11 +10,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using BriteNia.BabTTSNet;
 using Castle.DynamicProxy;
+using Grpc.Core;
 using Microsoft.Extensions.Configuration;
 using Prism.Events;
 using Prism.Ioc;
 using Prodigi.Grpc.Service.DI;
 using Xunit;
+using Zaltaria.Prodigi.Common.Models.Persistances;
 using Zaltaria.Prodigi.Grpc.Service.Services;
 using Zaltaria.Prodigi.Launcher.DI.Module;
 using Zaltaria.Prodigi.Launcher.Service.Interfaces;
@@ -166,6 +168,19 @@ public sealed class GrpcHostTests : IClassFixture<GrpcHostFixture>
         Assert.False((await licence.IsLicenseValidAsync(false)).IsValid);
         await licence.UpdateAuthTokenAsync(null);
         Assert.Equal(AuthorizationState.TokenError, (await licence.IsAuthorizedAsync()).State);
+
+        // A hand-written plain token is no token, and pipe clients can neither write nor read it.
+        string plain = $"{{\"AccessToken\":\"x\",\"ExpiresIn\":999999,\"IssuedAt\":{now}}}";
+        var settings = new ProdigiSettingServiceClient();
+        Assert.Equal(StatusCode.PermissionDenied, (await Assert.ThrowsAsync<RpcException>(() => settings.SetSettingAsync("license_auth_token", plain))).StatusCode);
+        await Assert.ThrowsAsync<RpcException>(() => settings.GetSettingAsync("license_auth_token"));
+        using (var dataContext = new DataContext())
+        {
+            dataContext.Settings.Add(new Setting { Key = "license_auth_token", Value = plain });
+            dataContext.SaveChanges();
+        }
+        Assert.Equal(AuthorizationState.TokenError, (await licence.IsAuthorizedAsync()).State);
+        await licence.UpdateAuthTokenAsync(null);
     }
 
     [Fact]
@@ -202,6 +217,7 @@ public sealed class GrpcHostTests : IClassFixture<GrpcHostFixture>
         await bus.PublishAsync(new CrossApplicationEventPayload(StringTable.Lookup(-2133427733), "{}", "test-ids"));
         await bus.PublishAsync(new CrossApplicationEventPayload(StringTable.Lookup(-2133426613), "{}", "test-ids"));
         await bus.PublishAsync(new CrossApplicationEventPayload(nameof(ButtonBannerVisibilityChanged), "false", "test-ids"));
+        await bus.PublishAsync(new CrossApplicationEventPayload(StringTable.Lookup(-2133426602), "true", "test-ids"));
         await Task.Delay(1000);
 
         // RunOcr is handled by the host only; ForceReconnection by the host and again by the base
@@ -209,8 +225,9 @@ public sealed class GrpcHostTests : IClassFixture<GrpcHostFixture>
         Assert.Equal(1, runOcr);
         Assert.Equal(2, reconnect);
         Assert.Equal(1, banner);
-        // Events that came from the bus are not sent back to it.
+        // Events that came from the bus are not sent back to it, and another program's authorization unlocks nothing.
         Assert.Empty(fromHost);
+        Assert.True(await new ProdigiFeatureLockServiceClient().IsFeatureLockedAsync("menu"));
         leave.Cancel();
     }
 

@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Prodigi.Grpc.Service.Helper;
+using Zaltaria.Prodigi.Common.Helpers;
 using Zaltaria.Prodigi.ProdigiCommon.DataContracts.Tenduke.Auth;
 using Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications;
 using Zaltaria.Prodigi.ProdigiCommon.Extensions;
@@ -19,12 +20,14 @@ using Zaltaria.Prodigi.ProdigiCommon.Models.Auth;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Web.Auth;
 using Zaltaria.Prodigi.ProdigiCommon.Utils;
+using Zaltaria.Prodigi.ProdigiCommon.Utils.SecretsHelpers;
 
 namespace Zaltaria.Prodigi.Grpc.Service.Services
 {
     /// <summary>
     /// The licence state: the stored sign-in token, and what the licence server says of key, licence,
     /// subscription, session and applications. A refusal means no key, not valid, none.
+    /// The token is stored encrypted, and pipe clients can neither read nor write it (SettingService).
     /// </summary>
     public sealed class LicenseAuthService : GrpcLicenseAuthService.GrpcLicenseAuthServiceBase
     {
@@ -51,7 +54,7 @@ namespace Zaltaria.Prodigi.Grpc.Service.Services
             return Task.FromResult(new Empty());
         }
 
-        /// <summary>No token: TokenError. Unexpired: valid (offline on a poor network). Expired: refresh, or sign in again without a refresh token.</summary>
+        /// <summary>No token, or a stored value that does not decrypt: TokenError. Unexpired: valid (offline on a poor network). Expired: refresh, or sign in again without a refresh token.</summary>
         public override async Task<AuthorizationReply> IsAuthorized(Empty request, ServerCallContext context)
         {
             AuthTokenDto? token = await ReadTokenAsync();
@@ -78,7 +81,7 @@ namespace Zaltaria.Prodigi.Grpc.Service.Services
 
         public override async Task<Empty> UpdateAuthToken(AuthTokenRequest request, ServerCallContext context)
         {
-            await SettingService.StoreAsync(AUTH_TOKEN_SETTING, request.HasToken ? request.Token : null);
+            await SettingService.StoreAsync(AUTH_TOKEN_SETTING, request.HasToken ? CryptographyHelper.AesEncrypt(SecretsManager.AuthTokenEncryptionKey, request.Token) : null);
             return new Empty();
         }
 
@@ -143,8 +146,20 @@ namespace Zaltaria.Prodigi.Grpc.Service.Services
 
         private static async Task<AuthTokenDto?> ReadTokenAsync()
         {
-            string? serialized = await SettingService.ReadAsync(AUTH_TOKEN_SETTING);
-            return string.IsNullOrEmpty(serialized) ? null : JsonConvert.DeserializeObject<AuthTokenDto>(serialized!);
+            string? encrypted = await SettingService.ReadAsync(AUTH_TOKEN_SETTING);
+            if (string.IsNullOrEmpty(encrypted))
+            {
+                return null;
+            }
+            try
+            {
+                return JsonConvert.DeserializeObject<AuthTokenDto>(CryptographyHelper.AesDecrypt(SecretsManager.AuthTokenEncryptionKey, encrypted!));
+            }
+            catch (Exception e)
+            {
+                NLogger.Warn("The stored licence token does not decrypt: it is no token", e);
+                return null;
+            }
         }
 
         private static ByteString FromBase64Url(string value)

@@ -12,14 +12,25 @@ namespace Zaltaria.Prodigi.Grpc.Service.Services
     {
         public override async Task<SettingValue> GetSetting(SettingKey request, ServerCallContext context)
         {
+            RefuseLicenceToken(request.Key);
             string? value = await ReadAsync(request.Key);
             return value == null ? new SettingValue() : new SettingValue { Found = true, Value = value };
         }
 
         public override async Task<Empty> SetSetting(SettingEntry request, ServerCallContext context)
         {
+            RefuseLicenceToken(request.Key);
             await StoreAsync(request.Key, request.Value);
             return new Empty();
+        }
+
+        /// <summary>The licence token is the launcher's own: pipe clients neither read nor write it.</summary>
+        private static void RefuseLicenceToken(string key)
+        {
+            if (key == LicenseAuthService.AUTH_TOKEN_SETTING)
+            {
+                throw new RpcException(new Status(StatusCode.PermissionDenied, "The licence token is not a shared setting"));
+            }
         }
 
         /// <summary>Stores the value under the key; a null value removes the setting.</summary>
