@@ -54,6 +54,8 @@ namespace BriteNia.Tests
 				Assert.Equal(("a", 2, 0), (t, d.NumEntries, d.IsModified));
 				Assert.Equal(E_BABTTS_NOERROR, d.Export(file + ".txt", 0));
 				Assert.Equal("a\ta\t1", File.ReadLines(file + ".txt").First());
+				((System.IDisposable)d).Dispose();
+				((System.IDisposable)d).Dispose();
 			}
 		}
 

@@ -86,6 +86,8 @@ namespace BriteNia.Tests
 				Assert.Equal(E_BABTTS_NOERROR, d.RemoveWordEx("café"));
 				Assert.Equal(E_BABTTS_WORDNOTFOUND, d.GetWordTrans("café", out t, out type));
 				Assert.Equal(E_BABTTS_WORDNOTFOUND, d.LastError);
+				d.Dispose();
+				d.Dispose();
 			}
 		}
 

@@ -18,6 +18,7 @@ namespace BriteNia.BabTTS4Net
         {
             // The size passed here must match the 8 bytes allocated in the constructor.
             Module1.delete((void*)m_dicohandle, 8uL);
+            m_dicohandle = null;
             GC.KeepAlive(this);
         }
 
@@ -154,6 +155,7 @@ namespace BriteNia.BabTTS4Net
                 // Runs only on explicit disposal, so an undisposed instance leaves its 8-byte cell
                 // allocated.
                 Module1.delete((void*)m_dicohandle, 8uL);
+                m_dicohandle = null;
                 GC.KeepAlive(this);
             }
         }

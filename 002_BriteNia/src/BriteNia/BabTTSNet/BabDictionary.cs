@@ -39,8 +39,9 @@ namespace BriteNia.BabTTSNet
 
 		unsafe private void MonFree()
 		{
-			// Frees the same block as Dispose; calling both would free it twice.
+			// Frees the same block as Dispose; the cleared pointer makes a second free do nothing.
 			Marshal.FreeHGlobal((IntPtr)(void*)(m_dicohandle));
+			m_dicohandle = null;
 			GC.KeepAlive(this);
 		}
 
@@ -276,6 +277,7 @@ namespace BriteNia.BabTTSNet
 			if(disposing)
 			{
 				Marshal.FreeHGlobal((IntPtr)(void*)(m_dicohandle));
+				m_dicohandle = null;
 				GC.KeepAlive(this);
 
 			}

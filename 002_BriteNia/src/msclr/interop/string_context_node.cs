@@ -31,6 +31,7 @@ namespace msclr.interop
             // disposed.
             if (_ip != IntPtr.Zero)
                 Marshal.FreeHGlobal(_ip);
+            _ip = IntPtr.Zero;
 
             GC.KeepAlive(this);
         }
