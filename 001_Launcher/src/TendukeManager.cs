@@ -53,8 +53,8 @@ internal sealed class TendukeAuthController : ITendukeSession
             return;
 
         _codeGrantConfig.SignerKey = publicKey;
-        // Each call adds another handler, so repeated calls run the dialog setup once per
-        // subscription.
+        // The handler is removed first, so repeated calls keep a single subscription.
+        _client.AuthorizationChanged -= OnClientOnShowAuthorizationDialog;
         _client.AuthorizationChanged += OnClientOnShowAuthorizationDialog;
         _client.Authorize(networkQuality);
     }
@@ -67,6 +67,7 @@ internal sealed class TendukeAuthController : ITendukeSession
             return;
 
         _codeGrantConfig.SignerKey = publicKey;
+        _client.AuthorizationChanged -= OnClientOnShowAuthorizationDialog;
         _client.AuthorizationChanged += OnClientOnShowAuthorizationDialog;
         _client.Activate(activation, networkQuality, _tendukeConfiguration);
     }

@@ -49,27 +49,31 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
         browserWindow = CreateBrowserWindow(authorizeUri, authConfig.GetMaximumNetworkQuality());
 
         OnBeforeAuthorization(authConfig, authorizeUri);
-        DialogResult dialogResult = browserWindow.ShowDialog();
+        try {
+            DialogResult dialogResult = browserWindow.ShowDialog();
 
-        // Any result other than OK, including closing the window, counts as a cancel, and the
-        // method then returns an empty string.
-        var isCancelled = dialogResult != DialogResult.OK;
+            // Any result other than OK, including closing the window, counts as a cancel, and the
+            // method then returns an empty string.
+            var isCancelled = dialogResult != DialogResult.OK;
 
-        if (isCancelled) {
-            OnCancelled(authConfig, authorizeUri);
+            if (isCancelled) {
+                OnCancelled(authConfig, authorizeUri);
+            }
+            else {
+                var argQuery = ParseQueryString(browserWindow.GetCurrentUri());
+
+                OnAfterAuthorization(authConfig, authorizeUri, argQuery);
+
+                resultAuthorizationResponse = ReadAuthorizationResponse(authConfig, argQuery);
+            }
         }
-        else {
-            var argQuery = ParseQueryString(browserWindow.GetCurrentUri());
-
-            OnAfterAuthorization(authConfig, authorizeUri, argQuery);
-
-            resultAuthorizationResponse = ReadAuthorizationResponse(authConfig, argQuery);
+        finally {
+            // The window is disposed and cleared after each run, even when the token exchange
+            // throws, so later navigation and message handlers see null and do nothing. A page
+            // message may have disposed and cleared it already.
+            browserWindow?.Dispose();
+            browserWindow = null;
         }
-
-        // The window is disposed and cleared after each run, so later navigation and message
-        // handlers see null and do nothing.
-        browserWindow.Dispose();
-        browserWindow = null;
 
         return resultAuthorizationResponse;
     }
@@ -88,23 +92,29 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
         Uri authorizationUrl = _activationInfo.AccountActivationType == AccountActivationType.SignIn ? new Uri(authConfig.GetAuthorizationCode()) : new Uri(authConfig.GetAccessTag());
         browserWindow        = CreateBrowserWindow(authorizationUrl, authConfig.GetMaximumNetworkQuality());
 
-        DialogResult dialogResult = browserWindow.ShowDialog();
+        try {
+            DialogResult dialogResult = browserWindow.ShowDialog();
 
-        var isCancelled = dialogResult != DialogResult.OK;
+            var isCancelled = dialogResult != DialogResult.OK;
 
-        if (isCancelled) {
-            OnCancelled(authConfig, _authorizeUrl);
+            if (isCancelled) {
+                OnCancelled(authConfig, _authorizeUrl);
+            }
+            else {
+                var argQuery = ParseQueryString(browserWindow.GetCurrentUri());
+
+                OnAfterAuthorization(authConfig, _authorizeUrl, argQuery);
+
+                resultAuthorizationResponse = ReadAuthorizationResponse(authConfig, argQuery);
+            }
         }
-        else {
-            var argQuery = ParseQueryString(browserWindow.GetCurrentUri());
-
-            OnAfterAuthorization(authConfig, _authorizeUrl, argQuery);
-
-            resultAuthorizationResponse = ReadAuthorizationResponse(authConfig, argQuery);
+        finally {
+            browserWindow?.Dispose();
+            browserWindow = null;
+            // A later plain sign-in neither prefills the email nor loads this authorize URI.
+            _activationInfo = null;
+            _authorizeUrl   = null;
         }
-
-        browserWindow?.Dispose();
-        browserWindow = null;
 
         return resultAuthorizationResponse;
     }
@@ -120,6 +130,7 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
             NetworkQuality         = networkQuality
         };
 
+        _emailPrefilled = false;
         var browser = new WebView2WinFormBrowserWindow(authorizeUri, configuration);
         browser.GetWebView().NavigationStarting += BrowserWindowOnNavigationStarting;
         browser.GetWebView().NavigationCompleted += BrowserWindowOnNavigationCompleted;
@@ -196,8 +207,7 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
             case WebMessage.LoginWithEmailAndPassword:
             case WebMessage.LogWithProvider:
             {
-                // This is null unless AuthorizeWithActivation built it, so in that case the
-                // message is ignored.
+                // This is null outside AuthorizeWithActivation, and the message is then ignored.
                 string? authorizeUrlAsString = _authorizeUrl?.ToString();
 
                 if (authorizeUrlAsString is not null) {

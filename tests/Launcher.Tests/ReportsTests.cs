@@ -226,6 +226,10 @@ public sealed class ReportsTests : IDisposable
                     zip.Entries.Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal));
             }
             Assert.Equal(new[] { "notes.txt", "reader.wer" }, Directory.GetFiles(_desktop).Select(Path.GetFileName).OrderBy(n => n));
+
+            // Sent again with the folder and the .wer file still on the desktop.
+            Assert.True(await container.Resolve<ICrashLogsService>().SendCrashLogsEmailAsync());
+            Assert.Equal(2, Directory.GetDirectories(mail).Length);
         }
         finally
         {

@@ -311,9 +311,8 @@ namespace Zaltaria.Prodigi.Launcher.Service
                 }
                 else if (extension.Equals(".wer"))
                 {
-                    // File.Copy without overwrite throws if the folder already holds a file of
-                    // that name, for example when the folder remains from an earlier run.
-                    File.Copy(file, Path.Combine(logsFolderPath, fileName));
+                    // Overwrites a file of that name that the folder holds from an earlier run.
+                    File.Copy(file, Path.Combine(logsFolderPath, fileName), true);
                 }
             }
 
@@ -402,12 +401,19 @@ namespace Zaltaria.Prodigi.Launcher.Service
         }
 
         /// <summary>
-        /// async void: any exception thrown by the check is not observed by the publisher of the
-        /// event.
+        /// async void: the publisher of the event cannot observe the check, so a failing check is
+        /// logged here.
         /// </summary>
         private async void OnCrashLogGenerated()
         {
-            await this.CheckForCrashLogs(showDialog: true);
+            try
+            {
+                await this.CheckForCrashLogs(showDialog: true);
+            }
+            catch (Exception exception)
+            {
+                NLogger.Error(@"Checking for new crash logs failed", exception);
+            }
         }
 
         private static bool IsCrashLogForProdigi(bool showDialog, CrashLog crashLog) => crashLog.ApplicationName.StartsWith("Launcher", StringComparison.InvariantCultureIgnoreCase) && showDialog;

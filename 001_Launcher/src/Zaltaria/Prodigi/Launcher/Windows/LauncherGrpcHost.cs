@@ -34,8 +34,6 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
 
   public override void BindGrpcServices()
   {
-    // The server is started before any services are bound to its binder.
-    _namedPipeServer.Start();
     Prism.Ioc.IContainerExtension container = Prism.Ioc.ContainerLocator.Current;
     using (Zaltaria.Prodigi.ProdigiCommon.Data.DataContext dataContext = Prism.Ioc.IContainerProviderExtensions.Resolve<Zaltaria.Prodigi.ProdigiCommon.Data.DataContext>(container)) {
       // Migrations are applied before the services that use the database are bound, so the first
@@ -52,6 +50,9 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
       LicenseAuthServiceProto.GrpcLicenseAuthService.BindService(_namedPipeServer.ServiceBinder,Prism.Ioc.IContainerProviderExtensions.Resolve<Prodigi.Grpc.Service.Services.LicenseAuthService>(container));
       FeatureLockServiceProto.GrpcFeatureLockService.BindService(_namedPipeServer.ServiceBinder,Prism.Ioc.IContainerProviderExtensions.Resolve<Prodigi.Grpc.Service.Services.FeatureLockService>(container));
     }
+
+    // The server is started once every service is bound to its binder, so the first call finds its service.
+    _namedPipeServer.Start();
 
   }
 
@@ -153,7 +154,9 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
       foreach (var processName in processNames) {
         // Finding one running process is enough to sleep and restart the scan, so the log names
         // only that process.
-        if (System.Diagnostics.Process.GetProcessesByName(processName).Length > 0) {
+        System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName(processName);
+        foreach (var process in processes) process.Dispose();
+        if (processes.Length > 0) {
           isRunning = true;
           Zaltaria.Prodigi.ProdigiCommon.Utils.NLogger.Info(StringTable.Lookup(-2133426570) + processName, StringTable.Lookup(-2133426642), 177);
           System.Threading.Thread.Sleep(500);

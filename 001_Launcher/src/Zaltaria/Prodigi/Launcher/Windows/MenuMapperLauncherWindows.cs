@@ -47,8 +47,7 @@ public sealed class MenuMapperLauncherWindows : Zaltaria.Prodigi.Launcher.Mapper
 
       default:
       {
-        // The isSubItem argument is not forwarded here. The base mapper always receives false.
-        return base.ToViewModel(menuItem, actionDictionary, typedActionDictionary, false);
+        return base.ToViewModel(menuItem, actionDictionary, typedActionDictionary, isSubItem);
       }
     }
 

@@ -36,14 +36,14 @@ public sealed class WebView2WinFormBrowserWindow : Form
         _webViewConfiguration = webViewConfiguration;
 
         webView2.Source = uri;
-        webView2.DefaultBackgroundColor = BackColor = !string.IsNullOrWhiteSpace(_webViewConfiguration.DefaultBackgroundColor)
-            ? ColorTranslator.FromHtml(_webViewConfiguration.DefaultBackgroundColor)
+        webView2.DefaultBackgroundColor = BackColor = !string.IsNullOrWhiteSpace(_webViewConfiguration?.DefaultBackgroundColor)
+            ? ColorTranslator.FromHtml(_webViewConfiguration!.DefaultBackgroundColor)
             : Color.White;
 
         webView2.NavigationStarting += WebView2_NavigationStarting;
         webView2.CoreWebView2InitializationCompleted += (_, e) => WebView2_CoreWebView2InitializationCompleted(e);
-        // The banner only shows when the configured network quality is High.
-        panel1.Visible = webViewConfiguration.NetworkQuality == NetworkQuality.High;
+        // The no-connection banner only shows when the configured network quality is Poor.
+        panel1.Visible = webViewConfiguration?.NetworkQuality == NetworkQuality.Poor;
     }
 
     public string GetCurrentUri() => _currentUrl;
@@ -75,7 +75,10 @@ public sealed class WebView2WinFormBrowserWindow : Form
         var size = Math.Min(w / 10, h / 2);
         // Keeps the font at 12 pixels or more, so the text stays readable in a very small window.
         size = Math.Max(size, 12);
+        // The label's previous font is disposed unless it is the form's own, which it inherits at first.
+        Font? previousFont = statusLabel.Font == Font ? null : statusLabel.Font;
         statusLabel.Font = new Font("Segoe UI", size, FontStyle.Bold, GraphicsUnit.Pixel);
+        previousFont?.Dispose();
     }
 
     private void WebView2_CoreWebView2InitializationCompleted(CoreWebView2InitializationCompletedEventArgs coreWebView2InitializationCompletedEventArgs)
