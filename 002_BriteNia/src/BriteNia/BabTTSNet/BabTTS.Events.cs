@@ -832,11 +832,11 @@ namespace BriteNia.BabTTSNet
 			// called or the finalizer ran, because native memory is never reclaimed by the GC.
 			if (disposing)
 			{
-				wm();
+				CloseTts();
 			}
 			else
 			{
-				wm();
+				CloseTts();
 			}
 		}
 
@@ -873,7 +873,7 @@ namespace BriteNia.BabTTSNet
 
 		private void Cleanup()
 		{
-			wm();
+			CloseTts();
 		}
 
 		/// <summary>

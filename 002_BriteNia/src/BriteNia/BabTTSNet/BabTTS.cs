@@ -45,7 +45,7 @@ namespace BriteNia.BabTTSNet
 			tts = null;
 		}
 
-		private void wm() => CloseInstance(ref m_tts);
+		private void CloseTts() => CloseInstance(ref m_tts);
 
 		private long Handle => m_tts == null ? 0 : m_tts->handle;
 

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace msclr.interop
 {
-	// Native memory of the wrappers: new and delete for the blocks holding engine handles, vj for a char buffer.
+	// Native memory of the wrappers: new and delete for the blocks holding engine handles, delete_array for a char buffer.
 	internal static unsafe class Module1
 	{
 		internal static void* @new(ulong size)
@@ -16,7 +16,7 @@ namespace msclr.interop
 			Marshal.FreeHGlobal((IntPtr)ptr);
 		}
 
-		internal static void vj(void* ptr)
+		internal static void delete_array(void* ptr)
 		{
 			Marshal.FreeHGlobal((IntPtr)ptr);
 		}
