@@ -37,7 +37,7 @@ namespace BriteNia.BabTTSNet
 			m_lasterror = BabTtsError.E_BABTTS_NOERROR;
 		}
 
-		unsafe private void MonFree()
+		unsafe private void FreeHandleBlock()
 		{
 			// Frees the same block as Dispose; the cleared pointer makes a second free do nothing.
 			Marshal.FreeHGlobal((IntPtr)(void*)(m_dicohandle));

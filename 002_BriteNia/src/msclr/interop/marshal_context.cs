@@ -21,9 +21,9 @@ namespace msclr.interop
             // Items that are not IDisposable are kept in the list but ignored during cleanup.
             foreach (object item in _clean_up_list)
             {
-                IDisposable _Disposable = item as IDisposable;
-                if (_Disposable != null)
-                    _Disposable.Dispose();
+                IDisposable disposable = item as IDisposable;
+                if (disposable != null)
+                    disposable.Dispose();
             }
 
             GC.KeepAlive(this);

@@ -22,10 +22,10 @@ namespace msclr.interop
 
         private void cleanup()
         {
-            launder();
+            free_string();
         }
 
-        private void launder()
+        private void free_string()
         {
             // A zero pointer is skipped, so a node whose allocation never happened can still be
             // disposed.
@@ -41,11 +41,11 @@ namespace msclr.interop
         {
             if (disposing)
             {
-                launder();
+                free_string();
             }
             else
             {
-                launder();
+                free_string();
             }
         }
 
