@@ -167,7 +167,7 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
         // AuthorizeWithActivation, which sets the activation info.
         if (_activationInfo != null &&
             _emailPrefilled == false    &&
-            e.Uri.Contains(Localization_.Auth0_SignUp_RouteTemplate)
+            e.Uri.Contains(Localization.Auth0_SignUp_RouteTemplate)
            )
             browserWindow.IfNotNull(window => AddEmailAndNavigate(window, e));
 
