@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Prism.Events;
 
 namespace Zaltaria.Prodigi.ProdigiCommon.Events
 {
@@ -28,7 +29,7 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Events
     /// An event shared with the other applications through the event bus; its id names it on the
     /// bus (the type name unless the event gives another).
     /// </summary>
-    public abstract class CrossApplicationEvent : global::Prism.Events.PubSubEvent<CrossApplicationEventPayload>
+    public abstract class CrossApplicationEvent : PubSubEvent<CrossApplicationEventPayload>
     {
         public virtual string EventId => GetType().Name;
     }

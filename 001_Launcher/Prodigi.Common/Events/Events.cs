@@ -1,5 +1,7 @@
 // The program's events. A CrossApplicationEvent can be shared with the other applications through
 // the event bus under its id (the type name unless it gives another); the payload's value is JSON.
+using Prism.Events;
+
 namespace Zaltaria.Prodigi.ProdigiCommon.Events
 {
     public sealed class CultureInfoChanged : CrossApplicationEvent { }
@@ -12,13 +14,13 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Events
     /// <summary>The launcher is closing; the other applications close too.</summary>
     public sealed class LauncherShutdownEvent : CrossApplicationEvent { }
     /// <summary>New crash logs were found (true when the check came from a new event log entry).</summary>
-    public sealed class CrashLogsDialogEvent : global::Prism.Events.PubSubEvent<bool> { }
+    public sealed class CrashLogsDialogEvent : PubSubEvent<bool> { }
 }
 
 namespace Zaltaria.Prodigi.ProdigiCommon.Events.Systems
 {
     /// <summary>A new entry was written to the operating system's event log.</summary>
-    public sealed class EntryWrittenEvent : global::Prism.Events.PubSubEvent { }
+    public sealed class EntryWrittenEvent : PubSubEvent { }
 }
 
 namespace Zaltaria.Prodigi.ProdigiCommon.Events.Foreground

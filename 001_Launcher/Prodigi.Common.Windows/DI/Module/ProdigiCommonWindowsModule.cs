@@ -1,5 +1,6 @@
 using Prism.Ioc;
 using Zaltaria.Prodigi.Common.Windows.Wrappers.Systems;
+using Zaltaria.Prodigi.Common.Wrappers.Systems;
 using Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems;
 
 namespace Zaltaria.Prodigi.ProdigiCommon.DI.Module
@@ -14,7 +15,7 @@ namespace Zaltaria.Prodigi.ProdigiCommon.DI.Module
             containerRegistry.RegisterSingleton<IOperatingSystemControllers, OperatingSystemControllers>();
             containerRegistry.RegisterSingleton<ISoundPlayer, SoundPlayer>();
             containerRegistry.RegisterSingleton<IOperatingSystemSettingsController, OperatingSystemSettingsController>();
-            containerRegistry.RegisterSingleton<Zaltaria.Prodigi.Common.Wrappers.Systems.IOperatingSystemInformationController, OperatingSystemInformationController>();
+            containerRegistry.RegisterSingleton<IOperatingSystemInformationController, OperatingSystemInformationController>();
         }
 
         public static void RegisterTypes(IContainerRegistry containerRegistry, bool isRunningInHeadlessMode)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using Avalonia.Controls;
-using global::Prism.Regions;
+using Prism.Regions;
 
 namespace Zaltaria.Prodigi.ProdigiCommon.Prism.Behaviors
 {
