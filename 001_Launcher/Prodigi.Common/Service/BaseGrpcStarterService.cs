@@ -93,8 +93,7 @@ namespace Zaltaria.Prodigi.ProdigiCommon.Service
 
         private void Forward(CrossApplicationEventPayload payload)
         {
-            Task publish = null;
-            publish = Task.Run(async () =>
+            Task publish = Task.Run(async () =>
             {
                 try
                 {
