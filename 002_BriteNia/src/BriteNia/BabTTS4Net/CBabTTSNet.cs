@@ -36,27 +36,27 @@ namespace BriteNia.BabTTS4Net
 		/// Each field below holds the combined delegate list for one public event; the add and
 		/// remove accessors replace it whole.
 		/// </summary>
-		private SpeakHandler yg;
-		private EndHandler yh;
-		private PauseHandler yi;
-		private ResumeHandler yj;
-		private TextEndHandler yk;
-		private PhoneHandler yl;
-		private UserMrkHandler ym;
-		private WordHandler yn;
-		private SentenceHandler yo;
-		private TextBeginHandler yp;
-		private DictImportEmptyWordHandler yq;
-		private DictImportEmptyNatureHandler yr;
-		private DictImportEmptyTranscriptionHandler ys;
-		private DictImportBadLineFormatHandler yt;
-		private DictImportInvalidNatureHandler yu;
-		private DictImportDuplicateWordHandler yv;
-		private DictImportOverWriteWordHandler yw;
-		private DictImportInvalidPhonemeHandler yx;
-		private DictImportInvalidNatureNameHandler yy;
-		private DictImportProgressHandler yz;
-		private DictImportOverWriteWordInfoHandler za;
+		private SpeakHandler m_speakHandler;
+		private EndHandler m_endHandler;
+		private PauseHandler m_pauseHandler;
+		private ResumeHandler m_resumeHandler;
+		private TextEndHandler m_textEndHandler;
+		private PhoneHandler m_phoneHandler;
+		private UserMrkHandler m_userMrkHandler;
+		private WordHandler m_wordHandler;
+		private SentenceHandler m_sentenceHandler;
+		private TextBeginHandler m_textBeginHandler;
+		private DictImportEmptyWordHandler m_dictImportEmptyWordHandler;
+		private DictImportEmptyNatureHandler m_dictImportEmptyNatureHandler;
+		private DictImportEmptyTranscriptionHandler m_dictImportEmptyTranscriptionHandler;
+		private DictImportBadLineFormatHandler m_dictImportBadLineFormatHandler;
+		private DictImportInvalidNatureHandler m_dictImportInvalidNatureHandler;
+		private DictImportDuplicateWordHandler m_dictImportDuplicateWordHandler;
+		private DictImportOverWriteWordHandler m_dictImportOverWriteWordHandler;
+		private DictImportInvalidPhonemeHandler m_dictImportInvalidPhonemeHandler;
+		private DictImportInvalidNatureNameHandler m_dictImportInvalidNatureNameHandler;
+		private DictImportProgressHandler m_dictImportProgressHandler;
+		private DictImportOverWriteWordInfoHandler m_dictImportOverWriteWordInfoHandler;
 		/// <summary>
 		/// Static, so every instance reports the same voice array from VoiceList.
 		/// </summary>
@@ -254,17 +254,17 @@ namespace BriteNia.BabTTS4Net
 			add{
 				// GC.KeepAlive keeps this object reachable until the delegate field has been
 				// written.
-				yg = (SpeakHandler) Delegate.Combine(yg, value);GC.KeepAlive(this);}
+				m_speakHandler = (SpeakHandler) Delegate.Combine(m_speakHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yg = (SpeakHandler) Delegate.Remove(yg, value);GC.KeepAlive(this);}
+				m_speakHandler = (SpeakHandler) Delegate.Remove(m_speakHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnSpeak() 
 		{
 			// Copy to a local so a concurrent remove cannot turn the field null between the test
 			// and the call.
-			SpeakHandler handler = yg;
+			SpeakHandler handler = m_speakHandler;
 			if ( handler != null ) {
 				// With several handlers attached, only the last handler's return value is
 				// returned.
@@ -282,15 +282,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add{
-				yh = (EndHandler) Delegate.Combine(yh, value);GC.KeepAlive(this);}
+				m_endHandler = (EndHandler) Delegate.Combine(m_endHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yh = (EndHandler) Delegate.Remove(yh, value);GC.KeepAlive(this);}
+				m_endHandler = (EndHandler) Delegate.Remove(m_endHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnEnd() 
 		{
-			EndHandler handler = yh;
+			EndHandler handler = m_endHandler;
 			if ( handler != null ) {
 				int result = handler();
 				GC.KeepAlive(this);
@@ -305,15 +305,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yi = (PauseHandler) Delegate.Combine(yi, value);GC.KeepAlive(this);}
+				m_pauseHandler = (PauseHandler) Delegate.Combine(m_pauseHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yi = (PauseHandler) Delegate.Remove(yi, value);GC.KeepAlive(this);}
+				m_pauseHandler = (PauseHandler) Delegate.Remove(m_pauseHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnPause() 
 		{
-			PauseHandler handler = yi;
+			PauseHandler handler = m_pauseHandler;
 			if ( handler != null ) {
 				int result = handler();
 				GC.KeepAlive(this);
@@ -328,15 +328,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yj = (ResumeHandler) Delegate.Combine(yj, value);GC.KeepAlive(this);}
+				m_resumeHandler = (ResumeHandler) Delegate.Combine(m_resumeHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yj = (ResumeHandler) Delegate.Remove(yj, value);GC.KeepAlive(this);}
+				m_resumeHandler = (ResumeHandler) Delegate.Remove(m_resumeHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnResume() 
 		{
-			ResumeHandler handler = yj;
+			ResumeHandler handler = m_resumeHandler;
 			if ( handler != null ) {
 				int result = handler();
 				GC.KeepAlive(this);
@@ -351,15 +351,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yk = (TextEndHandler) Delegate.Combine(yk, value);GC.KeepAlive(this);}
+				m_textEndHandler = (TextEndHandler) Delegate.Combine(m_textEndHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yk = (TextEndHandler) Delegate.Remove(yk, value);GC.KeepAlive(this);}
+				m_textEndHandler = (TextEndHandler) Delegate.Remove(m_textEndHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnTextEnd() 
 		{
-			TextEndHandler handler = yk;
+			TextEndHandler handler = m_textEndHandler;
 			if ( handler != null ) {
 				int result = handler();
 				GC.KeepAlive(this);
@@ -374,16 +374,16 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yl = (PhoneHandler) Delegate.Combine(yl, value);GC.KeepAlive(this);}
+				m_phoneHandler = (PhoneHandler) Delegate.Combine(m_phoneHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yl = (PhoneHandler) Delegate.Remove(yl, value);GC.KeepAlive(this);}
+				m_phoneHandler = (PhoneHandler) Delegate.Remove(m_phoneHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnPhone(BABTTSPHONEINFO value0) 
 		{
 			// Same pattern as raise_OnSpeak, with the phoneme info passed through to the handlers.
-			PhoneHandler handler = yl;
+			PhoneHandler handler = m_phoneHandler;
 			if ( handler != null ) {
 				int result = handler(value0);
 				GC.KeepAlive(this);
@@ -398,15 +398,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				ym = (UserMrkHandler) Delegate.Combine(ym, value);GC.KeepAlive(this);}
+				m_userMrkHandler = (UserMrkHandler) Delegate.Combine(m_userMrkHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				ym = (UserMrkHandler) Delegate.Remove(ym, value);GC.KeepAlive(this);}
+				m_userMrkHandler = (UserMrkHandler) Delegate.Remove(m_userMrkHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnUserMrk(UInt64 value0) 
 		{
-			UserMrkHandler handler = ym;
+			UserMrkHandler handler = m_userMrkHandler;
 			if ( handler != null ) {
 				int result = handler(value0);
 				GC.KeepAlive(this);
@@ -421,15 +421,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yn = (WordHandler) Delegate.Combine(yn, value);GC.KeepAlive(this);}
+				m_wordHandler = (WordHandler) Delegate.Combine(m_wordHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yn = (WordHandler) Delegate.Remove(yn, value);GC.KeepAlive(this);}
+				m_wordHandler = (WordHandler) Delegate.Remove(m_wordHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnWord(BABTTSUNITINFO value0) 
 		{
-			WordHandler handler = yn;
+			WordHandler handler = m_wordHandler;
 			if ( handler != null ) {
 				int result = handler(value0);
 				GC.KeepAlive(this);
@@ -444,15 +444,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yo = (SentenceHandler) Delegate.Combine(yo, value);GC.KeepAlive(this);}
+				m_sentenceHandler = (SentenceHandler) Delegate.Combine(m_sentenceHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yo = (SentenceHandler) Delegate.Remove(yo, value);GC.KeepAlive(this);}
+				m_sentenceHandler = (SentenceHandler) Delegate.Remove(m_sentenceHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnSentence(BABTTSUNITINFO value0) 
 		{
-			SentenceHandler handler = yo;
+			SentenceHandler handler = m_sentenceHandler;
 			if ( handler != null ) {
 				int result = handler(value0);
 				GC.KeepAlive(this);
@@ -467,15 +467,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yp = (TextBeginHandler) Delegate.Combine(yp, value);GC.KeepAlive(this);}
+				m_textBeginHandler = (TextBeginHandler) Delegate.Combine(m_textBeginHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yp = (TextBeginHandler) Delegate.Remove(yp, value);GC.KeepAlive(this);}
+				m_textBeginHandler = (TextBeginHandler) Delegate.Remove(m_textBeginHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual int raise_OnTextBegin(BABTTSUNITINFO value0) 
 		{
-			TextBeginHandler handler = yp;
+			TextBeginHandler handler = m_textBeginHandler;
 			if ( handler != null ) {
 				int result = handler(value0);
 				GC.KeepAlive(this);
@@ -491,17 +491,17 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yq = (DictImportEmptyWordHandler) Delegate.Combine(yq, value);GC.KeepAlive(this);}
+				m_dictImportEmptyWordHandler = (DictImportEmptyWordHandler) Delegate.Combine(m_dictImportEmptyWordHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yq = (DictImportEmptyWordHandler) Delegate.Remove(yq, value);GC.KeepAlive(this);}
+				m_dictImportEmptyWordHandler = (DictImportEmptyWordHandler) Delegate.Remove(m_dictImportEmptyWordHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyWord(IBabDictionary value0, uint value1, string value2) 
 		{
 			// Import events return the action chosen by the handler; with no handler the action is
 			// the enum value 0.
-			DictImportEmptyWordHandler handler = yq;
+			DictImportEmptyWordHandler handler = m_dictImportEmptyWordHandler;
 			if ( handler != null ) {
 				// With several handlers, only the last handler's action is used.
 				BabTtsDictProcActions result = handler(value0, value1, value2);
@@ -517,15 +517,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yr = (DictImportEmptyNatureHandler) Delegate.Combine(yr, value);GC.KeepAlive(this);}
+				m_dictImportEmptyNatureHandler = (DictImportEmptyNatureHandler) Delegate.Combine(m_dictImportEmptyNatureHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yr = (DictImportEmptyNatureHandler) Delegate.Remove(yr, value);GC.KeepAlive(this);}
+				m_dictImportEmptyNatureHandler = (DictImportEmptyNatureHandler) Delegate.Remove(m_dictImportEmptyNatureHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyNature(IBabDictionary value0, uint value1, string value2) 
 		{
-			DictImportEmptyNatureHandler handler = yr;
+			DictImportEmptyNatureHandler handler = m_dictImportEmptyNatureHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -540,15 +540,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				ys = (DictImportEmptyTranscriptionHandler) Delegate.Combine(ys, value);GC.KeepAlive(this);}
+				m_dictImportEmptyTranscriptionHandler = (DictImportEmptyTranscriptionHandler) Delegate.Combine(m_dictImportEmptyTranscriptionHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				ys = (DictImportEmptyTranscriptionHandler) Delegate.Remove(ys, value);GC.KeepAlive(this);}
+				m_dictImportEmptyTranscriptionHandler = (DictImportEmptyTranscriptionHandler) Delegate.Remove(m_dictImportEmptyTranscriptionHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyTranscription(IBabDictionary value0, uint value1, string value2) 
 		{
-			DictImportEmptyTranscriptionHandler handler = ys;
+			DictImportEmptyTranscriptionHandler handler = m_dictImportEmptyTranscriptionHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -563,15 +563,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yt = (DictImportBadLineFormatHandler) Delegate.Combine(yt, value);GC.KeepAlive(this);}
+				m_dictImportBadLineFormatHandler = (DictImportBadLineFormatHandler) Delegate.Combine(m_dictImportBadLineFormatHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yt = (DictImportBadLineFormatHandler) Delegate.Remove(yt, value);GC.KeepAlive(this);}
+				m_dictImportBadLineFormatHandler = (DictImportBadLineFormatHandler) Delegate.Remove(m_dictImportBadLineFormatHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportBadLineFormat(IBabDictionary value0, uint value1, string value2) 
 		{
-			DictImportBadLineFormatHandler handler = yt;
+			DictImportBadLineFormatHandler handler = m_dictImportBadLineFormatHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -586,15 +586,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yu = (DictImportInvalidNatureHandler) Delegate.Combine(yu, value);GC.KeepAlive(this);}
+				m_dictImportInvalidNatureHandler = (DictImportInvalidNatureHandler) Delegate.Combine(m_dictImportInvalidNatureHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yu = (DictImportInvalidNatureHandler) Delegate.Remove(yu, value);GC.KeepAlive(this);}
+				m_dictImportInvalidNatureHandler = (DictImportInvalidNatureHandler) Delegate.Remove(m_dictImportInvalidNatureHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidNature(IBabDictionary value0, uint value1, uint value2) 
 		{
-			DictImportInvalidNatureHandler handler = yu;
+			DictImportInvalidNatureHandler handler = m_dictImportInvalidNatureHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -609,15 +609,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yv = (DictImportDuplicateWordHandler) Delegate.Combine(yv, value);GC.KeepAlive(this);}
+				m_dictImportDuplicateWordHandler = (DictImportDuplicateWordHandler) Delegate.Combine(m_dictImportDuplicateWordHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yv = (DictImportDuplicateWordHandler) Delegate.Remove(yv, value);GC.KeepAlive(this);}
+				m_dictImportDuplicateWordHandler = (DictImportDuplicateWordHandler) Delegate.Remove(m_dictImportDuplicateWordHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportDuplicateWord(IBabDictionary value0, uint value1, uint value2) 
 		{
-			DictImportDuplicateWordHandler handler = yv;
+			DictImportDuplicateWordHandler handler = m_dictImportDuplicateWordHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -632,15 +632,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yw = (DictImportOverWriteWordHandler) Delegate.Combine(yw, value);GC.KeepAlive(this);}
+				m_dictImportOverWriteWordHandler = (DictImportOverWriteWordHandler) Delegate.Combine(m_dictImportOverWriteWordHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yw = (DictImportOverWriteWordHandler) Delegate.Remove(yw, value);GC.KeepAlive(this);}
+				m_dictImportOverWriteWordHandler = (DictImportOverWriteWordHandler) Delegate.Remove(m_dictImportOverWriteWordHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportOverWriteWord(IBabDictionary value0, uint value1, uint value2) 
 		{
-			DictImportOverWriteWordHandler handler = yw;
+			DictImportOverWriteWordHandler handler = m_dictImportOverWriteWordHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -655,15 +655,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yx = (DictImportInvalidPhonemeHandler) Delegate.Combine(yx, value);GC.KeepAlive(this);}
+				m_dictImportInvalidPhonemeHandler = (DictImportInvalidPhonemeHandler) Delegate.Combine(m_dictImportInvalidPhonemeHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yx = (DictImportInvalidPhonemeHandler) Delegate.Remove(yx, value);GC.KeepAlive(this);}
+				m_dictImportInvalidPhonemeHandler = (DictImportInvalidPhonemeHandler) Delegate.Remove(m_dictImportInvalidPhonemeHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidPhoneme(IBabDictionary value0, uint value1, string value2) 
 		{
-			DictImportInvalidPhonemeHandler handler = yx;
+			DictImportInvalidPhonemeHandler handler = m_dictImportInvalidPhonemeHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -678,15 +678,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yy = (DictImportInvalidNatureNameHandler) Delegate.Combine(yy, value);GC.KeepAlive(this);}
+				m_dictImportInvalidNatureNameHandler = (DictImportInvalidNatureNameHandler) Delegate.Combine(m_dictImportInvalidNatureNameHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yy = (DictImportInvalidNatureNameHandler) Delegate.Remove(yy, value);GC.KeepAlive(this);}
+				m_dictImportInvalidNatureNameHandler = (DictImportInvalidNatureNameHandler) Delegate.Remove(m_dictImportInvalidNatureNameHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidNatureName(IBabDictionary value0, uint value1, string value2) 
 		{
-			DictImportInvalidNatureNameHandler handler = yy;
+			DictImportInvalidNatureNameHandler handler = m_dictImportInvalidNatureNameHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -701,15 +701,15 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				yz = (DictImportProgressHandler) Delegate.Combine(yz, value);GC.KeepAlive(this);}
+				m_dictImportProgressHandler = (DictImportProgressHandler) Delegate.Combine(m_dictImportProgressHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				yz = (DictImportProgressHandler) Delegate.Remove(yz, value);GC.KeepAlive(this);}
+				m_dictImportProgressHandler = (DictImportProgressHandler) Delegate.Remove(m_dictImportProgressHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportProgress(IBabDictionary value0, uint value1, uint value2) 
 		{
-			DictImportProgressHandler handler = yz;
+			DictImportProgressHandler handler = m_dictImportProgressHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
@@ -724,17 +724,17 @@ namespace BriteNia.BabTTS4Net
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] 
 			add{
-				za = (DictImportOverWriteWordInfoHandler) Delegate.Combine(za, value);GC.KeepAlive(this);}
+				m_dictImportOverWriteWordInfoHandler = (DictImportOverWriteWordInfoHandler) Delegate.Combine(m_dictImportOverWriteWordInfoHandler, value);GC.KeepAlive(this);}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove{
-				za = (DictImportOverWriteWordInfoHandler) Delegate.Remove(za, value);GC.KeepAlive(this);}
+				m_dictImportOverWriteWordInfoHandler = (DictImportOverWriteWordInfoHandler) Delegate.Remove(m_dictImportOverWriteWordInfoHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
 		protected virtual BabTtsDictProcActions raise_OnDictImportOverWriteWordInfo(IBabDictionary value0, string value1, OverwriteInfo value2) 
 		{
 			// Unlike the other import events, this one passes the word as a string plus overwrite
 			// info instead of a position.
-			DictImportOverWriteWordInfoHandler handler = za;
+			DictImportOverWriteWordInfoHandler handler = m_dictImportOverWriteWordInfoHandler;
 			if ( handler != null ) {
 				BabTtsDictProcActions result = handler(value0, value1, value2);
 				GC.KeepAlive(this);
