@@ -383,13 +383,10 @@ namespace BriteNia.BabTTSNet
 					if (nIndex != -1)
 					{
 						int nSize = collection.Count;
-						int nCpt = nIndex;
 						
-						if(nCpt<nSize)
+						if(nIndex<nSize)
 						{
-							string local = null;
-							local = collection[nCpt];
-							object res = local;
+							object res = collection[nIndex];
 							GC.KeepAlive(this);
 							return res;
 						}
@@ -448,8 +445,7 @@ namespace BriteNia.BabTTSNet
 			{
 				// The newly loaded dictionary is taken to be the last one, so the current count is
 				// its 1-based index; with three already loaded it is fetched as number 4.
-				int num = m_tts.DictGetNumLoaded;
-				nDicoNb = num;
+				nDicoNb = m_tts.DictGetNumLoaded;
 				nItems = nDicoNb;
 				BabDictionary local = m_tts.get_Dictionary((uint)nDicoNb);
 				GC.KeepAlive(this);
@@ -574,13 +570,10 @@ namespace BriteNia.BabTTSNet
 					if (nIndex >= 1)
 					{
 						int nSize = collection.NumLoaded;
-						int nCpt = nIndex;
 						
-						if(nCpt<=nSize)
+						if(nIndex<=nSize)
 						{
-							BabDictionary local = null;
-							local = collection[nCpt];
-							object res = local;
+							object res = collection[nIndex];
 							GC.KeepAlive(this);
 							return res;
 						}

@@ -99,7 +99,7 @@ namespace BriteNia.BabTTSNet
 				// The size is reread on each step instead of cached, so a change in the count ends
 				// or extends the walk.
 				int nSize = collection.NumLoaded;
-				bool bRes = (nIndex < nSize)?true:false;
+				bool bRes = (nIndex < nSize);
 				GC.KeepAlive(this);
 				return bRes;
 			}
@@ -111,11 +111,10 @@ namespace BriteNia.BabTTSNet
 					if (nIndex != -1)
 					{
 						int nSize = collection.NumLoaded;
-						int nCpt = nIndex;
 						
-						if(nCpt<nSize)
+						if(nIndex<nSize)
 						{
-							object res = collection[nCpt];
+							object res = collection[nIndex];
 							GC.KeepAlive(this);
 							return res;
 						}

@@ -960,8 +960,7 @@ namespace BriteNia.BabTTSNet
 		{
 			get
 			{
-				BABTTSINFO info = null;
-				info = new BABTTSINFO();
+				BABTTSINFO info = new BABTTSINFO();
 				// As with GetCodePage, failure is not reported. The caller gets a default-built
 				// BABTTSINFO.
 				GetInstanceInfo(out info);
