@@ -77,7 +77,7 @@ namespace BriteNia.BabTTSNet
 		{
 			BABTTSIMPORTINFO* i = (BABTTSIMPORTINFO*)data;
 			string text = new string(i->szText);
-			BabTtsDictProcActions a = 0;
+			BabTtsDictProcActions a = BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			switch (i->dwReason)
 			{
 				case IMPORT_EMPTYWORD: a = raise_OnDictImportEmptyWord(dic, line, text); break;
