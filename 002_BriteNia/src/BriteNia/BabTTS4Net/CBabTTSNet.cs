@@ -96,7 +96,7 @@ namespace BriteNia.BabTTS4Net
 
 		private void Destroy()
 		{
-			Dispose_();
+			ReleaseInstance();
 		}
 
 		/// <summary>
@@ -112,7 +112,7 @@ namespace BriteNia.BabTTS4Net
 		}
 
 		/// <summary>
-		/// Finalizer path: passes false so Dispose_ runs without the managed Destroy route.
+		/// Finalizer path: passes false so ReleaseInstance runs without the managed Destroy route.
 		/// </summary>
 		~CBabTTSNet()
 		{
@@ -759,7 +759,7 @@ namespace BriteNia.BabTTS4Net
 		[HandleProcessCorruptedStateExceptions]
 		virtual protected void Dispose (bool disposing)
 		{
-			// Both branches end up in Dispose_; true goes through Destroy, false is the finalizer
+			// Both branches end up in ReleaseInstance; true goes through Destroy, false is the finalizer
 			// path.
 			if(disposing)
 			{
@@ -767,7 +767,7 @@ namespace BriteNia.BabTTS4Net
 			}
 			else
 			{
-				Dispose_();
+				ReleaseInstance();
 			}
 		}
 

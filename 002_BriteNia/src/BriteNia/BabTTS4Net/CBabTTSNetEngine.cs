@@ -19,7 +19,7 @@ namespace BriteNia.BabTTS4Net
 
 		internal override void DisposeInstance() => Dispose();
 
-		private void Dispose_() => BabTTS.CloseInstance(ref m_tts);
+		private void ReleaseInstance() => BabTTS.CloseInstance(ref m_tts);
 
 		private void OnDictImport(IBabDictionary dic, uint line, void* data)
 		{
