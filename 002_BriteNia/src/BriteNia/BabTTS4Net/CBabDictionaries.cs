@@ -52,12 +52,12 @@ namespace BriteNia.BabTTS4Net
         {
             get
             {
-                IBabDictionary bABTTSDICTINFO;
+                IBabDictionary dictionary;
                 // The index goes to the engine unchanged, so the enumerator asks for positions 1
                 // through Count.
-                bABTTSDICTINFO = m_tts.Dictionary[(uint)idx];
+                dictionary = m_tts.Dictionary[(uint)idx];
                 GC.KeepAlive(this);
-                return bABTTSDICTINFO;
+                return dictionary;
             }
         }
 
@@ -76,11 +76,10 @@ namespace BriteNia.BabTTS4Net
             {
                 // The newest dictionary is taken to be at the index equal to the loaded count. For
                 // example, after a second load the count is 2, so index 2 is fetched.
-                int i = m_tts.DictGetNumLoaded;
-                nItems = i;
-                IBabDictionary bABTTSDICTINFO = m_tts.Dictionary[(uint)i];
+                nItems = m_tts.DictGetNumLoaded;
+                IBabDictionary dictionary = m_tts.Dictionary[(uint)nItems];
                 GC.KeepAlive(this);
-                return bABTTSDICTINFO;
+                return dictionary;
             }
             GC.KeepAlive(this);
             return null;
@@ -160,10 +159,9 @@ namespace BriteNia.BabTTS4Net
                     // requires.
                     if (nIndex >= 1)
                     {
-                        int i = nIndex;
-                        if (i <= collection.Count)
+                        if (nIndex <= collection.Count)
                         {
-                            object obj = collection[i];
+                            object obj = collection[nIndex];
                             GC.KeepAlive(this);
                             return obj;
                         }

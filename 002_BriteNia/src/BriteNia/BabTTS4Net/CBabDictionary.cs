@@ -17,7 +17,7 @@ namespace BriteNia.BabTTS4Net
         private unsafe void cleanup()
         {
             // The size passed here must match the 8 bytes allocated in the constructor.
-            Module1.delete((void*)m_dicohandle, 8uL);
+            Module1.delete(m_dicohandle, 8uL);
             m_dicohandle = null;
             GC.KeepAlive(this);
         }
@@ -116,11 +116,11 @@ namespace BriteNia.BabTTS4Net
         {
             get
             {
-                BABTTSDICTINFO bABTTSDICTINFO;
+                BABTTSDICTINFO info;
                 // Starts as null so that a failed GetInfo returns null instead of a stale value.
-                bABTTSDICTINFO = null;
-                GetInfo(ref bABTTSDICTINFO);
-                return bABTTSDICTINFO;
+                info = null;
+                GetInfo(ref info);
+                return info;
             }
             set
             {
@@ -137,10 +137,10 @@ namespace BriteNia.BabTTS4Net
             }
         }
 
-        internal unsafe CBabDictionary(CBabTTSNet pBabTTS, void* pbabtts, void* dicohandle)
+        internal unsafe CBabDictionary(CBabTTSNet babtts, void* tts, void* dicohandle)
         {
-            m_babtts = pBabTTS;
-            m_tts = pbabtts;
+            m_babtts = babtts;
+            m_tts = tts;
             // Allocates the cell on the native heap so its address stays fixed. The dictionary
             // handle is copied into it, and the cell is freed only by Dispose.
             m_dicohandle = (TTSWrap*)Module1.@new(8uL);
@@ -154,7 +154,7 @@ namespace BriteNia.BabTTS4Net
             {
                 // Runs only on explicit disposal, so an undisposed instance leaves its 8-byte cell
                 // allocated.
-                Module1.delete((void*)m_dicohandle, 8uL);
+                Module1.delete(m_dicohandle, 8uL);
                 m_dicohandle = null;
                 GC.KeepAlive(this);
             }

@@ -33,13 +33,12 @@ namespace BriteNia.BabTTS4Net
         {
             get
             {
-                BabTtsError num;
+                BabTtsError error;
                 string text;
-                text = null;
                 // The extended lookup is tried first. On these two error codes, the plain lookup
                 // is used as a fallback.
-                num = m_dico.GetEntryEx((uint)idx, out text);
-                if (num == BabTtsError.BabTTSErr_bad_filename || num == BabTtsError.BabTTSErr_file_empty)
+                error = m_dico.GetEntryEx((uint)idx, out text);
+                if (error == BabTtsError.BabTTSErr_bad_filename || error == BabTtsError.BabTTSErr_file_empty)
                 {
                     m_dico.GetEntry((uint)idx, out text);
                 }
@@ -91,10 +90,9 @@ namespace BriteNia.BabTTS4Net
                 {
                     if (nIndex >= 0)
                     {
-                        int i = nIndex;
-                        if (i < collection.Count)
+                        if (nIndex < collection.Count)
                         {
-                            object obj = collection[i];
+                            object obj = collection[nIndex];
                             GC.KeepAlive(this);
                             return obj;
                         }

@@ -148,13 +148,12 @@ namespace BriteNia.BabTTS4Net
 				// first MoveNext and after the end.
 				if(nIndex>=0 && ((uint)nIndex)<collection.Count)
 				{
-					int g_nIndex = nIndex;
-					object value=collection[g_nIndex];
+					object value=collection[nIndex];
 					GC.KeepAlive(this);
 					return value;
 				}
 				else
-					throw new System.InvalidOperationException();
+					throw new InvalidOperationException();
 			}
 		}
 		#region private members
