@@ -23,24 +23,24 @@ namespace BriteNia.BabTTS4Net
 
 		private void OnDictImport(IBabDictionary dic, uint line, void* data)
 		{
-			BABTTSIMPORTINFO* i = (BABTTSIMPORTINFO*)data;
-			string text = new string(i->szText);
-			BabTtsDictProcActions a = 0;
-			switch (i->dwReason)
+			BABTTSIMPORTINFO* info = (BABTTSIMPORTINFO*)data;
+			string text = new string(info->szText);
+			BabTtsDictProcActions action = 0;
+			switch (info->dwReason)
 			{
-				case IMPORT_EMPTYWORD: a = raise_OnDictImportEmptyWord(dic, line, text); break;
-				case IMPORT_EMPTYNATURE: a = raise_OnDictImportEmptyNature(dic, line, text); break;
-				case IMPORT_EMPTYTRANSCRIPTION: a = raise_OnDictImportEmptyTranscription(dic, line, text); break;
-				case IMPORT_BADLINEFORMAT: a = raise_OnDictImportBadLineFormat(dic, line, text); break;
-				case IMPORT_INVALIDNATURE: a = raise_OnDictImportInvalidNature(dic, line, i->dwValue); break;
-				case IMPORT_INVALIDNATURENAME: a = raise_OnDictImportInvalidNatureName(dic, line, text); break;
-				case IMPORT_DUPLICATEWORD: a = raise_OnDictImportDuplicateWord(dic, line, i->dwValue); break;
-				case IMPORT_OVERWRITEWORD: a = raise_OnDictImportOverWriteWord(dic, line, i->dwValue); break;
-				case IMPORT_OVERWRITEWORDINFO: a = raise_OnDictImportOverWriteWordInfo(dic, text, ToOverwriteInfo(i)); break;
-				case IMPORT_INVALIDPHONEME: a = raise_OnDictImportInvalidPhoneme(dic, line, text); break;
-				case IMPORT_PROGRESS: a = raise_OnDictImportProgress(dic, line, i->dwValue); break;
+				case IMPORT_EMPTYWORD: action = raise_OnDictImportEmptyWord(dic, line, text); break;
+				case IMPORT_EMPTYNATURE: action = raise_OnDictImportEmptyNature(dic, line, text); break;
+				case IMPORT_EMPTYTRANSCRIPTION: action = raise_OnDictImportEmptyTranscription(dic, line, text); break;
+				case IMPORT_BADLINEFORMAT: action = raise_OnDictImportBadLineFormat(dic, line, text); break;
+				case IMPORT_INVALIDNATURE: action = raise_OnDictImportInvalidNature(dic, line, info->dwValue); break;
+				case IMPORT_INVALIDNATURENAME: action = raise_OnDictImportInvalidNatureName(dic, line, text); break;
+				case IMPORT_DUPLICATEWORD: action = raise_OnDictImportDuplicateWord(dic, line, info->dwValue); break;
+				case IMPORT_OVERWRITEWORD: action = raise_OnDictImportOverWriteWord(dic, line, info->dwValue); break;
+				case IMPORT_OVERWRITEWORDINFO: action = raise_OnDictImportOverWriteWordInfo(dic, text, ToOverwriteInfo(info)); break;
+				case IMPORT_INVALIDPHONEME: action = raise_OnDictImportInvalidPhoneme(dic, line, text); break;
+				case IMPORT_PROGRESS: action = raise_OnDictImportProgress(dic, line, info->dwValue); break;
 			}
-			i->nAction = (int)a;
+			info->nAction = (int)action;
 		}
 
 		private BabTtsError GetInstanceInfo(out BABTTSINFO info) => BabTTS.GetInstanceInfo(Handle, out info);
