@@ -15,8 +15,7 @@ internal sealed class StringResources {
     
     internal static global::System.Resources.ResourceManager GetResourceManager() {
         if ((resourceManager == null)) {
-            global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager(StringTable.Lookup(-2133428378), typeof(StringResources).Assembly);
-            resourceManager = temp;
+            resourceManager = new global::System.Resources.ResourceManager(StringTable.Lookup(-2133428378), typeof(StringResources).Assembly);
         }
         return resourceManager;
     }
