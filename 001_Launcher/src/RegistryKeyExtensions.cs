@@ -8,12 +8,10 @@ public static class RegistryKeyExtensions {
         // Stays null when the key is null, the value is missing, or the read throws, so callers
         // see null for all three.
         object value = null;
-        Action readValue = () =>
-            value = key?.GetValue(name);
         try {
             // Task.Run keeps the registry read off the calling thread; any exception is logged,
             // not rethrown.
-            await Task.Run(readValue);
+            await Task.Run(() => value = key?.GetValue(name));
         } catch (Exception) {
             Zaltaria.Prodigi.ProdigiCommon.Utils.NLogger.Debug(StringTable.Lookup(-2133427710), StringTable.Lookup(-2133427491), 23);
         }
@@ -22,11 +20,9 @@ public static class RegistryKeyExtensions {
     public static async Task SetValueAsync(this RegistryKey key,
                                            string name,
                                            object value) {
-        Action writeValue = () =>
-            key?.SetValue(name, value);
         try {
             // A failed write is only logged; callers get no signal that the value was not stored.
-            await Task.Run(writeValue);
+            await Task.Run(() => key?.SetValue(name, value));
         } catch (Exception) {
             Zaltaria.Prodigi.ProdigiCommon.Utils.NLogger.Debug(StringTable.Lookup(-2133427380), StringTable.Lookup(-2133427491), 40);
         }
