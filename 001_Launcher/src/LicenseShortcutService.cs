@@ -93,16 +93,16 @@ public sealed class LicenseShortcutService : IAppInitializationService
 
         Guid clsID = new Guid("AAE8A956-C78E-4486-860F-7ADA6DDCC0E5");
         Type shortcutType = Type.GetTypeFromCLSID(clsID);
-        IShortcutPersistFile shell = (IShortcutPersistFile)Activator.CreateInstance(shortcutType);
-        IComPropertyBag shortcut = (IComPropertyBag)shell.CreateShortcut(shortcutPath);
+        IWshShell shell = (IWshShell)Activator.CreateInstance(shortcutType);
+        IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutPath);
 
         // The shortcut target is built from the package family name and the app id suffix, so it
         // opens the packaged app rather than an executable path.
-        shortcut.Path = $"{FileNames.AppIdArg}{aumid}!{FileNames.AppIdSuffix}";
-        shortcut.Caption = FileNames.ShortcutDescription;
-        shortcut.Description = iconPath;
+        shortcut.TargetPath = $"{FileNames.AppIdArg}{aumid}!{FileNames.AppIdSuffix}";
+        shortcut.Description = FileNames.ShortcutDescription;
+        shortcut.IconLocation = iconPath;
 
-        shortcut.Refresh();
+        shortcut.Save();
 
         Marshal.ReleaseComObject(shortcut);
 

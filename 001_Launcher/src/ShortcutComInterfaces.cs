@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 [ComImport]
 [Guid("F935DC21-1CF0-11D0-ADB9-00C04FD58A0B")]
 [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-public interface IShortcutPersistFile
+public interface IWshShell
 {
     [DispId(1002)]
     [return: MarshalAs(UnmanagedType.IDispatch)]
@@ -15,23 +15,22 @@ public interface IShortcutPersistFile
 }
 
 /// <summary>
-/// A shortcut's properties: Path is the target, Caption the description text, Description the
-/// icon location; Refresh saves it.
+/// A shortcut's properties: TargetPath, Description and IconLocation; Save writes it.
 /// </summary>
 [ComImport]
 [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
 [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-public interface IComPropertyBag
+public interface IWshShortcut
 {
     [DispId(1005)]
-    string Path { get; set; }
+    string TargetPath { get; set; }
 
     [DispId(1001)]
-    string Caption { get; set; }
-
-    [DispId(1003)]
     string Description { get; set; }
 
+    [DispId(1003)]
+    string IconLocation { get; set; }
+
     [DispId(2001)]
-    void Refresh();
+    void Save();
 }
