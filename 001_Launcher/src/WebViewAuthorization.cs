@@ -20,8 +20,6 @@ using Tenduke.Client.Authorization;
 using Tenduke.Client.Config;
 using Tenduke.Client.Util;
 
-using IAuthorizationCodeGrantConfig = Tenduke.Client.Config.IAuthorizationCodeGrantConfig;
-
 public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrantConfig, NetworkAuthorizationArgs> {
     private ActivationInfo? _activationInfo;
     private Uri?            _authorizeUrl;
@@ -173,7 +171,7 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
 
         // Reaching the redirect URI ends the flow: the dialog closes with OK, and the caller reads
         // the query of the current URI.
-        if (e.Uri.StartsWith(((IBrowserBasedAuthorizationConfig)OAuthConfig).RedirectUri)) browserWindow.IfNotNull(OnRedirectUriDelegate);
+        if (e.Uri.StartsWith(OAuthConfig.RedirectUri)) browserWindow.IfNotNull(OnRedirectUriDelegate);
     }
 
     /// <summary>
@@ -241,7 +239,7 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
 
     private NameValueCollection ParseQueryString(string uri) {
         NameValueCollection queryParams             = HttpUtility.ParseQueryString(new Uri(uri).Query);
-        NameValueCollection redirectUriQueryParams = HttpUtility.ParseQueryString(new Uri(((IBrowserBasedAuthorizationConfig)OAuthConfig).RedirectUri).Query);
+        NameValueCollection redirectUriQueryParams = HttpUtility.ParseQueryString(new Uri(OAuthConfig.RedirectUri).Query);
 
         foreach (string redirectUriQueryParam in redirectUriQueryParams.AllKeys) {
             // Keys that the configured redirect URI already carries are removed, so only the
@@ -255,8 +253,8 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
     private void RequestAccessTokenWithAuthorizationCode(AuthorizationCodeGrantArgs authConfig) {
         // The code verifier from the same args that built the authorize URI is sent with the code.
         var result = OAuthUtil.RequestAccessToken(AuthorizationCode, OAuthConfig, authConfig.CodeVerifier);
-        ReadAccessTokenResponse(result, ((IBrowserBasedAuthorizationConfig)OAuthConfig).SignerKey);
+        ReadAccessTokenResponse(result, OAuthConfig.SignerKey);
     }
 
-    private Uri BuildAuthorizationUri(AuthorizationCodeGrantArgs authConfig) => AuthorizationUri.BuildAuthorizationUri((IBrowserBasedAuthorizationConfig)OAuthConfig, OAuthUtil.RESPONSE_TYPE_CODE, authConfig);
+    private Uri BuildAuthorizationUri(AuthorizationCodeGrantArgs authConfig) => AuthorizationUri.BuildAuthorizationUri(OAuthConfig, OAuthUtil.RESPONSE_TYPE_CODE, authConfig);
 }
