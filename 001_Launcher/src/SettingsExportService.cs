@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Zaltaria.Prodigi.Common.Models.Persistances;
 using Zaltaria.Prodigi.Common.Wrappers.Storage;
+using Zaltaria.Prodigi.Common.Wrappers.Storage.Enums;
 using Zaltaria.Prodigi.Common.Wrappers.Systems;
 using Zaltaria.Prodigi.Launcher.Mappers;
 using Zaltaria.Prodigi.Launcher.Models.Persistance;
@@ -56,7 +57,7 @@ internal sealed class SettingsExportService : ISettingsExportService
 	/// </summary>
 	public async Task<bool> SaveSupportInformationsToDesktopAsync()
 	{
-		string fullFolderPath = _localApplicationData.GetFolderPath(Zaltaria.Prodigi.Common.Wrappers.Storage.Enums.FolderType.BaseExecutingDirectory);
+		string fullFolderPath = _localApplicationData.GetFolderPath(FolderType.BaseExecutingDirectory);
 		string zipFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "PRODIGI_NVDA_SUPPORT.zip");
 		string supportDirectoryPath = Path.Combine(fullFolderPath, "ProdigiSupportFiles");
 
@@ -65,7 +66,7 @@ internal sealed class SettingsExportService : ISettingsExportService
 		// The folder has to exist before the report is written and the logs are copied into it. It
 		// is the same path as supportDirectoryPath.
 		await _localApplicationData.CreateFolderAsync("ProdigiSupportFiles",
-			Zaltaria.Prodigi.Common.Wrappers.Storage.Enums.FolderType.BaseExecutingDirectory);
+			FolderType.BaseExecutingDirectory);
 
 		// Any failure, whether from the licence client, file IO or zipping, is logged and reported
 		// as false, so callers only ever get a success flag.
