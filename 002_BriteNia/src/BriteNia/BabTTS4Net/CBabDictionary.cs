@@ -17,7 +17,7 @@ namespace BriteNia.BabTTS4Net
         private unsafe void cleanup()
         {
             // The size passed here must match the 8 bytes allocated in the constructor.
-            Module1.delete(m_dicohandle, 8uL);
+            NativeMemory.delete(m_dicohandle, (ulong)sizeof(TTSWrap));
             m_dicohandle = null;
             GC.KeepAlive(this);
         }
@@ -143,7 +143,7 @@ namespace BriteNia.BabTTS4Net
             m_tts = tts;
             // Allocates the cell on the native heap so its address stays fixed. The dictionary
             // handle is copied into it, and the cell is freed only by Dispose.
-            m_dicohandle = (TTSWrap*)Module1.@new(8uL);
+            m_dicohandle = (TTSWrap*)NativeMemory.@new((ulong)sizeof(TTSWrap));
             *(void**)m_dicohandle = dicohandle;
             m_lasterror = BabTtsError.BabTTSErr_ok;
         }
@@ -154,7 +154,7 @@ namespace BriteNia.BabTTS4Net
             {
                 // Runs only on explicit disposal, so an undisposed instance leaves its 8-byte cell
                 // allocated.
-                Module1.delete(m_dicohandle, 8uL);
+                NativeMemory.delete(m_dicohandle, (ulong)sizeof(TTSWrap));
                 m_dicohandle = null;
                 GC.KeepAlive(this);
             }

@@ -25,7 +25,7 @@ namespace BriteNia.BabTTSNet
 			{
 				if (Helpers.m_bReleased)
 					throw new TTSCantCreateException();
-				TTSWrap* tts = (TTSWrap*)Module1.@new((ulong)sizeof(TTSWrap));
+				TTSWrap* tts = (TTSWrap*)NativeMemory.@new((ulong)sizeof(TTSWrap));
 				if (BabTtsEngine.Create(voice, callback, importCallback, tts, out tts->handle) != 0)
 				{
 					CloseInstance(ref tts);
@@ -41,7 +41,7 @@ namespace BriteNia.BabTTSNet
 			if (tts == null)
 				return;
 			BabTtsEngine.Close(tts->handle);
-			Module1.delete(tts, (ulong)sizeof(TTSWrap));
+			NativeMemory.delete(tts, (ulong)sizeof(TTSWrap));
 			tts = null;
 		}
 

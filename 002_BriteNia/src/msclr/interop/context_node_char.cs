@@ -12,13 +12,13 @@ namespace msclr.interop
 			// Release and ReleaseUnmanaged do the same thing, and _ptr is not cleared afterwards.
 			// Only the SuppressFinalize in Dispose() stops the finalizer from freeing the buffer a
 			// second time.
-			Module1.delete_array(_ptr);
+			NativeMemory.delete_array(_ptr);
 			System.GC.KeepAlive(this);
 		}
 
 		private unsafe void ReleaseUnmanaged()
 		{
-			Module1.delete_array(_ptr);
+			NativeMemory.delete_array(_ptr);
 			System.GC.KeepAlive(this);
 		}
 
@@ -28,7 +28,7 @@ namespace msclr.interop
 			// On both paths the same native free runs on _ptr.
 			if (disposing)
 			{
-				Module1.delete_array(_ptr);
+				NativeMemory.delete_array(_ptr);
 				System.GC.KeepAlive(this);
 			}
 			else

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace msclr.interop
 {
 	// Native memory of the wrappers: new and delete for the blocks holding engine handles, delete_array for a char buffer.
-	internal static unsafe class Module1
+	internal static unsafe class NativeMemory
 	{
 		internal static void* @new(ulong size)
 		{
