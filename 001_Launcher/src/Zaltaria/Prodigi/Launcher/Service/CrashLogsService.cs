@@ -95,14 +95,13 @@ namespace Zaltaria.Prodigi.Launcher.Service
             // Builds the archive on the desktop first; the attachment below reads that file back.
             await this.ArchiveCrashLogsAsync();
 
-            IEmailService emailService = this.emailService;
             ItemBody itemBody = new()
             {
                 ContentType = BodyType.Text,
                 Content = await this.GetSystemReportAsync()
             };
 
-            bool result = await emailService.SendEmailAsync(
+            bool result = await this.emailService.SendEmailAsync(
                 "Prodigi Crash Logs: ",
                 itemBody,
                 [
@@ -149,7 +148,7 @@ namespace Zaltaria.Prodigi.Launcher.Service
                 // are also left out; on a direct check they are included.
                 if (!crashLogExists && !IsCrashLogForProdigi(showDialog, crashLog))
                 {
-                    bool addCrashLog = await this.crashLogsRepository.AddCrashLogAsync(crashLog);
+                    await this.crashLogsRepository.AddCrashLogAsync(crashLog);
 
                     // Writes the message into a desktop file named after the application and time.
                     // A null message gives an empty file.
@@ -239,16 +238,16 @@ namespace Zaltaria.Prodigi.Launcher.Service
                 ReadableString? versionString;
                 if (installedDll.Variant == StringTable.Lookup(-2133426400))
                 {
-                    versionString = ReadableString.Format(Common.about_tts_version, (ReadableString)installedDll.VersionString);
+                    versionString = ReadableString.Format(Common.about_tts_version, installedDll.VersionString);
                 }
                 else if (installedDll.Variant == StringTable.Lookup(-2133426370))
                 {
-                    versionString = ReadableString.Format(Common.about_ocr_version, (ReadableString)installedDll.VersionString);
+                    versionString = ReadableString.Format(Common.about_ocr_version, installedDll.VersionString);
                 }
                 else
                 {
                     // A variant that matches neither lookup adds an empty line to the report.
-                    versionString = (ReadableString)string.Empty;
+                    versionString = string.Empty;
                 }
 
                 // The formatted values may be null, and those entries are skipped.
@@ -424,8 +423,7 @@ namespace Zaltaria.Prodigi.Launcher.Service
             // replaced with '.'; 14:05:09 on 3 March 2024 becomes "2024-03-03-14.05.09". The
             // ".zip" extension here is what ArchiveCrashLogsAsync later picks up from the desktop.
             string timeString = crashLog.TimeGenerated.ToString("yyyy-MM-dd-HH:mm:ss").Replace(':', '.');
-            string result = $@"{crashLog.ApplicationName} - {timeString}.zip";
-            return result;
+            return $@"{crashLog.ApplicationName} - {timeString}.zip";
         }
     }
 }
