@@ -146,7 +146,7 @@ namespace Zaltaria.Prodigi.Launcher.Service
                 // A log is taken only if it has not been recorded before. When called from the
                 // event (showDialog true), entries whose application name starts with "Launcher"
                 // are also left out; on a direct check they are included.
-                if (!crashLogExists && !IsCrashLogForProdigi(showDialog, crashLog))
+                if (!crashLogExists && !IsLauncherCrashLogFromEvent(showDialog, crashLog))
                 {
                     await this.crashLogsRepository.AddCrashLogAsync(crashLog);
 
@@ -324,13 +324,13 @@ namespace Zaltaria.Prodigi.Launcher.Service
 
         public void CopyApplicationLogFile(string logFileName, string destinationPath)
         {
-            DirectoryInfo programData = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-            if (programData.Exists)
+            DirectoryInfo localAppData = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+            if (localAppData.Exists)
             {
                 IEnumerable<FileInfo> fileListInProdigiAppData;
                 try
                 {
-                    DirectoryInfo prodigiOnlineAppDataLogDir = new(Path.Combine(programData.FullName, "Prodigi"));
+                    DirectoryInfo prodigiOnlineAppDataLogDir = new(Path.Combine(localAppData.FullName, "Prodigi"));
                     // Both searches are recursive and skip folders that cannot be read.
                     fileListInProdigiAppData = prodigiOnlineAppDataLogDir.EnumerateFiles(logFileName + ".log", new EnumerationOptions() { IgnoreInaccessible = true, RecurseSubdirectories = true });
                 }
@@ -346,10 +346,10 @@ namespace Zaltaria.Prodigi.Launcher.Service
                     // For the launcher's own logs the product folder name comes from a lookup;
                     // every other name is used as the folder name directly.
                     string folderName = logFileName != @"ProdigiOnlineLauncher" ? logFileName : StringTable.Lookup(-2133430186);
-                    DirectoryInfo wowAppData = new(Path.Combine(programData.FullName, "ZaltariaLtd"));
+                    DirectoryInfo zaltariaAppData = new(Path.Combine(localAppData.FullName, "ZaltariaLtd"));
                     // First throws when no folder matches; the surrounding catch then falls back
                     // to an empty list, so one missing location does not stop the other.
-                    DirectoryInfo productLogs = wowAppData.EnumerateDirectories("ProductLogs_" + folderName + "Prodigi_StateCode*_V2").First(x => x.Name.Contains(folderName, StringComparison.OrdinalIgnoreCase));
+                    DirectoryInfo productLogs = zaltariaAppData.EnumerateDirectories("ProductLogs_" + folderName + "Prodigi_StateCode*_V2").First(x => x.Name.Contains(folderName, StringComparison.OrdinalIgnoreCase));
                     DirectoryInfo appDataLogDir = new DirectoryInfo(Path.Combine(productLogs.FullName, "Logs"));
                     fileListInWoAppData = appDataLogDir.EnumerateFiles(logFileName + ".log", new EnumerationOptions() { IgnoreInaccessible = true, RecurseSubdirectories = true });
                 }
@@ -415,7 +415,7 @@ namespace Zaltaria.Prodigi.Launcher.Service
             }
         }
 
-        private static bool IsCrashLogForProdigi(bool showDialog, CrashLog crashLog) => crashLog.ApplicationName.StartsWith("Launcher", StringComparison.InvariantCultureIgnoreCase) && showDialog;
+        private static bool IsLauncherCrashLogFromEvent(bool showDialog, CrashLog crashLog) => crashLog.ApplicationName.StartsWith("Launcher", StringComparison.InvariantCultureIgnoreCase) && showDialog;
 
         private static string GetLogFileName(CrashLog crashLog)
         {
