@@ -49,10 +49,9 @@ namespace Zaltaria.Prodigi.Launcher.Windows
         public static IConfiguration BuildConfiguration()
         {
             // The JSON file is not marked optional, so Build throws if it is missing.
-            IConfiguration configuration = new ConfigurationBuilder()
+            return new ConfigurationBuilder()
                 .AddJsonFile(ConstantHelper.ConfigurationFilename)
                 .Build();
-            return configuration;
         }
         public override void Initialize()
         {
@@ -60,8 +59,7 @@ namespace Zaltaria.Prodigi.Launcher.Windows
             // The indexer yields null for an absent key; NLogger.UDP_PORT then keeps its own
             // value. It is set before the XAML load and base.Initialize so anything created there
             // already sees the port.
-            bool isUDP = Configuration[ConstantHelper.CONFIG_APP_UDP_PORT] != null;
-            if (isUDP)
+            if (Configuration[ConstantHelper.CONFIG_APP_UDP_PORT] != null)
             {
                 NLogger.UDP_PORT = Configuration[ConstantHelper.CONFIG_APP_UDP_PORT]!;
             }
@@ -122,8 +120,7 @@ namespace Zaltaria.Prodigi.Launcher.Windows
                 else
                 {
                     // Single-instance check, only outside headless mode.
-                    IOperatingSystemControllers operatingSystemControllers = ContainerLocator.Current.Resolve<IOperatingSystemControllers>();
-                    operatingSystemControllers.ProcessController.IsAlreadyRunning();
+                    ContainerLocator.Current.Resolve<IOperatingSystemControllers>().ProcessController.IsAlreadyRunning();
                 }
 
                 // The exit handler is attached only under a classic desktop lifetime.
@@ -171,8 +168,7 @@ namespace Zaltaria.Prodigi.Launcher.Windows
         protected override void OnInitialized()
         {
             base.OnInitialized();
-            Process currentProcess = Process.GetCurrentProcess();
-            currentProcess.PriorityClass = ProcessPriorityClass.Normal;
+            Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Normal;
 
 
             // Zero sizes turn off libvips operation caching, so no results or open files are kept
