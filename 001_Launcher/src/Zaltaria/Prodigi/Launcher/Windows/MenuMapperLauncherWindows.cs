@@ -33,16 +33,14 @@ public sealed class MenuMapperLauncherWindows : Zaltaria.Prodigi.Launcher.Mapper
       // type does not, the item falls through to the base mapper.
       case Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_screen_brightness when menuItem is Zaltaria.Prodigi.ProdigiCommon.Models.Menu.IntPickerSettingMenuItem brightnessItem:
       {
-        var brightnessKey = Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_screen_brightness;
         // The Windows view model also takes the settings controller, so a value change can be
         // applied to the operating system as well as stored.
-        return !_operatingSystemSettingsController.ChangingBrightnessSupported() ? null : new Zaltaria.Prodigi.Launcher.Windows.ViewModels.Menus.IntPickerMenuItemWindowsViewModel(menuItem.GetDisplayName, _settingServiceClient, _operatingSystemSettingsController, _eventAggregator, _ttsServiceClient, _soundPlayer){Key = brightnessKey, IntPickerSettingMenuItem = brightnessItem};
+        return !_operatingSystemSettingsController.ChangingBrightnessSupported() ? null : new Zaltaria.Prodigi.Launcher.Windows.ViewModels.Menus.IntPickerMenuItemWindowsViewModel(menuItem.GetDisplayName, _settingServiceClient, _operatingSystemSettingsController, _eventAggregator, _ttsServiceClient, _soundPlayer){Key = Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_screen_brightness, IntPickerSettingMenuItem = brightnessItem};
       }
 
       case Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_cursor_size when menuItem is Zaltaria.Prodigi.ProdigiCommon.Models.Menu.IntPickerSettingMenuItem cursorSizeItem:
       {
-        var cursorSizeKey = Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_cursor_size;
-        return !_operatingSystemSettingsController.IsChangingCursorSizeSupported() ? null : new Zaltaria.Prodigi.Launcher.Windows.ViewModels.Menus.IntPickerMenuItemWindowsViewModel(menuItem.GetDisplayName, _settingServiceClient, _operatingSystemSettingsController, _eventAggregator, _ttsServiceClient, _soundPlayer){Key = cursorSizeKey, IntPickerSettingMenuItem = cursorSizeItem};
+        return !_operatingSystemSettingsController.IsChangingCursorSizeSupported() ? null : new Zaltaria.Prodigi.Launcher.Windows.ViewModels.Menus.IntPickerMenuItemWindowsViewModel(menuItem.GetDisplayName, _settingServiceClient, _operatingSystemSettingsController, _eventAggregator, _ttsServiceClient, _soundPlayer){Key = Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_cursor_size, IntPickerSettingMenuItem = cursorSizeItem};
       }
 
       default:
