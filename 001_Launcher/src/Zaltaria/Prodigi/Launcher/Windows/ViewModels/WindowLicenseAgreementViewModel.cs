@@ -68,10 +68,10 @@ public sealed class WindowLicenseAgreementViewModel : LicenseAgreementViewModel
 		// The overlay is hidden and scripts run only when navigation succeeded and the native
 		// control is a WebView2.
 		if (args.IsSuccess
-			&& ((NativeControlHostWithOverlay?)EmbeddedWebView)?.NativeControl is
+			&& EmbeddedWebView?.NativeControl is
 				WebView2 webView2)
 		{
-			((NativeControlHostWithOverlay)EmbeddedWebView).ShowOverlay(false);
+			EmbeddedWebView.ShowOverlay(false);
 			// Events are registered first so focus changes made by the later scripts are reported
 			// back as messages.
 			await webView2.CoreWebView2.ExecuteScriptAsync(ScriptSources.LicenseFuncRegisterEvents());
