@@ -23,7 +23,7 @@ public sealed class WebView2WinFormBrowserWindow : Form
     private IContainer? components;
     private Microsoft.Web.WebView2.WinForms.WebView2 webView2;
     private Label statusLabel;
-    private Panel panel1;
+    private Panel statusPanel;
 
     public WebView2WinFormBrowserWindow(Uri uri, WebViewConfiguration? webViewConfiguration)
     {
@@ -43,7 +43,7 @@ public sealed class WebView2WinFormBrowserWindow : Form
         webView2.NavigationStarting += WebView2_NavigationStarting;
         webView2.CoreWebView2InitializationCompleted += (_, e) => WebView2_CoreWebView2InitializationCompleted(e);
         // The no-connection banner only shows when the configured network quality is Poor.
-        panel1.Visible = webViewConfiguration?.NetworkQuality == NetworkQuality.Poor;
+        statusPanel.Visible = webViewConfiguration?.NetworkQuality == NetworkQuality.Poor;
     }
 
     public string GetCurrentUri() => _currentUrl;
@@ -69,8 +69,8 @@ public sealed class WebView2WinFormBrowserWindow : Form
 
         // The banner takes a tenth of the client height. For an 800x450 client that gives h=45 and
         // w=800, so the font size is min(80, 22) = 22 pixels.
-        panel1.Height = h = (int)(ClientSize.Height * 0.1);
-        panel1.Width = w = ClientSize.Width;
+        statusPanel.Height = h = (int)(ClientSize.Height * 0.1);
+        statusPanel.Width = w = ClientSize.Width;
 
         var size = Math.Min(w / 10, h / 2);
         // Keeps the font at 12 pixels or more, so the text stays readable in a very small window.
@@ -137,9 +137,9 @@ public sealed class WebView2WinFormBrowserWindow : Form
     {
         webView2 = new Microsoft.Web.WebView2.WinForms.WebView2();
         statusLabel = new Label();
-        panel1 = new Panel();
+        statusPanel = new Panel();
         ((ISupportInitialize)webView2).BeginInit();
-        panel1.SuspendLayout();
+        statusPanel.SuspendLayout();
         SuspendLayout();
         // 
         // webView2
@@ -166,28 +166,28 @@ public sealed class WebView2WinFormBrowserWindow : Form
         statusLabel.Text = "You have no active internet connection!";
         statusLabel.TextAlign = ContentAlignment.MiddleCenter;
         // 
-        // panel1
+        // statusPanel
         // 
-        panel1.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-        panel1.BackColor = Color.Transparent;
-        panel1.Controls.Add(statusLabel);
-        panel1.Dock = DockStyle.Bottom;
-        panel1.Location = new Point(0, 402);
-        panel1.Name = "panel1";
-        panel1.Size = new Size(800, 48);
-        panel1.TabIndex = 2;
+        statusPanel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        statusPanel.BackColor = Color.Transparent;
+        statusPanel.Controls.Add(statusLabel);
+        statusPanel.Dock = DockStyle.Bottom;
+        statusPanel.Location = new Point(0, 402);
+        statusPanel.Name = "panel1";
+        statusPanel.Size = new Size(800, 48);
+        statusPanel.TabIndex = 2;
         // 
         // WebView2WinFormBrowserWindow
         // 
         AutoScaleDimensions = new SizeF(7F, 15F);
         AutoScaleMode = AutoScaleMode.Font;
         ClientSize = new Size(800, 450);
-        Controls.Add(panel1);
+        Controls.Add(statusPanel);
         Controls.Add(webView2);
         Name = "WebView2WinFormBrowserWindow";
         Text = "WebView2WinFormBrowserWindow";
         ((ISupportInitialize)webView2).EndInit();
-        panel1.ResumeLayout(false);
+        statusPanel.ResumeLayout(false);
         ResumeLayout(false);
     }
 }
