@@ -1,4 +1,29 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using GrpcDotNetNamedPipes;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Prism.Events;
+using Prism.Ioc;
+using Zaltaria.Prodigi.Grpc.Service.Services;
+using Zaltaria.Prodigi.Launcher.Service.Interfaces;
+using Zaltaria.Prodigi.ProdigiCommon.Constants;
+using Zaltaria.Prodigi.ProdigiCommon.Data;
+using Zaltaria.Prodigi.ProdigiCommon.Events;
+using Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications;
+using Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Foreground;
+using Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Ocr;
+using Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Settings;
+using Zaltaria.Prodigi.ProdigiCommon.Events.Foreground;
 using Zaltaria.Prodigi.ProdigiCommon.Extensions;
+using Zaltaria.Prodigi.ProdigiCommon.Service;
+using Zaltaria.Prodigi.ProdigiCommon.Service.Clients;
+using Zaltaria.Prodigi.ProdigiCommon.Service.Interfaces;
+using Zaltaria.Prodigi.ProdigiCommon.Utils;
 
 namespace Zaltaria.Prodigi.Launcher.Windows;
 /// <summary>
@@ -6,15 +31,15 @@ namespace Zaltaria.Prodigi.Launcher.Windows;
 /// aggregator and the cross-application event bus. It disposes itself when the desktop application
 /// exits.
 /// </summary>
-public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.BaseGrpcStarterService, Zaltaria.Prodigi.Launcher.Service.Interfaces.IGrpcStarterService
+public sealed class LauncherGrpcHost : BaseGrpcStarterService, IGrpcStarterService
 {
-  private GrpcDotNetNamedPipes.NamedPipeServer _namedPipeServer;
-  private readonly Zaltaria.Prodigi.ProdigiCommon.Service.Interfaces.IPackageManagerService _packageManagerService;
+  private NamedPipeServer _namedPipeServer;
+  private readonly IPackageManagerService _packageManagerService;
   public
-  LauncherGrpcHost(Zaltaria.Prodigi.ProdigiCommon.Service.Clients.IProdigiGrpcEventBusClient
-  eventBusClient, Prism.Events.IEventAggregator
-  eventAggregator, Zaltaria.Prodigi.ProdigiCommon.Service.Interfaces.IPackageManagerService
-  packageManagerService, Microsoft.Extensions.Configuration.IConfiguration
+  LauncherGrpcHost(IProdigiGrpcEventBusClient
+  eventBusClient, IEventAggregator
+  eventAggregator, IPackageManagerService
+  packageManagerService, IConfiguration
   configuration)
   :
   base(eventBusClient,eventAggregator,configuration)
@@ -22,10 +47,10 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
     _packageManagerService = packageManagerService;
     // The companion applications connect through this pipe name, so both sides must use the same
     // constant.
-    _namedPipeServer = new GrpcDotNetNamedPipes.NamedPipeServer(Zaltaria.Prodigi.ProdigiCommon.Constants.ProdigiConstants.PIPE_CHANNEL_NAME);
+    _namedPipeServer = new NamedPipeServer(ProdigiConstants.PIPE_CHANNEL_NAME);
     // The lifetime is null when there is no classic desktop lifetime, and then no exit hook is
     // registered.
-    Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime lifetime = Avalonia.Application.Current?.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime;
+    IClassicDesktopStyleApplicationLifetime lifetime = Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
     if (lifetime is not null) {
       lifetime.Exit += OnApplicationExit;
     }
@@ -34,21 +59,21 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
 
   public override void BindGrpcServices()
   {
-    Prism.Ioc.IContainerExtension container = Prism.Ioc.ContainerLocator.Current;
-    using (Zaltaria.Prodigi.ProdigiCommon.Data.DataContext dataContext = Prism.Ioc.IContainerProviderExtensions.Resolve<Zaltaria.Prodigi.ProdigiCommon.Data.DataContext>(container)) {
+    IContainerExtension container = ContainerLocator.Current;
+    using (DataContext dataContext = container.Resolve<DataContext>()) {
       // Migrations are applied before the services that use the database are bound, so the first
       // call sees the current schema.
-      if (Microsoft.EntityFrameworkCore.RelationalDatabaseFacadeExtensions.GetPendingMigrations(dataContext.Database) is not null) {
-        Microsoft.EntityFrameworkCore.RelationalDatabaseFacadeExtensions.Migrate(dataContext.Database);
+      if (dataContext.Database.GetPendingMigrations() is not null) {
+        dataContext.Database.Migrate();
       }
 
       // Each service is resolved from the container, so its lifetime follows the container
       // registration and not this using block.
-      EventBusProto.GrpcEventBusService.BindService(_namedPipeServer.ServiceBinder,Prism.Ioc.IContainerProviderExtensions.Resolve<Prodigi.Grpc.Service.Services.EventBusService>(container));
-      SettingsServiceProto.GrpcSettingService.BindService(_namedPipeServer.ServiceBinder,Prism.Ioc.IContainerProviderExtensions.Resolve<Prodigi.Grpc.Service.Services.SettingService>(container));
-      TtsServiceProto.GrpcTtsService.BindService(_namedPipeServer.ServiceBinder,Prism.Ioc.IContainerProviderExtensions.Resolve<Prodigi.Grpc.Service.Services.TtsService>(container));
-      LicenseAuthServiceProto.GrpcLicenseAuthService.BindService(_namedPipeServer.ServiceBinder,Prism.Ioc.IContainerProviderExtensions.Resolve<Prodigi.Grpc.Service.Services.LicenseAuthService>(container));
-      FeatureLockServiceProto.GrpcFeatureLockService.BindService(_namedPipeServer.ServiceBinder,Prism.Ioc.IContainerProviderExtensions.Resolve<Prodigi.Grpc.Service.Services.FeatureLockService>(container));
+      EventBusProto.GrpcEventBusService.BindService(_namedPipeServer.ServiceBinder,container.Resolve<EventBusService>());
+      SettingsServiceProto.GrpcSettingService.BindService(_namedPipeServer.ServiceBinder,container.Resolve<SettingService>());
+      TtsServiceProto.GrpcTtsService.BindService(_namedPipeServer.ServiceBinder,container.Resolve<TtsService>());
+      LicenseAuthServiceProto.GrpcLicenseAuthService.BindService(_namedPipeServer.ServiceBinder,container.Resolve<LicenseAuthService>());
+      FeatureLockServiceProto.GrpcFeatureLockService.BindService(_namedPipeServer.ServiceBinder,container.Resolve<FeatureLockService>());
     }
 
     // The server is started once every service is bound to its binder, so the first call finds its service.
@@ -62,63 +87,63 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
   /// </summary>
   protected override void RegisterEventToPublishToEventBus()
   {
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CultureInfoChanged>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.LocatorThemeChanged>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Settings.ColorThemeChanged>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.ButtonBannerVisibilityChanged>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Settings.InterfaceModeChanged>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.SpeechModeChangedEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.SoundChangedEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.SpeechRateChangedEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Ocr.RanOcrAsynchronouslyEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.LauncherShutdownEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Settings.FactoryResetEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.Foreground.CameraForegroundEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Foreground.ApplicationIsLaunchedEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.ForceReconnectionEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.IsLauncherAuthorizedEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.RefreshFilesCarouselEvent>();
-    PropagateEventToGrpc<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.TtsEngineErrorEvent>();
+    PropagateEventToGrpc<CultureInfoChanged>();
+    PropagateEventToGrpc<LocatorThemeChanged>();
+    PropagateEventToGrpc<ColorThemeChanged>();
+    PropagateEventToGrpc<ButtonBannerVisibilityChanged>();
+    PropagateEventToGrpc<InterfaceModeChanged>();
+    PropagateEventToGrpc<SpeechModeChangedEvent>();
+    PropagateEventToGrpc<SoundChangedEvent>();
+    PropagateEventToGrpc<SpeechRateChangedEvent>();
+    PropagateEventToGrpc<RanOcrAsynchronouslyEvent>();
+    PropagateEventToGrpc<LauncherShutdownEvent>();
+    PropagateEventToGrpc<FactoryResetEvent>();
+    PropagateEventToGrpc<CameraForegroundEvent>();
+    PropagateEventToGrpc<ApplicationIsLaunchedEvent>();
+    PropagateEventToGrpc<ForceReconnectionEvent>();
+    PropagateEventToGrpc<IsLauncherAuthorizedEvent>();
+    PropagateEventToGrpc<RefreshFilesCarouselEvent>();
+    PropagateEventToGrpc<TtsEngineErrorEvent>();
   }
 
   /// <summary>
   /// The first two matches return without calling the base class, so those events are handled only
   /// here. Every other id, matched or not, also reaches base.PropagateEvents.
   /// </summary>
-  protected override void PropagateEvents(Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplicationEventPayload payload)
+  protected override void PropagateEvents(CrossApplicationEventPayload payload)
   {
     var eventId = payload.EventId;
     if (eventId == StringTable.Lookup(-2133427733))
     {
-      _eventAggregator.GetEvent<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Ocr.RunOcrAsynchronouslyEvent>().Publish(payload);
+      _eventAggregator.GetEvent<RunOcrAsynchronouslyEvent>().Publish(payload);
       return;
     }
 
     if (eventId == StringTable.Lookup(-2133427829))
     {
-      _eventAggregator.GetEvent<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Ocr.ClearOrcQueueEvent>().Publish(payload);
+      _eventAggregator.GetEvent<ClearOrcQueueEvent>().Publish(payload);
       return;
     }
 
     if (eventId == StringTable.Lookup(-2133427822))
     {
-      _eventAggregator.GetEvent<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.Ocr.ExcludeFromWorkspaceWatcherEvent>().Publish(payload);
+      _eventAggregator.GetEvent<ExcludeFromWorkspaceWatcherEvent>().Publish(payload);
     }
     else if (eventId == StringTable.Lookup(-2133426613))
     {
-      _eventAggregator.GetEvent<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.ForceReconnectionEvent>().Publish(payload);
+      _eventAggregator.GetEvent<ForceReconnectionEvent>().Publish(payload);
     }
     else if (eventId == StringTable.Lookup(-2133426602))
     {
-      _eventAggregator.GetEvent<Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.IsLauncherAuthorizedEvent>().Publish(payload);
+      _eventAggregator.GetEvent<IsLauncherAuthorizedEvent>().Publish(payload);
     }
 
     base.PropagateEvents(payload);
   }
 
-  public async System.Threading.Tasks.Task GiveFocusToOtherProdigiApplicationAsync()
+  public async Task GiveFocusToOtherProdigiApplicationAsync()
   {
-    var processNames = new System.Collections.Generic.List<string>{StringTable.Lookup(-2133427847), StringTable.Lookup(-2133427953), StringTable.Lookup(-2133427949), StringTable.Lookup(-2133427910), StringTable.Lookup(-2133427774)};
+    var processNames = new List<string>{StringTable.Lookup(-2133427847), StringTable.Lookup(-2133427953), StringTable.Lookup(-2133427949), StringTable.Lookup(-2133427910), StringTable.Lookup(-2133427774)};
     foreach (var processName in processNames)
     {
       // Processes are checked in list order, and the loop stops at the first one reported as
@@ -134,7 +159,7 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
   /// <summary>
   /// The lifetime exit hook calls Dispose, which runs the whole shutdown sequence.
   /// </summary>
-  private void OnApplicationExit(object sender, Avalonia.Controls.ApplicationLifetimes.ControlledApplicationLifetimeExitEventArgs e)
+  private void OnApplicationExit(object sender, ControlledApplicationLifetimeExitEventArgs e)
   {
     Dispose();
   }
@@ -145,8 +170,8 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
   /// </summary>
   private static void WaitForProdigiApplicationsToExit()
   {
-    string[] processNames =  {Zaltaria.Prodigi.ProdigiCommon.Constants.ProdigiConstants.GetApplicationProcessName(StringTable.Lookup(-2133427847)), Zaltaria.Prodigi.ProdigiCommon.Constants.ProdigiConstants.GetApplicationProcessName(StringTable.Lookup(-2133427910)), Zaltaria.Prodigi.ProdigiCommon.Constants.ProdigiConstants.GetApplicationProcessName(StringTable.Lookup(-2133427774)), Zaltaria.Prodigi.ProdigiCommon.Constants.ProdigiConstants.GetApplicationProcessName(StringTable.Lookup(-2133427949))};
-    var stopwatch = new System.Diagnostics.Stopwatch();
+    string[] processNames =  {ProdigiConstants.GetApplicationProcessName(StringTable.Lookup(-2133427847)), ProdigiConstants.GetApplicationProcessName(StringTable.Lookup(-2133427910)), ProdigiConstants.GetApplicationProcessName(StringTable.Lookup(-2133427774)), ProdigiConstants.GetApplicationProcessName(StringTable.Lookup(-2133427949))};
+    var stopwatch = new Stopwatch();
     stopwatch.Start();
     bool isRunning;
     do {
@@ -154,12 +179,12 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
       foreach (var processName in processNames) {
         // Finding one running process is enough to sleep and restart the scan, so the log names
         // only that process.
-        System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName(processName);
+        Process[] processes = Process.GetProcessesByName(processName);
         foreach (var process in processes) process.Dispose();
         if (processes.Length > 0) {
           isRunning = true;
-          Zaltaria.Prodigi.ProdigiCommon.Utils.NLogger.Info(StringTable.Lookup(-2133426570) + processName, StringTable.Lookup(-2133426642), 177);
-          System.Threading.Thread.Sleep(500);
+          NLogger.Info(StringTable.Lookup(-2133426570) + processName, StringTable.Lookup(-2133426642), 177);
+          Thread.Sleep(500);
           break;
         }
 
@@ -176,7 +201,7 @@ public sealed class LauncherGrpcHost : Zaltaria.Prodigi.ProdigiCommon.Service.Ba
   /// </summary>
   public override void Dispose()
   {
-    _eventAggregator.GetEvent<Zaltaria.Prodigi.ProdigiCommon.Events.LauncherShutdownEvent>().PublishCrossApplicationEvent(string.Empty);
+    _eventAggregator.GetEvent<LauncherShutdownEvent>().PublishCrossApplicationEvent(string.Empty);
     WaitForProdigiApplicationsToExit();
     base.Dispose();
     // The pipe is killed last so the shutdown event can still be delivered while the companions
