@@ -1,19 +1,30 @@
+using Prism.Events;
+using Prism.Regions;
+using Zaltaria.GeneratedMenu;
+using Zaltaria.Prodigi.Launcher.Mappers;
+using Zaltaria.Prodigi.Launcher.Windows.ViewModels.Menus;
+using Zaltaria.Prodigi.ProdigiCommon.Models;
+using Zaltaria.Prodigi.ProdigiCommon.Models.Menu;
+using Zaltaria.Prodigi.ProdigiCommon.Service.Clients;
+using Zaltaria.Prodigi.ProdigiCommon.ViewModels.Menus;
+using Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems;
+
 namespace Zaltaria.Prodigi.Launcher.Windows;
 /// <summary>
 /// Windows menu mapper that adds operating-system-backed brightness and cursor-size pickers to the
 /// base launcher mapper.
 /// </summary>
-public sealed class MenuMapperLauncherWindows : Zaltaria.Prodigi.Launcher.Mappers.MenuMapperLauncher
+public sealed class MenuMapperLauncherWindows : MenuMapperLauncher
 {
-  private readonly Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems.IOperatingSystemSettingsController _operatingSystemSettingsController;
+  private readonly IOperatingSystemSettingsController _operatingSystemSettingsController;
   public
-  MenuMapperLauncherWindows(Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems.IOperatingSystemSettingsController
-  operatingSystemSettingsController, Zaltaria.Prodigi.ProdigiCommon.Service.Clients.IProdigiTtsServiceClient
-  ttsServiceClient, Zaltaria.Prodigi.ProdigiCommon.Service.Clients.IProdigiSettingServiceClient
-  settingServiceClient, Prism.Events.IEventAggregator
-  eventAggregator, Prism.Regions.IRegionManager
-  regionManager, Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems.ISoundPlayer
-  soundPlayer, Zaltaria.Prodigi.ProdigiCommon.Service.Clients.IProdigiFeatureLockServiceClient
+  MenuMapperLauncherWindows(IOperatingSystemSettingsController
+  operatingSystemSettingsController, IProdigiTtsServiceClient
+  ttsServiceClient, IProdigiSettingServiceClient
+  settingServiceClient, IEventAggregator
+  eventAggregator, IRegionManager
+  regionManager, ISoundPlayer
+  soundPlayer, IProdigiFeatureLockServiceClient
   featureLockServiceClient)
   :
   base(ttsServiceClient,settingServiceClient,eventAggregator,regionManager,soundPlayer,featureLockServiceClient)
@@ -25,22 +36,22 @@ public sealed class MenuMapperLauncherWindows : Zaltaria.Prodigi.Launcher.Mapper
   /// Returns null for an operating-system setting the system cannot change, so that menu item is
   /// left out.
   /// </summary>
-  public override Zaltaria.Prodigi.ProdigiCommon.ViewModels.Menus.AbstractMenuItemViewModel? ToViewModel(Zaltaria.Prodigi.ProdigiCommon.Models.Menu.BaseMenuItem menuItem, Zaltaria.Prodigi.ProdigiCommon.Models.ActionDictionary? actionDictionary = null, Zaltaria.Prodigi.ProdigiCommon.Models.TypedActionDictionary<string>? typedActionDictionary = null, bool isSubItem = false)
+  public override AbstractMenuItemViewModel? ToViewModel(BaseMenuItem menuItem, ActionDictionary? actionDictionary = null, TypedActionDictionary<string>? typedActionDictionary = null, bool isSubItem = false)
   {
     switch (menuItem.Key)
     {
       // The pattern guard only matches when the item is an int picker. If the key matches but the
       // type does not, the item falls through to the base mapper.
-      case Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_screen_brightness when menuItem is Zaltaria.Prodigi.ProdigiCommon.Models.Menu.IntPickerSettingMenuItem brightnessItem:
+      case MenuItemKeys.SETTING_screen_brightness when menuItem is IntPickerSettingMenuItem brightnessItem:
       {
         // The Windows view model also takes the settings controller, so a value change can be
         // applied to the operating system as well as stored.
-        return !_operatingSystemSettingsController.ChangingBrightnessSupported() ? null : new Zaltaria.Prodigi.Launcher.Windows.ViewModels.Menus.IntPickerMenuItemWindowsViewModel(menuItem.GetDisplayName, _settingServiceClient, _operatingSystemSettingsController, _eventAggregator, _ttsServiceClient, _soundPlayer){Key = Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_screen_brightness, IntPickerSettingMenuItem = brightnessItem};
+        return !_operatingSystemSettingsController.ChangingBrightnessSupported() ? null : new IntPickerMenuItemWindowsViewModel(menuItem.GetDisplayName, _settingServiceClient, _operatingSystemSettingsController, _eventAggregator, _ttsServiceClient, _soundPlayer){Key = MenuItemKeys.SETTING_screen_brightness, IntPickerSettingMenuItem = brightnessItem};
       }
 
-      case Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_cursor_size when menuItem is Zaltaria.Prodigi.ProdigiCommon.Models.Menu.IntPickerSettingMenuItem cursorSizeItem:
+      case MenuItemKeys.SETTING_cursor_size when menuItem is IntPickerSettingMenuItem cursorSizeItem:
       {
-        return !_operatingSystemSettingsController.IsChangingCursorSizeSupported() ? null : new Zaltaria.Prodigi.Launcher.Windows.ViewModels.Menus.IntPickerMenuItemWindowsViewModel(menuItem.GetDisplayName, _settingServiceClient, _operatingSystemSettingsController, _eventAggregator, _ttsServiceClient, _soundPlayer){Key = Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_cursor_size, IntPickerSettingMenuItem = cursorSizeItem};
+        return !_operatingSystemSettingsController.IsChangingCursorSizeSupported() ? null : new IntPickerMenuItemWindowsViewModel(menuItem.GetDisplayName, _settingServiceClient, _operatingSystemSettingsController, _eventAggregator, _ttsServiceClient, _soundPlayer){Key = MenuItemKeys.SETTING_cursor_size, IntPickerSettingMenuItem = cursorSizeItem};
       }
 
       default:

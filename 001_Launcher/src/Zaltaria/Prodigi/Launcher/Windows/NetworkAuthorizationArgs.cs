@@ -1,11 +1,14 @@
+using Tenduke.Client.Authorization;
+using Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums;
+
 namespace Zaltaria.Prodigi.Launcher.Windows;
 /// <summary>
 /// Authorization-code grant arguments that also carry network quality and an access tag for licence
 /// sign-in.
 /// </summary>
-public sealed class NetworkAuthorizationArgs : Tenduke.Client.Authorization.AuthorizationCodeGrantArgs
+public sealed class NetworkAuthorizationArgs : AuthorizationCodeGrantArgs
 {
-  private Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums.NetworkQuality _networkQuality;
+  private NetworkQuality _networkQuality;
   /// <summary>
   /// The strings start empty rather than null, so the getters never return null unless a setter is
   /// given null.
@@ -18,12 +21,12 @@ public sealed class NetworkAuthorizationArgs : Tenduke.Client.Authorization.Auth
   }
 
 
-  public Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums.NetworkQuality GetMaximumNetworkQuality()
+  public NetworkQuality GetMaximumNetworkQuality()
   {
     return _networkQuality;
   }
 
-  public void SetNetworkQuality(Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums.NetworkQuality value)
+  public void SetNetworkQuality(NetworkQuality value)
   {
     _networkQuality = value;
   }
