@@ -6,6 +6,7 @@ using Zaltaria.Prodigi.Common.Windows;
 using Zaltaria.Prodigi.Launcher.DI.Module;
 using Zaltaria.Prodigi.Launcher.Service.Interfaces;
 using Zaltaria.Prodigi.Launcher.Service.Workspace;
+using Zaltaria.Prodigi.Launcher.ViewModels;
 using Zaltaria.Prodigi.Launcher.Views;
 using Zaltaria.Prodigi.Launcher.Windows.Views;
 using Zaltaria.Prodigi.ProdigiCommon;
@@ -96,7 +97,7 @@ namespace Zaltaria.Prodigi.Launcher.Windows
             ViewModelLocationProvider.Register(typeof(MainWindow).ToString(), typeof(MainWindowViewModel));
 
 
-            ViewModelLocationProvider.Register(typeof(MenuSettingsView).ToString(), typeof(Zaltaria.Prodigi.Launcher.ViewModels.MenuSettingsViewModel));
+            ViewModelLocationProvider.Register(typeof(MenuSettingsView).ToString(), typeof(MenuSettingsViewModel));
 
             ViewModelLocationProvider.Register(
                 typeof(ButtonBannerView).ToString(),
