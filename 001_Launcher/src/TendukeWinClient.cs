@@ -35,8 +35,8 @@ public sealed class TendukeWinClient : BaseWinClient<IAuthorizationCodeGrantConf
         args.SetNetworkQuality(networkQuality);
 
         // Argument 0 is the activation code and argument 1 the email, in both format strings.
-        args.SetAuthorizationCode(string.Format(tendukeConfig.InvitationUri, activation.ActivationCode, activation.Email));
-        args.SetAccessTag(string.Format(tendukeConfig.ActivationUri,activation.ActivationCode, activation.Email));
+        args.SetInvitationUri(string.Format(tendukeConfig.InvitationUri, activation.ActivationCode, activation.Email));
+        args.SetActivationUri(string.Format(tendukeConfig.ActivationUri,activation.ActivationCode, activation.Email));
 
         if (OAuthConfig.UsePkce)
         {

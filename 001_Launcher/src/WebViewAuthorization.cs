@@ -44,7 +44,7 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
 
         Uri authorizeUri = BuildAuthorizationUri(authConfig);
 
-        browserWindow = CreateBrowserWindow(authorizeUri, authConfig.GetMaximumNetworkQuality());
+        browserWindow = CreateBrowserWindow(authorizeUri, authConfig.GetNetworkQuality());
 
         OnBeforeAuthorization(authConfig, authorizeUri);
         try {
@@ -87,8 +87,8 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
         // The window opens on a sign-in or sign-up page chosen by the activation type. The
         // standard authorize URI is kept in _authorizeUrl, and a page message later navigates to
         // it.
-        Uri authorizationUrl = _activationInfo.AccountActivationType == AccountActivationType.SignIn ? new Uri(authConfig.GetAuthorizationCode()) : new Uri(authConfig.GetAccessTag());
-        browserWindow        = CreateBrowserWindow(authorizationUrl, authConfig.GetMaximumNetworkQuality());
+        Uri authorizationUrl = _activationInfo.AccountActivationType == AccountActivationType.SignIn ? new Uri(authConfig.GetInvitationUri()) : new Uri(authConfig.GetActivationUri());
+        browserWindow        = CreateBrowserWindow(authorizationUrl, authConfig.GetNetworkQuality());
 
         try {
             DialogResult dialogResult = browserWindow.ShowDialog();

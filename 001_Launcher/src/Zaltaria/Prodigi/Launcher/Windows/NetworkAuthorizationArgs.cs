@@ -3,8 +3,8 @@ using Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums;
 
 namespace Zaltaria.Prodigi.Launcher.Windows;
 /// <summary>
-/// Authorization-code grant arguments that also carry network quality and an access tag for licence
-/// sign-in.
+/// Authorization-code grant arguments that also carry network quality and the invitation and
+/// activation addresses for licence sign-in.
 /// </summary>
 public sealed class NetworkAuthorizationArgs : AuthorizationCodeGrantArgs
 {
@@ -13,15 +13,15 @@ public sealed class NetworkAuthorizationArgs : AuthorizationCodeGrantArgs
   /// The strings start empty rather than null, so the getters never return null unless a setter is
   /// given null.
   /// </summary>
-  private string _authorizationCode = string.Empty;
-  private string _accessTag = string.Empty;
+  private string _invitationUri = string.Empty;
+  private string _activationUri = string.Empty;
   public
   NetworkAuthorizationArgs()
   {
   }
 
 
-  public NetworkQuality GetMaximumNetworkQuality()
+  public NetworkQuality GetNetworkQuality()
   {
     return _networkQuality;
   }
@@ -31,23 +31,23 @@ public sealed class NetworkAuthorizationArgs : AuthorizationCodeGrantArgs
     _networkQuality = value;
   }
 
-  public string GetAuthorizationCode()
+  public string GetInvitationUri()
   {
-    return _authorizationCode;
+    return _invitationUri;
   }
 
-  public void SetAuthorizationCode(string value)
+  public void SetInvitationUri(string value)
   {
-    _authorizationCode = value;
+    _invitationUri = value;
   }
 
-  public string GetAccessTag()
+  public string GetActivationUri()
   {
-    return _accessTag;
+    return _activationUri;
   }
 
-  public void SetAccessTag(string value)
+  public void SetActivationUri(string value)
   {
-    _accessTag = value;
+    _activationUri = value;
   }
 }
