@@ -75,28 +75,28 @@ namespace BriteNia.BabTTSNet
 
 		private void OnDictImport(BabDictionary dic, uint line, void* data)
 		{
-			BABTTSIMPORTINFO* i = (BABTTSIMPORTINFO*)data;
-			string text = new string(i->szText);
-			BabTtsDictProcActions a = BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
-			switch (i->dwReason)
+			BABTTSIMPORTINFO* info = (BABTTSIMPORTINFO*)data;
+			string text = new string(info->szText);
+			BabTtsDictProcActions action = BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
+			switch (info->dwReason)
 			{
-				case IMPORT_EMPTYWORD: a = raise_OnDictImportEmptyWord(dic, line, text); break;
-				case IMPORT_EMPTYNATURE: a = raise_OnDictImportEmptyNature(dic, line, text); break;
-				case IMPORT_EMPTYTRANSCRIPTION: a = raise_OnDictImportEmptyTranscription(dic, line, text); break;
-				case IMPORT_BADLINEFORMAT: a = raise_OnDictImportBadLineFormat(dic, line, text); break;
-				case IMPORT_INVALIDNATURE: a = raise_OnDictImportInvalidNature(dic, line, i->dwValue); break;
-				case IMPORT_INVALIDNATURENAME: a = raise_OnDictImportInvalidNatureName(dic, line, text); break;
-				case IMPORT_DUPLICATEWORD: a = raise_OnDictImportDuplicateWord(dic, line, i->dwValue); break;
-				case IMPORT_OVERWRITEWORD: a = raise_OnDictImportOverWriteWord(dic, line, i->dwValue); break;
-				case IMPORT_OVERWRITEWORDINFO: a = raise_OnDictImportOverWriteWordInfo(dic, text, ToOverwriteInfo(i)); break;
-				case IMPORT_INVALIDPHONEME: a = raise_OnDictImportInvalidPhoneme(dic, line, text); break;
-				case IMPORT_PROGRESS: a = raise_OnDictImportProgress(dic, line, i->dwValue); break;
+				case IMPORT_EMPTYWORD: action = raise_OnDictImportEmptyWord(dic, line, text); break;
+				case IMPORT_EMPTYNATURE: action = raise_OnDictImportEmptyNature(dic, line, text); break;
+				case IMPORT_EMPTYTRANSCRIPTION: action = raise_OnDictImportEmptyTranscription(dic, line, text); break;
+				case IMPORT_BADLINEFORMAT: action = raise_OnDictImportBadLineFormat(dic, line, text); break;
+				case IMPORT_INVALIDNATURE: action = raise_OnDictImportInvalidNature(dic, line, info->dwValue); break;
+				case IMPORT_INVALIDNATURENAME: action = raise_OnDictImportInvalidNatureName(dic, line, text); break;
+				case IMPORT_DUPLICATEWORD: action = raise_OnDictImportDuplicateWord(dic, line, info->dwValue); break;
+				case IMPORT_OVERWRITEWORD: action = raise_OnDictImportOverWriteWord(dic, line, info->dwValue); break;
+				case IMPORT_OVERWRITEWORDINFO: action = raise_OnDictImportOverWriteWordInfo(dic, text, ToOverwriteInfo(info)); break;
+				case IMPORT_INVALIDPHONEME: action = raise_OnDictImportInvalidPhoneme(dic, line, text); break;
+				case IMPORT_PROGRESS: action = raise_OnDictImportProgress(dic, line, info->dwValue); break;
 			}
-			i->nAction = (int)a;
+			info->nAction = (int)action;
 		}
 
-		internal static OverwriteInfo ToOverwriteInfo(BABTTSIMPORTINFO* i) =>
-			new OverwriteInfo { existing = new string(i->szExisting), replace = new string(i->szReplace) };
+		internal static OverwriteInfo ToOverwriteInfo(BABTTSIMPORTINFO* info) =>
+			new OverwriteInfo { existing = new string(info->szExisting), replace = new string(info->szReplace) };
 
 		internal static bool LoadAcaTTS()
 		{
@@ -124,15 +124,15 @@ namespace BriteNia.BabTTSNet
 
 		internal static BabTtsError GetInstanceInfo(long inst, out BABTTSINFO info)
 		{
-			BabVoiceInfo v = BabTtsEngine.GetInfo(inst);
-			info = v == null ? new BABTTSINFO() : new BABTTSINFO
+			BabVoiceInfo voice = BabTtsEngine.GetInfo(inst);
+			info = voice == null ? new BABTTSINFO() : new BABTTSINFO
 			{
-				Name = v.Name, Speaker = v.Speaker, Language = v.Language, Version = v.Version,
-				Freq = (BabTtsSamplingRate)v.Freq, Type = (BabTtsType)v.Type, Synth = (BabTtsSynth)v.Synth,
-				Gender = (BabTtsGender)v.Gender, Age = (BabTtsAge)v.Age, Dialect = v.Dialect, Style = v.Style,
-				dwCodePage = v.CodePage, dwSpeed = v.Speed, wLangID = v.LangID
+				Name = voice.Name, Speaker = voice.Speaker, Language = voice.Language, Version = voice.Version,
+				Freq = (BabTtsSamplingRate)voice.Freq, Type = (BabTtsType)voice.Type, Synth = (BabTtsSynth)voice.Synth,
+				Gender = (BabTtsGender)voice.Gender, Age = (BabTtsAge)voice.Age, Dialect = voice.Dialect, Style = voice.Style,
+				dwCodePage = voice.CodePage, dwSpeed = voice.Speed, wLangID = voice.LangID
 			};
-			return v == null ? BabTtsError.E_BABTTS_NOTVALIDPARAMETER : BabTtsError.E_BABTTS_NOERROR;
+			return voice == null ? BabTtsError.E_BABTTS_NOTVALIDPARAMETER : BabTtsError.E_BABTTS_NOERROR;
 		}
 
 		// Text of a zero-terminated byte string in the code page given; null for null.
@@ -157,14 +157,14 @@ namespace BriteNia.BabTTSNet
 		// Leaves info as it was when the engine fails.
 		internal static BabTtsError GetDictInfo(long dict, ref BABTTSDICTINFO info)
 		{
-			BabDictInfo i = BabTtsEngine.DictGetInfo(dict);
-			if (i == null)
+			BabDictInfo dictInfo = BabTtsEngine.DictGetInfo(dict);
+			if (dictInfo == null)
 				return BabTtsError.E_BABTTS_NOTVALIDPARAMETER;
 			info = new BABTTSDICTINFO
 			{
-				Filename = i.Filename, Language = i.Language, Version = i.Version, dwNumEntries = i.NumEntries,
-				dwRevision = i.Revision, tCreated = i.Created, tModified = i.Modified,
-				dwProperties = (BabTtsDictProperties)i.Properties, Description = i.Description, Diconame = i.Diconame
+				Filename = dictInfo.Filename, Language = dictInfo.Language, Version = dictInfo.Version, dwNumEntries = dictInfo.NumEntries,
+				dwRevision = dictInfo.Revision, tCreated = dictInfo.Created, tModified = dictInfo.Modified,
+				dwProperties = (BabTtsDictProperties)dictInfo.Properties, Description = dictInfo.Description, Diconame = dictInfo.Diconame
 			};
 			return BabTtsError.E_BABTTS_NOERROR;
 		}
