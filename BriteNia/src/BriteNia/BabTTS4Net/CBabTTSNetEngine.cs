@@ -25,7 +25,7 @@ namespace BriteNia.BabTTS4Net
 		{
 			BABTTSIMPORTINFO* info = (BABTTSIMPORTINFO*)data;
 			string text = new string(info->szText);
-			BabTtsDictProcActions action = 0;
+			BabTtsDictProcActions action = BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			switch (info->dwReason)
 			{
 				case IMPORT_EMPTYWORD: action = raise_OnDictImportEmptyWord(dic, line, text); break;
