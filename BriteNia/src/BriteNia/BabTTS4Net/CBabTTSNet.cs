@@ -380,12 +380,12 @@ namespace BriteNia.BabTTS4Net
 				m_phoneHandler = (PhoneHandler) Delegate.Remove(m_phoneHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual int raise_OnPhone(BABTTSPHONEINFO value0) 
+		protected virtual int raise_OnPhone(BABTTSPHONEINFO info) 
 		{
 			// Same pattern as raise_OnSpeak, with the phoneme info passed through to the handlers.
 			PhoneHandler handler = m_phoneHandler;
 			if ( handler != null ) {
-				int result = handler(value0);
+				int result = handler(info);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -404,11 +404,11 @@ namespace BriteNia.BabTTS4Net
 				m_userMrkHandler = (UserMrkHandler) Delegate.Remove(m_userMrkHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual int raise_OnUserMrk(UInt64 value0) 
+		protected virtual int raise_OnUserMrk(UInt64 mark) 
 		{
 			UserMrkHandler handler = m_userMrkHandler;
 			if ( handler != null ) {
-				int result = handler(value0);
+				int result = handler(mark);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -427,11 +427,11 @@ namespace BriteNia.BabTTS4Net
 				m_wordHandler = (WordHandler) Delegate.Remove(m_wordHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual int raise_OnWord(BABTTSUNITINFO value0) 
+		protected virtual int raise_OnWord(BABTTSUNITINFO info) 
 		{
 			WordHandler handler = m_wordHandler;
 			if ( handler != null ) {
-				int result = handler(value0);
+				int result = handler(info);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -450,11 +450,11 @@ namespace BriteNia.BabTTS4Net
 				m_sentenceHandler = (SentenceHandler) Delegate.Remove(m_sentenceHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual int raise_OnSentence(BABTTSUNITINFO value0) 
+		protected virtual int raise_OnSentence(BABTTSUNITINFO info) 
 		{
 			SentenceHandler handler = m_sentenceHandler;
 			if ( handler != null ) {
-				int result = handler(value0);
+				int result = handler(info);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -473,11 +473,11 @@ namespace BriteNia.BabTTS4Net
 				m_textBeginHandler = (TextBeginHandler) Delegate.Remove(m_textBeginHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual int raise_OnTextBegin(BABTTSUNITINFO value0) 
+		protected virtual int raise_OnTextBegin(BABTTSUNITINFO info) 
 		{
 			TextBeginHandler handler = m_textBeginHandler;
 			if ( handler != null ) {
-				int result = handler(value0);
+				int result = handler(info);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -497,14 +497,14 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportEmptyWordHandler = (DictImportEmptyWordHandler) Delegate.Remove(m_dictImportEmptyWordHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyWord(IBabDictionary value0, uint value1, string value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyWord(IBabDictionary dic, uint line, string value) 
 		{
 			// Import events return the action chosen by the handler; with no handler the action is
 			// the enum value 0.
 			DictImportEmptyWordHandler handler = m_dictImportEmptyWordHandler;
 			if ( handler != null ) {
 				// With several handlers, only the last handler's action is used.
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -523,11 +523,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportEmptyNatureHandler = (DictImportEmptyNatureHandler) Delegate.Remove(m_dictImportEmptyNatureHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyNature(IBabDictionary value0, uint value1, string value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyNature(IBabDictionary dic, uint line, string value) 
 		{
 			DictImportEmptyNatureHandler handler = m_dictImportEmptyNatureHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -546,11 +546,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportEmptyTranscriptionHandler = (DictImportEmptyTranscriptionHandler) Delegate.Remove(m_dictImportEmptyTranscriptionHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyTranscription(IBabDictionary value0, uint value1, string value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportEmptyTranscription(IBabDictionary dic, uint line, string value) 
 		{
 			DictImportEmptyTranscriptionHandler handler = m_dictImportEmptyTranscriptionHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -569,11 +569,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportBadLineFormatHandler = (DictImportBadLineFormatHandler) Delegate.Remove(m_dictImportBadLineFormatHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportBadLineFormat(IBabDictionary value0, uint value1, string value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportBadLineFormat(IBabDictionary dic, uint line, string value) 
 		{
 			DictImportBadLineFormatHandler handler = m_dictImportBadLineFormatHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -592,11 +592,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportInvalidNatureHandler = (DictImportInvalidNatureHandler) Delegate.Remove(m_dictImportInvalidNatureHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidNature(IBabDictionary value0, uint value1, uint value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidNature(IBabDictionary dic, uint line, uint value) 
 		{
 			DictImportInvalidNatureHandler handler = m_dictImportInvalidNatureHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -615,11 +615,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportDuplicateWordHandler = (DictImportDuplicateWordHandler) Delegate.Remove(m_dictImportDuplicateWordHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportDuplicateWord(IBabDictionary value0, uint value1, uint value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportDuplicateWord(IBabDictionary dic, uint line, uint value) 
 		{
 			DictImportDuplicateWordHandler handler = m_dictImportDuplicateWordHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -638,11 +638,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportOverWriteWordHandler = (DictImportOverWriteWordHandler) Delegate.Remove(m_dictImportOverWriteWordHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportOverWriteWord(IBabDictionary value0, uint value1, uint value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportOverWriteWord(IBabDictionary dic, uint line, uint value) 
 		{
 			DictImportOverWriteWordHandler handler = m_dictImportOverWriteWordHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -661,11 +661,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportInvalidPhonemeHandler = (DictImportInvalidPhonemeHandler) Delegate.Remove(m_dictImportInvalidPhonemeHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidPhoneme(IBabDictionary value0, uint value1, string value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidPhoneme(IBabDictionary dic, uint line, string value) 
 		{
 			DictImportInvalidPhonemeHandler handler = m_dictImportInvalidPhonemeHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -684,11 +684,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportInvalidNatureNameHandler = (DictImportInvalidNatureNameHandler) Delegate.Remove(m_dictImportInvalidNatureNameHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidNatureName(IBabDictionary value0, uint value1, string value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportInvalidNatureName(IBabDictionary dic, uint line, string value) 
 		{
 			DictImportInvalidNatureNameHandler handler = m_dictImportInvalidNatureNameHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, line, value);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -707,11 +707,11 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportProgressHandler = (DictImportProgressHandler) Delegate.Remove(m_dictImportProgressHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportProgress(IBabDictionary value0, uint value1, uint value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportProgress(IBabDictionary dic, uint done, uint total) 
 		{
 			DictImportProgressHandler handler = m_dictImportProgressHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, done, total);
 				GC.KeepAlive(this);
 				return result;
 			} else {
@@ -730,13 +730,13 @@ namespace BriteNia.BabTTS4Net
 				m_dictImportOverWriteWordInfoHandler = (DictImportOverWriteWordInfoHandler) Delegate.Remove(m_dictImportOverWriteWordInfoHandler, value);GC.KeepAlive(this);}
 		}
 		[SpecialName]
-		protected virtual BabTtsDictProcActions raise_OnDictImportOverWriteWordInfo(IBabDictionary value0, string value1, OverwriteInfo value2) 
+		protected virtual BabTtsDictProcActions raise_OnDictImportOverWriteWordInfo(IBabDictionary dic, string word, OverwriteInfo info) 
 		{
 			// Unlike the other import events, this one passes the word as a string plus overwrite
 			// info instead of a position.
 			DictImportOverWriteWordInfoHandler handler = m_dictImportOverWriteWordInfoHandler;
 			if ( handler != null ) {
-				BabTtsDictProcActions result = handler(value0, value1, value2);
+				BabTtsDictProcActions result = handler(dic, word, info);
 				GC.KeepAlive(this);
 				return result;
 			} else {
