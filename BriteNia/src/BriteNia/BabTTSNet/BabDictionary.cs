@@ -81,10 +81,10 @@ namespace BriteNia.BabTTSNet
 			return res;
 		}
 		
-		public BabTtsError SetPassword(string Str1, string Str2)
+		public BabTtsError SetPassword(string current, string password)
 		{
 			IntPtr dicohandle = (IntPtr)(*(Int64*)(m_dicohandle));
-			BabTtsError res = m_babtts.DictSetPassword(dicohandle, Str1, Str2);
+			BabTtsError res = m_babtts.DictSetPassword(dicohandle, current, password);
 			m_lasterror = res;
 			
 			GC.KeepAlive(this);	
