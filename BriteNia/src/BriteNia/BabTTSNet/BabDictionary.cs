@@ -29,7 +29,7 @@ namespace BriteNia.BabTTSNet
 			
 			// AllocHGlobal throws OutOfMemoryException rather than returning zero, so the block is
 			// always valid when the handle is written.
-			m_dicohandle = (TTSWrap*)(void*) Marshal.AllocHGlobal(8);
+			m_dicohandle = (TTSWrap*)Marshal.AllocHGlobal(sizeof(TTSWrap));
 			if(m_dicohandle !=null)
 				*(Int64*)m_dicohandle = 0;
 	
@@ -40,7 +40,7 @@ namespace BriteNia.BabTTSNet
 		unsafe private void FreeHandleBlock()
 		{
 			// Frees the same block as Dispose; the cleared pointer makes a second free do nothing.
-			Marshal.FreeHGlobal((IntPtr)(void*)(m_dicohandle));
+			Marshal.FreeHGlobal((IntPtr)m_dicohandle);
 			m_dicohandle = null;
 			GC.KeepAlive(this);
 		}
@@ -276,7 +276,7 @@ namespace BriteNia.BabTTSNet
 		{
 			if(disposing)
 			{
-				Marshal.FreeHGlobal((IntPtr)(void*)(m_dicohandle));
+				Marshal.FreeHGlobal((IntPtr)m_dicohandle);
 				m_dicohandle = null;
 				GC.KeepAlive(this);
 
