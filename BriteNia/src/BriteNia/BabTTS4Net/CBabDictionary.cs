@@ -57,11 +57,11 @@ namespace BriteNia.BabTTS4Net
             get
             {
                 void* vpt;
-                int num;
+                int count;
                 vpt = *(void**)m_dicohandle;
-                num = m_babtts.DictGetNumEntries(vpt);
+                count = m_babtts.DictGetNumEntries(vpt);
                 GC.KeepAlive(this);
-                return num;
+                return count;
             }
         }
 
@@ -82,11 +82,11 @@ namespace BriteNia.BabTTS4Net
             get
             {
                 void* vpt;
-                int num;
+                int modified;
                 vpt = *(void**)m_dicohandle;
-                num = m_babtts.DictIsModified(vpt);
+                modified = m_babtts.DictIsModified(vpt);
                 GC.KeepAlive(this);
-                return num;
+                return modified;
             }
         }
 
