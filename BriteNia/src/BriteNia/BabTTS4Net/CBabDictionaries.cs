@@ -136,19 +136,19 @@ namespace BriteNia.BabTTS4Net
             public virtual bool MoveNext()
             {
                 nIndex++;
-                bool flag;
+                bool hasCurrent;
                 // Count is asked again on every step, so loading or unloading during enumeration
                 // changes where it stops.
                 if (nIndex > collection.Count)
                 {
-                    flag = false;
+                    hasCurrent = false;
                 }
                 else
                 {
-                    flag = true;
+                    hasCurrent = true;
                 }
                 GC.KeepAlive(this);
-                return flag;
+                return hasCurrent;
             }
 
             public virtual object Current

@@ -79,9 +79,9 @@ namespace BriteNia.BabTTS4Net
                 nIndex++;
                 // Calls the engine once per step, so an empty dictionary returns false
                 // immediately.
-                bool flag = nIndex < collection.Count;
+                bool hasCurrent = nIndex < collection.Count;
                 GC.KeepAlive(this);
-                return flag;
+                return hasCurrent;
             }
 
             public virtual object Current
