@@ -509,7 +509,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -532,7 +532,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -555,7 +555,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -578,7 +578,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -601,7 +601,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -624,7 +624,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -647,7 +647,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -670,7 +670,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -693,7 +693,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -716,7 +716,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
@@ -741,7 +741,7 @@ namespace BriteNia.BabTTS4Net
 				return result;
 			} else {
 				GC.KeepAlive(this);
-				return 0;
+				return BabTtsDictProcActions.BABTTSDICTPROC_ACTION_CONTINUEANDSKIP;
 			}
 		}
 
