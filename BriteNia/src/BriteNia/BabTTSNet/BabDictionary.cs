@@ -232,7 +232,7 @@ namespace BriteNia.BabTTSNet
 		public BABTTSDICTINFO Info
 		{
 			// Stays null when GetInfo does not assign the reference.
-			get{ BABTTSDICTINFO local=null;this.GetInfo(ref local); return local;}
+			get{ BABTTSDICTINFO info=null;this.GetInfo(ref info); return info;}
 			set{ this.SetInfo(value);}
 		}
 
@@ -447,9 +447,9 @@ namespace BriteNia.BabTTSNet
 				// its 1-based index; with three already loaded it is fetched as number 4.
 				nDicoNb = m_tts.DictGetNumLoaded;
 				nItems = nDicoNb;
-				BabDictionary local = m_tts.get_Dictionary((uint)nDicoNb);
+				BabDictionary dictionary = m_tts.get_Dictionary((uint)nDicoNb);
 				GC.KeepAlive(this);
-				return local;
+				return dictionary;
 			}
 			else
 			{
@@ -513,9 +513,9 @@ namespace BriteNia.BabTTSNet
 		{
 			get
 			{ 
-				BabDictionary local = m_tts.get_Dictionary((uint)idx);
+				BabDictionary dictionary = m_tts.get_Dictionary((uint)idx);
 				GC.KeepAlive(this);
-				return local;
+				return dictionary;
 			}
 		}
 
