@@ -49,8 +49,8 @@ namespace BriteNia.BabTTS4Net
 		{
 			get
 			{
-				long[] h = BabTtsEngine.DictHandles(Handle);
-				return idx >= 1 && idx <= h.Length ? new CBabDictionary(this, m_tts, (void*)h[idx - 1]) : null;
+				long[] handles = BabTtsEngine.DictHandles(Handle);
+				return idx >= 1 && idx <= handles.Length ? new CBabDictionary(this, m_tts, (void*)handles[idx - 1]) : null;
 			}
 		}
 

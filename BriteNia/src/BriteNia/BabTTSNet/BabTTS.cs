@@ -149,8 +149,8 @@ namespace BriteNia.BabTTSNet
 		// Dictionary calls by engine handle, shared with BabTTS4Net.
 		internal static BabTtsError GetWordTrans(long dict, string word, bool ex, out string transcription, out BabTtsWordType wordtype)
 		{
-			BabTtsError res = (BabTtsError)BabTtsEngine.DictGetWordTrans(dict, word, ex, out transcription, out uint n);
-			wordtype = (BabTtsWordType)n;
+			BabTtsError res = (BabTtsError)BabTtsEngine.DictGetWordTrans(dict, word, ex, out transcription, out uint nature);
+			wordtype = (BabTtsWordType)nature;
 			return res;
 		}
 
@@ -185,8 +185,8 @@ namespace BriteNia.BabTTSNet
 		// Counted from 1; null when there is none.
 		internal BabDictionary get_Dictionary(uint index)
 		{
-			long[] h = BabTtsEngine.DictHandles(Handle);
-			return index >= 1 && index <= h.Length ? new BabDictionary(this, m_tts, (void*)h[index - 1]) : null;
+			long[] handles = BabTtsEngine.DictHandles(Handle);
+			return index >= 1 && index <= handles.Length ? new BabDictionary(this, m_tts, (void*)handles[index - 1]) : null;
 		}
 
 		internal int DictGetNumLoaded => BabTtsEngine.DictHandles(Handle).Length;
