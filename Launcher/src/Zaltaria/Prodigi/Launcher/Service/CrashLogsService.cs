@@ -89,7 +89,7 @@ namespace Zaltaria.Prodigi.Launcher.Service
 
         public async Task<bool> SendCrashLogsEmailAsync()
         {
-            string desktopPath = Path.Combine(
+            string archivePath = Path.Combine(
                 this.localApplicationData.GetFolderPath(FolderType.Desktop),
                 "Prodigi Crash Logs.zip");
             // Builds the archive on the desktop first; the attachment below reads that file back.
@@ -119,7 +119,7 @@ namespace Zaltaria.Prodigi.Launcher.Service
                         OdataType = "#microsoft.graph.fileAttachment",
                         Name = "Prodigi Crash Logs.zip",
                         ContentType = "application/zip",
-                        ContentBytes = File.ReadAllBytes(desktopPath),
+                        ContentBytes = File.ReadAllBytes(archivePath),
                     }
                 ]);
 
