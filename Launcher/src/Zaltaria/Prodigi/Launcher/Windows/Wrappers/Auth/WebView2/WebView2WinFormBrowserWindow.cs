@@ -72,12 +72,12 @@ public sealed class WebView2WinFormBrowserWindow : Form
         statusPanel.Height = h = (int)(ClientSize.Height * 0.1);
         statusPanel.Width = w = ClientSize.Width;
 
-        var size = Math.Min(w / 10, h / 2);
+        var fontSize = Math.Min(w / 10, h / 2);
         // Keeps the font at 12 pixels or more, so the text stays readable in a very small window.
-        size = Math.Max(size, 12);
+        fontSize = Math.Max(fontSize, 12);
         // The label's previous font is disposed unless it is the form's own, which it inherits at first.
         Font? previousFont = statusLabel.Font == Font ? null : statusLabel.Font;
-        statusLabel.Font = new Font("Segoe UI", size, FontStyle.Bold, GraphicsUnit.Pixel);
+        statusLabel.Font = new Font("Segoe UI", fontSize, FontStyle.Bold, GraphicsUnit.Pixel);
         previousFont?.Dispose();
     }
 
