@@ -111,11 +111,11 @@ namespace Zaltaria.Prodigi.Launcher.Windows
                 {
                     // ToList takes a copy, so removing from DataValidators inside the loop does
                     // not change the sequence being enumerated.
-                    foreach (IDataValidationPlugin dvp in BindingPlugins.DataValidators
+                    foreach (IDataValidationPlugin plugin in BindingPlugins.DataValidators
                         .ToList()
-                        .Where(dvp => dvp is DataAnnotationsValidationPlugin))
+                        .Where(plugin => plugin is DataAnnotationsValidationPlugin))
                     {
-                        BindingPlugins.DataValidators.Remove(dvp);
+                        BindingPlugins.DataValidators.Remove(plugin);
                     }
                 }
                 else
