@@ -7,9 +7,8 @@ using Zaltaria.Prodigi.Launcher.Windows;
 internal sealed class Program {
     [STAThread]
     public static void Main(string[] args) {
-        Process currentProcess = Process.GetCurrentProcess();
         // Priority is raised before the UI starts, so window setup already runs at High.
-        currentProcess.PriorityClass = ProcessPriorityClass.High;
+        Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.High;
         AvaloniaAppBuilderHelper.BuildAvaloniaApp<App>().StartWithClassicDesktopLifetime(args);
     }
 }
