@@ -63,7 +63,7 @@ public sealed class LicenseShortcutService : IAppInitializationService
     public void CreateShortcut()
     {
         string iconPath = Path.Combine(_localApplicationData.GetFolderPath(FolderType.Prodigi), FileNames.ProdigiShortcut);
-        string aumid = null;
+        string packageFamilyName = null;
         Package package = null;
         try
         {
@@ -71,9 +71,8 @@ public sealed class LicenseShortcutService : IAppInitializationService
             // name is used as the package family name.
             var localPackagesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\..\Local\Packages";
             var packageFolder = Directory.GetDirectories(localPackagesFolder, "ZaltariaSA.AppHw.Prodigi_*", SearchOption.TopDirectoryOnly).CheckAndReturnFirstOrDefault();
-            aumid = Path.GetFileName(packageFolder);
-            var manager = new PackageManager();
-            package = manager.FindPackagesForUser(string.Empty, aumid).FirstOrDefault();
+            packageFamilyName = Path.GetFileName(packageFolder);
+            package = new PackageManager().FindPackagesForUser(string.Empty, packageFamilyName).FirstOrDefault();
             using var stream = new FileStream(iconPath, FileMode.Create);
             Icons.prodigi_shortcut.Save(stream);
         }
@@ -84,7 +83,7 @@ public sealed class LicenseShortcutService : IAppInitializationService
             NLogger.Warn(msg: "Could not extract icon from AppData", ex: ex, category: ApplicationLogCategories.Service);
         }
 
-        if (package == null || aumid == null)
+        if (package == null || packageFamilyName == null)
         {
             return;
         }
@@ -92,13 +91,13 @@ public sealed class LicenseShortcutService : IAppInitializationService
         String shortcutPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "Prodigi.lnk");
 
         Guid clsID = new Guid("AAE8A956-C78E-4486-860F-7ADA6DDCC0E5");
-        Type shortcutType = Type.GetTypeFromCLSID(clsID);
-        IWshShell shell = (IWshShell)Activator.CreateInstance(shortcutType);
+        Type shellType = Type.GetTypeFromCLSID(clsID);
+        IWshShell shell = (IWshShell)Activator.CreateInstance(shellType);
         IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutPath);
 
         // The shortcut target is built from the package family name and the app id suffix, so it
         // opens the packaged app rather than an executable path.
-        shortcut.TargetPath = $"{FileNames.AppIdArg}{aumid}!{FileNames.AppIdSuffix}";
+        shortcut.TargetPath = $"{FileNames.AppIdArg}{packageFamilyName}!{FileNames.AppIdSuffix}";
         shortcut.Description = FileNames.ShortcutDescription;
         shortcut.IconLocation = iconPath;
 
