@@ -12,7 +12,7 @@ public sealed class TendukeWinClient : BaseWinClient<IAuthorizationCodeGrantConf
 
     public void Authorize(NetworkQuality networkQuality)
     { 
-        var client = CreateAuthorization();
+        var authorization = CreateAuthorization();
         var args = new NetworkAuthorizationArgs();
         args.SetNetworkQuality(networkQuality);
         
@@ -24,13 +24,13 @@ public sealed class TendukeWinClient : BaseWinClient<IAuthorizationCodeGrantConf
         
         // Authorization is assigned only after this call returns; if it throws, the earlier
         // authorization stays in place.
-        client.AuthorizeSync(args);
-        Authorization = client;
+        authorization.AuthorizeSync(args);
+        Authorization = authorization;
     }
 
     public void Activate(ActivationInfo activation, NetworkQuality networkQuality, TendukeConfiguration tendukeConfig)
     {
-        var client = CreateAuthorization();
+        var authorization = CreateAuthorization();
         var args = new NetworkAuthorizationArgs();
         args.SetNetworkQuality(networkQuality);
 
@@ -43,8 +43,8 @@ public sealed class TendukeWinClient : BaseWinClient<IAuthorizationCodeGrantConf
             args.CodeVerifier = args.WithNewCodeVerifier().CodeVerifier;
         }
         
-        client.AuthorizeWithActivation(args, activation);
-        Authorization = client;
+        authorization.AuthorizeWithActivation(args, activation);
+        Authorization = authorization;
     }
 
     protected WebViewAuthorization CreateAuthorization()
@@ -56,14 +56,14 @@ public sealed class TendukeWinClient : BaseWinClient<IAuthorizationCodeGrantConf
             throw new InvalidOperationException("OAuth Client Configuration is needed");
         }
 
-        var client = new WebViewAuthorization
+        var authorization = new WebViewAuthorization
         {
             OAuthConfig = OAuthConfig
         };
         // Forwards the window-created event so subscribers to AuthorizationChanged can style the
         // login window.
-        client.WindowCreated += ClientOnOnShowAuthorizationDialog;
-        return client;
+        authorization.WindowCreated += ClientOnOnShowAuthorizationDialog;
+        return authorization;
     }
 
     private void ClientOnOnShowAuthorizationDialog(object sender, BrowserWindowHolder e)
