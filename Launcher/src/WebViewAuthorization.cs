@@ -37,16 +37,16 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
     public event EventHandler<BrowserWindowHolder>? WindowCreated;
 
 
-    public override string AuthorizeSync(NetworkAuthorizationArgs authConfig) {
+    public override string AuthorizeSync(NetworkAuthorizationArgs args) {
         string resultAuthorizationResponse = string.Empty;
 
         OnStarted();
 
-        Uri authorizeUri = BuildAuthorizationUri(authConfig);
+        Uri authorizeUri = BuildAuthorizationUri(args);
 
-        browserWindow = CreateBrowserWindow(authorizeUri, authConfig.GetNetworkQuality());
+        browserWindow = CreateBrowserWindow(authorizeUri, args.GetNetworkQuality());
 
-        OnBeforeAuthorization(authConfig, authorizeUri);
+        OnBeforeAuthorization(args, authorizeUri);
         try {
             DialogResult dialogResult = browserWindow.ShowDialog();
 
@@ -55,14 +55,14 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
             var isCancelled = dialogResult != DialogResult.OK;
 
             if (isCancelled) {
-                OnCancelled(authConfig, authorizeUri);
+                OnCancelled(args, authorizeUri);
             }
             else {
-                var argQuery = ParseQueryString(browserWindow.GetCurrentUri());
+                var queryParams = ParseQueryString(browserWindow.GetCurrentUri());
 
-                OnAfterAuthorization(authConfig, authorizeUri, argQuery);
+                OnAfterAuthorization(args, authorizeUri, queryParams);
 
-                resultAuthorizationResponse = ReadAuthorizationResponse(authConfig, argQuery);
+                resultAuthorizationResponse = ReadAuthorizationResponse(args, queryParams);
             }
         }
         finally {
@@ -77,18 +77,18 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
     }
 
 
-    public string AuthorizeWithActivation(NetworkAuthorizationArgs authConfig, ActivationInfo activationInfo) {
+    public string AuthorizeWithActivation(NetworkAuthorizationArgs args, ActivationInfo activationInfo) {
         _activationInfo = activationInfo;
 
         var resultAuthorizationResponse = string.Empty;
 
-        _authorizeUrl = BuildAuthorizationUri(authConfig);
+        _authorizeUrl = BuildAuthorizationUri(args);
 
         // The window opens on a sign-in or sign-up page chosen by the activation type. The
         // standard authorize URI is kept in _authorizeUrl, and a page message later navigates to
         // it.
-        Uri authorizationUrl = _activationInfo.AccountActivationType == AccountActivationType.SignIn ? new Uri(authConfig.GetInvitationUri()) : new Uri(authConfig.GetActivationUri());
-        browserWindow        = CreateBrowserWindow(authorizationUrl, authConfig.GetNetworkQuality());
+        Uri authorizationUrl = _activationInfo.AccountActivationType == AccountActivationType.SignIn ? new Uri(args.GetInvitationUri()) : new Uri(args.GetActivationUri());
+        browserWindow        = CreateBrowserWindow(authorizationUrl, args.GetNetworkQuality());
 
         try {
             DialogResult dialogResult = browserWindow.ShowDialog();
@@ -96,14 +96,14 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
             var isCancelled = dialogResult != DialogResult.OK;
 
             if (isCancelled) {
-                OnCancelled(authConfig, _authorizeUrl);
+                OnCancelled(args, _authorizeUrl);
             }
             else {
-                var argQuery = ParseQueryString(browserWindow.GetCurrentUri());
+                var queryParams = ParseQueryString(browserWindow.GetCurrentUri());
 
-                OnAfterAuthorization(authConfig, _authorizeUrl, argQuery);
+                OnAfterAuthorization(args, _authorizeUrl, queryParams);
 
-                resultAuthorizationResponse = ReadAuthorizationResponse(authConfig, argQuery);
+                resultAuthorizationResponse = ReadAuthorizationResponse(args, queryParams);
             }
         }
         finally {
@@ -139,17 +139,17 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
     }
 
 
-    protected override string ReadAuthorizationResponse(NetworkAuthorizationArgs authConfig, NameValueCollection queryParams) {
+    protected override string ReadAuthorizationResponse(NetworkAuthorizationArgs args, NameValueCollection queryParams) {
         // The code is stored before the base reader runs, so the token request below can use it.
         // It is cleared in the finally block even when the exchange throws, so a stale code is
         // never reused.
         AuthorizationCode = queryParams[FormParameter.Code];
 
-        string resultAuthorizationResponse = base.ReadAuthorizationResponse(authConfig, queryParams);
+        string resultAuthorizationResponse = base.ReadAuthorizationResponse(args, queryParams);
 
         if (AuthorizationCode != null) {
             try {
-                RequestAccessTokenWithAuthorizationCode(authConfig);
+                RequestAccessTokenWithAuthorizationCode(args);
             }
             finally {
                 AuthorizationCode = null;
@@ -218,19 +218,19 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
     }
 
     private void AddEmailAndNavigate(WebView2WinFormBrowserWindow webView2WinFormBrowserWindow, CoreWebView2NavigationStartingEventArgs navigationArgs) {
-        NameValueCollection qs     = HttpUtility.ParseQueryString(new Uri(navigationArgs.Uri).Query);
-        qs.Add(JsonProperty.EmailPrefilled, _activationInfo!.Email);
-        var                  uriBld = new UriBuilder(navigationArgs.Uri) {Query = qs.ToString()!};
+        NameValueCollection query = HttpUtility.ParseQueryString(new Uri(navigationArgs.Uri).Query);
+        query.Add(JsonProperty.EmailPrefilled, _activationInfo!.Email);
+        var uriBuilder = new UriBuilder(navigationArgs.Uri) {Query = query.ToString()!};
         // The original navigation is cancelled and replaced by the same URI with the email added.
         // This handler fires again for that new URI, and the flag set below keeps it from looping.
         navigationArgs.Cancel = true;
-        webView2WinFormBrowserWindow.GetWebView().CoreWebView2.Navigate(uriBld.ToString());
+        webView2WinFormBrowserWindow.GetWebView().CoreWebView2.Navigate(uriBuilder.ToString());
         _emailPrefilled = true;
     }
 
-    private static void OnRedirectUriDelegate(WebView2WinFormBrowserWindow closeBrowserWindow) {
-        closeBrowserWindow.DialogResult = DialogResult.OK;
-        closeBrowserWindow.Close();
+    private static void OnRedirectUriDelegate(WebView2WinFormBrowserWindow window) {
+        window.DialogResult = DialogResult.OK;
+        window.Close();
     }
 
     private static void SetTopmost(Avalonia.Controls.Window window) {
@@ -250,11 +250,11 @@ public sealed class WebViewAuthorization : Authorization<IAuthorizationCodeGrant
         return queryParams;
     }
 
-    private void RequestAccessTokenWithAuthorizationCode(AuthorizationCodeGrantArgs authConfig) {
+    private void RequestAccessTokenWithAuthorizationCode(AuthorizationCodeGrantArgs args) {
         // The code verifier from the same args that built the authorize URI is sent with the code.
-        var result = OAuthUtil.RequestAccessToken(AuthorizationCode, OAuthConfig, authConfig.CodeVerifier);
+        var result = OAuthUtil.RequestAccessToken(AuthorizationCode, OAuthConfig, args.CodeVerifier);
         ReadAccessTokenResponse(result, OAuthConfig.SignerKey);
     }
 
-    private Uri BuildAuthorizationUri(AuthorizationCodeGrantArgs authConfig) => AuthorizationUri.BuildAuthorizationUri(OAuthConfig, OAuthUtil.RESPONSE_TYPE_CODE, authConfig);
+    private Uri BuildAuthorizationUri(AuthorizationCodeGrantArgs args) => AuthorizationUri.BuildAuthorizationUri(OAuthConfig, OAuthUtil.RESPONSE_TYPE_CODE, args);
 }
