@@ -153,10 +153,10 @@ internal sealed class SettingsExportService : ISettingsExportService
 		{
 			if (p != null)
 			{
-				ReadableString package = VersionMapper.GetPackageInfo(p);
-				if (package != null)
+				ReadableString packageInfo = VersionMapper.GetPackageInfo(p);
+				if (packageInfo != null)
 				{
-					installedApps.AppendLine(package.DisplayString);
+					installedApps.AppendLine(packageInfo.DisplayString);
 				}
 			}
 		}
@@ -167,20 +167,19 @@ internal sealed class SettingsExportService : ISettingsExportService
 	{
 		var dlls = new StringBuilder();
 		List<InstalledDLL> installedDLLs = await _dllRepository.GetInstalledDLLsAsync();
-		foreach (InstalledDLL instdll in installedDLLs)
+		foreach (InstalledDLL installedDll in installedDLLs)
 		{
-			string instdllex = instdll.Variant;
 			// Only the tts and ocr variants produce a version line. Any other variant maps to an
 			// empty string and adds a blank line.
-			ReadableString? dll = instdllex switch
+			ReadableString? versionLine = installedDll.Variant switch
 			{
-				"tts" => ReadableString.Format(Zaltaria.Resources.Common.about_tts_version, (ReadableString)instdll.VersionString!),
-				"ocr" => ReadableString.Format(Zaltaria.Resources.Common.about_ocr_version, (ReadableString)instdll.VersionString!),
+				"tts" => ReadableString.Format(Zaltaria.Resources.Common.about_tts_version, (ReadableString)installedDll.VersionString!),
+				"ocr" => ReadableString.Format(Zaltaria.Resources.Common.about_ocr_version, (ReadableString)installedDll.VersionString!),
 				_ => (ReadableString)string.Empty
 			};
-			if (dll is not null)
+			if (versionLine is not null)
 			{
-				dlls.AppendLine(dll.DisplayString);
+				dlls.AppendLine(versionLine.DisplayString);
 			}
 		}
 		return dlls.ToString();
@@ -194,8 +193,8 @@ internal sealed class SettingsExportService : ISettingsExportService
 	{
 		var languagesInstalled = new StringBuilder();
 
-		foreach (InstalledTtsVoice instVoice in _ttsSettingsRepository.GetInstalledTtsVoices())
-			languagesInstalled.AppendLine($"{instVoice.Variant}/{instVoice.VersionString}");
+		foreach (InstalledTtsVoice voice in _ttsSettingsRepository.GetInstalledTtsVoices())
+			languagesInstalled.AppendLine($"{voice.Variant}/{voice.VersionString}");
 
 		return languagesInstalled.ToString();
 	}
