@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.Win32;
+using Zaltaria.Prodigi.ProdigiCommon.Utils;
 
 public static class RegistryKeyExtensions {
     public static async Task<object> GetValueAsync(this RegistryKey key,
@@ -13,7 +14,7 @@ public static class RegistryKeyExtensions {
             // not rethrown.
             await Task.Run(() => value = key?.GetValue(name));
         } catch (Exception) {
-            Zaltaria.Prodigi.ProdigiCommon.Utils.NLogger.Debug(StringTable.Lookup(-2133427710), StringTable.Lookup(-2133427491), 23);
+            NLogger.Debug(StringTable.Lookup(-2133427710), StringTable.Lookup(-2133427491), 23);
         }
         return value;
     }
@@ -24,7 +25,7 @@ public static class RegistryKeyExtensions {
             // A failed write is only logged; callers get no signal that the value was not stored.
             await Task.Run(() => key?.SetValue(name, value));
         } catch (Exception) {
-            Zaltaria.Prodigi.ProdigiCommon.Utils.NLogger.Debug(StringTable.Lookup(-2133427380), StringTable.Lookup(-2133427491), 40);
+            NLogger.Debug(StringTable.Lookup(-2133427380), StringTable.Lookup(-2133427491), 40);
         }
     }
 }
