@@ -173,8 +173,8 @@ internal sealed class SettingsExportService : ISettingsExportService
 			// empty string and adds a blank line.
 			ReadableString? versionLine = installedDll.Variant switch
 			{
-				"tts" => ReadableString.Format(Zaltaria.Resources.Common.about_tts_version, (ReadableString)installedDll.VersionString!),
-				"ocr" => ReadableString.Format(Zaltaria.Resources.Common.about_ocr_version, (ReadableString)installedDll.VersionString!),
+				"tts" => ReadableString.Format(Zaltaria.Resources.Common.about_tts_version, installedDll.VersionString!),
+				"ocr" => ReadableString.Format(Zaltaria.Resources.Common.about_ocr_version, installedDll.VersionString!),
 				_ => (ReadableString)string.Empty
 			};
 			if (versionLine is not null)
